@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Threading;
+using System.Reflection;
+using System.IO;
+using System.Text;
+
+namespace ObleZo
+{
+    static class Program
+    {
+        // Library file names. The suffix is "64" or "32", depending on process architecture.
+        // For the assembly resolve event, they will be appended with `.dll` and that file will be attempted to load from the installation folder.
+        private const string ChilkatRootFileName = "comkat";
+        private const string AutomationRootFileName = "System.Management.Automation";
+
+        public static System.Threading.Mutex exemutex;
+
+
+        private static System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+        {
+            System.String assemblyPath = String.Empty;
+            System.String assemblyFolderPath = String.Empty;
+            System.Reflection.Assembly loadedAssembly = null;
+
+            try
+            {
+                // get install folder path from the running assembly
+                assemblyFolderPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+                assemblyPath = Path.Combine( assemblyFolderPath, ChilkatRootFileName + $"{(IntPtr.Size == 4 ? "32" : "64")}.dll" );
+                // LoadFrom is attempted for every unresolved assembly name, not only the Chilkat
+                // one. Whatever name was requested, this handler answers with the Chilkat library,
+                // so the first handler that returns non-null wins and the next handler is not
+                // reached for that request.
+                loadedAssembly = Assembly.LoadFrom(assemblyPath);
+            }
+            catch
+            {
+                return loadedAssembly;
+            }
+
+            return loadedAssembly;
+        }
+
+        private static System.Reflection.Assembly CurrentDomain_AssemblyResolveSysMgmt(object sender, ResolveEventArgs args)
+        {
+            String assemblyPath = String.Empty;
+            String assemblyFolderPath = String.Empty;
+            System.Reflection.Assembly loadedAssembly = null;
+
+            try
+            {
+                // get install folder path from the running assembly
+                assemblyFolderPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+                assemblyPath = Path.Combine( assemblyFolderPath, AutomationRootFileName + $"{(IntPtr.Size == 4 ? "32" : "64")}.dll" );
+                loadedAssembly = Assembly.LoadFrom(assemblyPath);
+
+                return loadedAssembly;
+            }
+            catch
+            {
+                return loadedAssembly;
+            }
+        }
+
+
+
+        /// <summary>
+        /// Punto de entrada principal de la aplicaci칩n.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.SetCompatibleTextRenderingDefault(false);
+            bool Mismatch = false;
+
+            String systemType = Convert.ToString(Util.getOSArchitecture()).Trim();
+            String verEsentInPlace = Util.ReadTxtFile(Util.FormatFolderPath(Application.StartupPath) + "startesent.dat", Encoding.UTF8);
+
+
+
+
+            {   // File startesent.dat indicate Renombrar esent64.dll => esent.dll, esent.dll => esent32.dll
+
+                // The swap runs only on a 64-bit OS and only while the flag file contains
+                // "RENAME". Writing "RENDONE" afterwards stops the swap from repeating on the next
+                // start.
+                if (systemType.Contains("64") && verEsentInPlace.Contains("RENAME"))
+                {
+                    // Whichever of esent32.dll or esent64.dll is present tells which engine is not
+                    // in place. The current esent.dll is renamed to the other suffix first, so the
+                    // target name is free before the present file is moved onto it.
+                    if (File.Exists(Util.FormatFolderPath(Application.StartupPath) + "esent32.dll"))
+                    {
+                        Mismatch = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent.dll",
+                                                 Util.FormatFolderPath(Application.StartupPath) + "esent64.dll");
+
+                        // The second move happens only if the first succeeded. If the second move
+                        // fails, esent.dll is left missing and the flag still reads "RENAME", so
+                        // the next start retries the swap.
+                        if (Mismatch)
+                        {
+                            Mismatch = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent32.dll",
+                                                     Util.FormatFolderPath(Application.StartupPath) + "esent.dll");
+                        }
+
+                        if (Mismatch)
+                        {
+                            Util.WriteTxtFile(Util.FormatFolderPath(Application.StartupPath) + "startesent.dat", "RENDONE", Encoding.UTF8);
+                        }
+                    }
+                    else if (File.Exists(Util.FormatFolderPath(Application.StartupPath) + "esent64.dll"))
+                    {
+                        Mismatch = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent.dll",
+                                                 Util.FormatFolderPath(Application.StartupPath) + "esent32.dll");
+
+                        if (Mismatch)
+                        {
+                            Mismatch = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent64.dll",
+                                                     Util.FormatFolderPath(Application.StartupPath) + "esent.dll");
+                        }
+
+                        if (Mismatch)
+                        {
+                            Util.WriteTxtFile(Util.FormatFolderPath(Application.StartupPath) + "startesent.dat", "RENDONE", Encoding.UTF8);
+                        }
+                    }
+                }
+            }
+
+
+
+
+            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+            // Because the Chilkat handler is attached first and ignores args.Name, this handler
+            // only gets a chance when loading the Chilkat file failed and null was returned.
+            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolveSysMgmt);
+
+            Application.EnableVisualStyles();
+            // The name is in the Global namespace, so only one copy can run per machine, across
+            // all sessions. WaitOne(0) does not wait: a second copy exits at once.
+            using (exemutex = new System.Threading.Mutex(false, "Global\\ObleZo"))
+            {
+                if (!exemutex.WaitOne(0, false))
+                {
+                    return;
+                }
+                // The login form receives the mutex that this using block owns. The mutex is
+                // disposed when Application.Run returns.
+                Application.Run(new frmLogin(exemutex));
+            }
+        }
+    }
+}
