@@ -1,5 +1,4 @@
 using Microsoft.Exchange.WebServices.Data;
-using Esent.Interop;
 using System.Windows.Forms;
 
 

@@ -1,12 +1,10 @@
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Isam.Esent.Interop;
-using Microsoft.Isam.Esent.Interop.Windows7;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
-using ObleZoEncode;
 
 
 namespace ObleZo

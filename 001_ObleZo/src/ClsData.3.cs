@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Net.NetworkInformation;
 using System.Collections;
-using ObleZoEncode;
 
 namespace ObleZo
 {

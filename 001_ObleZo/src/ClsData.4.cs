@@ -9,7 +9,6 @@ using System.Data.OleDb;
 using System.Collections;
 using Microsoft.Exchange.WebServices.Data;
 using System.Management.Automation;
-using ObleZoEncode;
 
 namespace ObleZo
 {

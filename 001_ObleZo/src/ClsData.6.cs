@@ -11,7 +11,6 @@ using System.Management;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using Process = System.Diagnostics.Process;
-using Esent.Interop;
 using System.Collections;
 using System.Net.Mail;
 using System.Net.NetworkInformation;

@@ -6,7 +6,6 @@ using Microsoft.Isam.Esent.Interop;
 using System.Text;
 using System.Collections;
 using System.Security.Cryptography.X509Certificates;
-using ObleZoEncode;
 using System.Collections.Generic;
 using System.Linq;
 

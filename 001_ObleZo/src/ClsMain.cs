@@ -10,7 +10,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 
-using Microsoft.Isam.Esent;
 using Microsoft.Isam.Esent.Interop;
 
 

@@ -56,8 +56,7 @@ namespace ObleZo
                     string sProxyUserName = string.Empty;
                     string sProxyUserPwd = string.Empty;
 
-                    Util objUtil = new Util();
-                    string sAppDataPath = objUtil.GetAppDataPath(Application.StartupPath);
+                    string sAppDataPath = Util.GetAppDataPath(Application.StartupPath);
                     string sUCDDlg = Util.FormatFolderPath(sAppDataPath.Replace("2defbd4a818b221", ""));
 
                     Util.ReadLoginData(sUCDDlg, "PrxServer.dat", ref sProxyPort, ref sProxyServer);

@@ -6,7 +6,6 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Text.RegularExpressions;
-using ChilkatDotNet2;
 using System.Windows;
 using System.Diagnostics;
 using System.Windows.Forms;

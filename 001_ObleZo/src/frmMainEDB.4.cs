@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using Microsoft.Win32;
-using ObleZo.Data_Layer;
-using ObleZo.UI_Layer;
-using ObleZo.UserAuthentication;
 using System.Globalization;
 
 namespace ObleZo
