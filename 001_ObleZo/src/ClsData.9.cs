@@ -9,10 +9,8 @@ namespace ObleZo
     using System.Data;    
     using System.Collections.Generic;
     using System.Windows.Forms;
-    using Esent.Interop;
     using System.Linq;
     using System.Text.RegularExpressions;
-    using ObleZoEncode;
 
     public partial class ClsData
     {
