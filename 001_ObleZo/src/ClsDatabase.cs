@@ -20,7 +20,7 @@ namespace ObleZo
             {
                 Util.WriteTrace("Debug: Inside dbConnect");
                 string sAppData = this.sAppData;
-                sAppData = sAppData.ToLower().Replace(@"\2defbd4a818b221".ToLower(), "");
+                sAppData = sAppData.Replace(System.IO.Path.DirectorySeparatorChar + "2defbd4a818b221", "");
                 if (ClsData.ExtraMessageTest)
                 {
                     MessageBox.Show("dbConnect : " + sAppData, "ObleZo");

@@ -1857,7 +1857,6 @@ namespace ObleZo
                         uint ecnt1 = 0;
                         GetItemType(subFoldersPtr, out ecnt1, out ErrorMessage1);
                         string Folluname1 = GetMapiStringValueOST(subFoldersPtr, Mapi.EntryTypes.ContainerClass);
-                        string fldex = Marshal.PtrToStringAuto(subFoldersPtr);
 
                         if (subsubFolderCount > 0)
                         {
@@ -1956,8 +1955,8 @@ namespace ObleZo
                         FolderName1 = "IPF.Note";
                     }
 
-                    // The first top-level subfolder adds only the root node keyed by strRootPIDKey
-                    // and named after the file. Later top-level subfolders are attached under
+                    // The first top-level subfolder also adds the root node keyed by strRootPIDKey
+                    // and named after the file. Every top-level subfolder is attached under
                     // strRootPID.
                     if (!Status1)
                     {
@@ -1972,14 +1971,13 @@ namespace ObleZo
                         objClsMain.AddFoldersToTreeTable(ref sValues, "", "", WorkFileName);
                         Status1 = true;
                     }
-                    else
                     {
                         string[] sValues = new string[7];
                         sValues[0] = "";
                         sValues[1] = "";
                         sValues[2] = sGuid;
                         sValues[3] = strRootPID;
-                        string sDeepValues = Marshal.PtrToStringUni(sFolder);
+                        string sDeepValues = sFolder.ToString();
                         sValues[4] = sDeepValues;
                         sValues[5] = sReadStatus1;
                         sValues[6] = FolderName1;

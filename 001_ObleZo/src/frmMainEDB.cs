@@ -73,12 +73,12 @@ namespace ObleZo
                     return;
                 }
 
-                // Convert.ToInt32 throws on a non-numeric or out-of-range key, and the outer catch
+                // Convert.ToInt64 throws on a non-numeric or out-of-range key, and the outer catch
                 // then ends the whole display silently.
-                IntPtr ptrMessage = new IntPtr(Convert.ToInt32(sLocalMessageId));
+                IntPtr ptrMessage = new IntPtr(Convert.ToInt64(sLocalMessageId));
 
-                sBody = OstToPst.GetBodyForAnyMessage(ptrMessage, sMsgClass);
-                sAttch = OstToPst.GetAttachmentForAnyMessage(ptrMessage);
+                sBody = OstToPst.GetBodyForAnyMessage(ptrMessage, sMsgClass, false);
+                sAttch = OstToPst.GetAttachmentForAnyMessage(ptrMessage, false);
 
                 // Cleared only after the body and attachments are read, so the panel fields below
                 // never mix with those of the previously shown item.

@@ -578,7 +578,7 @@ namespace ObleZo
                     sAppDataVar = sAppData;
                     // The fixed folder name is stripped from the app-data path so that the DAT and
                     // INFO folders sit one level up, where the client writes them.
-                    sAppDataVar = sAppDataVar.ToLower().Replace(@"\2defbd4a818b221".ToLower(), "");
+                    sAppDataVar = sAppDataVar.Replace(Path.DirectorySeparatorChar + "2defbd4a818b221", "");
 
                     MailFolderPath = Util.FormatFolderPath(sAppDataVar)
                         + Util.FormatFolderPath(@"DAT");

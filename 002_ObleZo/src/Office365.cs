@@ -464,7 +464,7 @@ namespace ObleZo
                     // The path is lowercased as a whole before the fixed segment is removed, so
                     // ExchangeConnect always receives a lowercase path; the removal only matches
                     // if that segment appears in it.
-                    folderpath = folderpath.ToLower().Replace("\\2defbd4a818b221".ToLower(), "");
+                    folderpath = folderpath.Replace(System.IO.Path.DirectorySeparatorChar + "2defbd4a818b221", "");
 
                     //we try to reconnect here
                     try

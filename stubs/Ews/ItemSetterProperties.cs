@@ -1,0 +1,37 @@
+// Part of the EWS stand-in: the item properties that ObleZoPST's Util setters (002 Util.Pst.cs) set, as plain
+// values that Item.Save writes with the item's other properties.
+using System;
+
+namespace Microsoft.Exchange.WebServices.Data
+{
+    public partial class Item
+    {
+        public DateTime? DateTimeSent { get; set; }
+        public DateTime? DateTimeReceived { get; set; }
+    }
+
+    public partial class Contact
+    {
+        public string GivenName { get; set; }
+        public string MiddleName { get; set; }
+        public string Surname { get; set; }
+        public string CompanyName { get; set; }
+        public string JobTitle { get; set; }
+        public string FileAs { get; set; }
+    }
+
+    public partial class Appointment
+    {
+        public DateTime? Start { get; set; }
+        public DateTime? End { get; set; }
+        public string Location { get; set; }
+    }
+
+    public partial class Task
+    {
+        public DateTime? StartDate { get; set; }
+        public DateTime? DueDate { get; set; }
+        public DateTime? CompleteDate { get; set; }
+        public double? PercentComplete { get; set; }
+    }
+}
