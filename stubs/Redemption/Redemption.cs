@@ -58,8 +58,6 @@ namespace Redemption
 
     public class RDOPstStore
     {
-        internal static readonly Guid[] Sets = { new Guid("00062004-0000-0000-C000-000000000046"), new Guid("00062002-0000-0000-C000-000000000046"),
-            new Guid("00062003-0000-0000-C000-000000000046"), new Guid("00062008-0000-0000-C000-000000000046") };
         static readonly uint[] HierCols = { 0x67F20003, 0x67F30003, 0x3001001F, 0x36020003, 0x36030003, 0x360A000B, 0x3613001F };
         static readonly uint[] ContCols = { 0x67F20003, 0x67F30003, 0x00170003, 0x001A001F, 0x00360003, 0x0037001F, 0x00390040, 0x0042001F,
             0x0C1A001F, 0x0E03001F, 0x0E04001F, 0x0E060040, 0x0E070003, 0x0E080003, 0x0E1B000B, 0x30080040 };
@@ -74,7 +72,9 @@ namespace Redemption
 
         internal RDOPstStore(string path, string name)
         {
-            if (System.IO.File.Exists(path) && new FileInfo(path).Length > 0)
+            long length = 0;
+            try { using (var f = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) length = f.Length; } catch (IOException) { }
+            if (length > 0)
             {
                 File = PstFile.Open(path);
                 var sp = File.ReadPC(0x21);
@@ -98,14 +98,12 @@ namespace Redemption
             var root = folders[0x122] = new RDOFolder2(this, 0x122, "", null);
             ipm = new RDOFolder2(this, File.NewNid(2), "Top of Personal Folders", null).Under(root);
             root.Subs.Add(folders[ipm.Nid] = ipm);
-            var names = Enumerable.Range(0, RDOMail.Lids.Length).SelectMany(i => BitConverter.GetBytes(RDOMail.Lids[i])
-                .Concat(BitConverter.GetBytes((ushort)(3 + RDOMail.SetOf(RDOMail.Lids[i]) << 1))).Concat(BitConverter.GetBytes((ushort)i))).ToArray();
             File.Batch(() =>
             {
                 File.Set(Ltp.PC(0x21, new Dictionary<uint, object> { [0x0FF90102] = uid, [0x3001001F] = Name, [0x35E00102] = Id(ipm.Nid),
                     [0x35DF0003] = 1, [0x67FF0003] = 0 }), 0, false);
-                File.Set(Ltp.PC(0x61, new Dictionary<uint, object> { [0x00010003] = 251, [0x00020102] = Sets.SelectMany(g => g.ToByteArray()).ToArray(),
-                    [0x00030102] = names, [0x00040102] = new byte[0] }), 0, false);
+                File.Set(Ltp.PC(0x61, new Dictionary<uint, object> { [0x00010003] = 251, [0x00020102] = RDOMail.NameGuids,
+                    [0x00030102] = RDOMail.NameEntries, [0x00040102] = new byte[0] }), 0, false);
                 Write(root, 15);
                 Write(ipm, 15);
                 File.Flush();
@@ -123,21 +121,15 @@ namespace Redemption
         // A table row; a contents table row keeps its values encoded, as each Save writes the whole table again.
         static KeyValuePair<uint, IDictionary<uint, object>> Row(uint id, IDictionary<uint, object> p, uint[] cols = null) =>
             new KeyValuePair<uint, IDictionary<uint, object>>(id, cols == null ? p : cols.Where(p.ContainsKey).ToDictionary(t => t, t => (object)Ltp.Enc((ushort)t, p[t])));
-        static int Unread(RDOFolder f) => f.Rows.Count(r => (((byte[])r.Value[0x0E070003])[0] & 1) == 0);
+        // A folder's properties, also its row in its parent's sub-folder table.
+        static Dictionary<uint, object> Props(RDOFolder f) => new Dictionary<uint, object> { [0x3001001F] = f.Name, [0x36020003] = f.Rows.Count,
+            [0x36030003] = f.Rows.Count(r => (((byte[])r.Value[0x0E070003])[0] & 1) == 0), [0x360A000B] = f.Subs.Count > 0, [0x3613001F] = f.Cls ?? "" };
 
         // Rewrites a folder's parts: 1 its properties, 2 its sub-folder table, 4 its contents table, 8 its empty FAI table.
         void Write(RDOFolder2 f, int parts)
         {
-            if ((parts & 1) != 0)
-            {
-                var p = new Dictionary<uint, object> { [0x3001001F] = f.Name, [0x36020003] = f.Rows.Count,
-                    [0x36030003] = Unread(f), [0x360A000B] = f.Subs.Count > 0 };
-                if (f.Cls != null) p[0x3613001F] = f.Cls;
-                File.Set(Ltp.PC(f.Nid, p), f.Parent?.Nid ?? f.Nid, true);
-            }
-            if ((parts & 2) != 0) File.Set(Ltp.TC(f.Nid + 11, HierCols, f.Subs.Select(s => Row(s.Nid, new Dictionary<uint, object> { [0x3001001F] = s.Name,
-                [0x36020003] = s.Rows.Count, [0x36030003] = Unread(s), [0x360A000B] = s.Subs.Count > 0,
-                [0x3613001F] = s.Cls ?? "" })).ToList()), 0, true);
+            if ((parts & 1) != 0) File.Set(Ltp.PC(f.Nid, Props(f)), f.Parent?.Nid ?? f.Nid, true);
+            if ((parts & 2) != 0) File.Set(Ltp.TC(f.Nid + 11, HierCols, f.Subs.Select(s => Row(s.Nid, Props(s))).ToList()), 0, true);
             if ((parts & 4) != 0) File.Set(Ltp.TC(f.Nid + 12, ContCols, f.Rows), 0, true);
             if ((parts & 8) != 0) File.Set(Ltp.TC(f.Nid + 13, HierCols.Take(2).ToArray(), new List<KeyValuePair<uint, IDictionary<uint, object>>>()), 0, true);
         }
@@ -255,6 +247,12 @@ namespace Redemption
             0x8105, 0x810F, 0x811C, 0x811F, 0x8205, 0x8208, 0x820D, 0x820E, 0x8213, 0x8215, 0x8234, 0x8516, 0x8517 };
         internal static int SetOf(int lid) => lid >= 0x8500 ? 3 : lid >= 0x8200 ? 1 : lid >= 0x8100 ? 2 : 0;
         internal static uint N(int lid, ushort type) => (uint)(0x8000 + Array.IndexOf(Lids, lid)) << 16 | type;
+        internal static readonly Guid[] Sets = { new Guid("00062004-0000-0000-C000-000000000046"), new Guid("00062002-0000-0000-C000-000000000046"),
+            new Guid("00062003-0000-0000-C000-000000000046"), new Guid("00062008-0000-0000-C000-000000000046") };
+        // The named-property map as PST and MSG files keep it: the GUIDs and an (id, GUID index, property index) entry each.
+        internal static readonly byte[] NameGuids = Sets.SelectMany(g => g.ToByteArray()).ToArray();
+        internal static readonly byte[] NameEntries = Enumerable.Range(0, Lids.Length).SelectMany(i => BitConverter.GetBytes(Lids[i])
+            .Concat(BitConverter.GetBytes((ushort)(3 + SetOf(Lids[i]) << 1))).Concat(BitConverter.GetBytes((ushort)i))).ToArray();
 
         internal readonly Dictionary<uint, object> P = new Dictionary<uint, object>();
         internal readonly List<Dictionary<uint, object>> Recips = new List<Dictionary<uint, object>>();
@@ -311,12 +309,16 @@ namespace Redemption
         {
             Recips.RemoveAll(r => (int)r[0x0C150003] == type);
             foreach (var s in (list ?? "").Split(';').Select(x => x.Trim()).Where(x => x.Length > 0))
-                AddRecip(type, MailboxAddress.TryParse(s, out var a) ? a : new MailboxAddress(s, s));
+            {
+                bool ok = MailboxAddress.TryParse(s, out var a);
+                AddRecip(type, ok ? a.Name : s, ok ? a.Address : s);
+            }
         }
 
-        void AddRecip(int type, MailboxAddress a) => Recips.Add(new Dictionary<uint, object> { [0x0C150003] = type, [0x0E0F000B] = true,
-            [0x0FFE0003] = 6, [0x39000003] = 0, [0x3001001F] = string.IsNullOrEmpty(a.Name) ? a.Address : a.Name, [0x3002001F] = "SMTP",
-            [0x3003001F] = a.Address, [0x39FE001F] = a.Address });
+        // A recipient as typed: a name or an address that is no e-mail address stays as it is.
+        void AddRecip(int type, string name, string address) => Recips.Add(new Dictionary<uint, object> { [0x0C150003] = type, [0x0E0F000B] = true,
+            [0x0FFE0003] = 6, [0x39000003] = 0, [0x3001001F] = string.IsNullOrEmpty(name) ? address : name, [0x3002001F] = "SMTP",
+            [0x3003001F] = address, [0x39FE001F] = address });
 
         // All properties as they are written: set ones plus the display lists, flags and size derived from them.
         internal Dictionary<uint, object> Props()
@@ -348,9 +350,7 @@ namespace Redemption
             SenderEmailAddress = from?.Address;
             S(0x0065001F, from?.Address);
             Recips.Clear();
-            foreach (var a in m.To.Mailboxes) AddRecip(1, a);
-            foreach (var a in m.Cc.Mailboxes) AddRecip(2, a);
-            foreach (var a in m.Bcc.Mailboxes) AddRecip(3, a);
+            foreach (var l in new[] { m.To, m.Cc, m.Bcc }) foreach (var a in l.Mailboxes) AddRecip(l == m.To ? 1 : l == m.Cc ? 2 : 3, a.Name, a.Address);
             string rcv = m.Headers[HeaderId.Received];
             SentOn = m.Date.UtcDateTime;
             ReceivedTime = rcv != null && DateUtils.TryParse(rcv.Substring(rcv.LastIndexOf(';') + 1), out DateTimeOffset d) ? d.UtcDateTime : m.Date.UtcDateTime;
@@ -393,10 +393,8 @@ namespace Redemption
             var m = new MimeMessage { Subject = Subject ?? "" };
             if (MailboxAddress.TryParse(SenderEmailAddress ?? "", out var from)) m.From.Add(new MailboxAddress(SenderName ?? from.Name, from.Address));
             foreach (var r in Recips)
-            {
-                var a = new MailboxAddress((string)r[0x3001001F], (string)r[0x3003001F]);
-                ((int)r[0x0C150003] == 2 ? m.Cc : (int)r[0x0C150003] == 3 ? m.Bcc : m.To).Add(a);
-            }
+                if (MailboxAddress.TryParse((string)r[0x3003001F], out var a))
+                    ((int)r[0x0C150003] == 2 ? m.Cc : (int)r[0x0C150003] == 3 ? m.Bcc : m.To).Add(new MailboxAddress((string)r[0x3001001F], a.Address));
             if (P.ContainsKey(0x00390040)) m.Date = SentOn;
             m.Importance = (MessageImportance)Math.Max(0, Math.Min(2, Importance));
             var b = new BodyBuilder { TextBody = mht ? null : Body, HtmlBody = HTMLBody };
@@ -471,9 +469,10 @@ namespace Redemption
         // A one-off member ("Name <address>" or an address), kept as its one-off entry id in both member lists.
         public void AddMember(string NameOrAddress)
         {
-            var a = MailboxAddress.TryParse(NameOrAddress, out var x) ? x : new MailboxAddress(NameOrAddress, NameOrAddress);
+            bool ok = MailboxAddress.TryParse(NameOrAddress, out var a);
+            string address = ok ? a.Address : NameOrAddress, name = ok && !string.IsNullOrEmpty(a.Name) ? a.Name : address;
             var id = new byte[4].Concat(new byte[] { 0x81, 0x2B, 0x1F, 0xA4, 0xBE, 0xA3, 0x10, 0x19, 0x9D, 0x6E, 0x00, 0xDD, 0x01, 0x0F, 0x54, 0x02, 0, 0, 0x01, 0x90 })
-                .Concat(Encoding.Unicode.GetBytes((string.IsNullOrEmpty(a.Name) ? a.Address : a.Name) + "\0SMTP\0" + a.Address + "\0")).ToArray();
+                .Concat(Encoding.Unicode.GetBytes(name + "\0SMTP\0" + address + "\0")).ToArray();
             foreach (int lid in new[] { 0x8054, 0x8055 }) ((List<byte[]>)P[N(lid, 0x1102)]).Add(id);
         }
     }
@@ -552,9 +551,8 @@ namespace Redemption
                 int r = m.Recips.Count, a = m.Attachments.List.Count;
                 Props(root, m.Props(), Ltp.Bytes(w => { w.Write(0L); w.Write(r); w.Write(a); w.Write(r); w.Write(a); w.Write(0L); }));
                 var n = root.CreateStorage("__nameid_version1.0");
-                Stream(n, Sub(0x00020102), RDOPstStore.Sets.SelectMany(g => g.ToByteArray()).ToArray());
-                Stream(n, Sub(0x00030102), Enumerable.Range(0, RDOMail.Lids.Length).SelectMany(i => BitConverter.GetBytes(RDOMail.Lids[i])
-                    .Concat(BitConverter.GetBytes((ushort)(3 + RDOMail.SetOf(RDOMail.Lids[i]) << 1))).Concat(BitConverter.GetBytes((ushort)i))).ToArray());
+                Stream(n, Sub(0x00020102), RDOMail.NameGuids);
+                Stream(n, Sub(0x00030102), RDOMail.NameEntries);
                 Stream(n, Sub(0x00040102), new byte[0]);
                 for (int i = 0; i < r; i++) Props(root.CreateStorage("__recip_version1.0_#" + i.ToString("X8")), m.Recips[i], new byte[8]);
                 for (int i = 0; i < a; i++) Props(root.CreateStorage("__attach_version1.0_#" + i.ToString("X8")), m.Attachments.List[i].P, new byte[8]);
@@ -588,7 +586,7 @@ namespace Redemption
                     for (int o = 0; o + 8 <= e.Length; o += 8)
                     {
                         int lid = (int)Ltp.Rd(e, o, 4), kind = (int)Ltp.Rd(e, o + 4, 2), i = Array.IndexOf(RDOMail.Lids, lid);
-                        if ((kind & 1) == 0 && kind >> 1 >= 3 && i >= 0 && new Guid(g.Skip((kind / 2 - 3) * 16).Take(16).ToArray()) == RDOPstStore.Sets[RDOMail.SetOf(lid)])
+                        if ((kind & 1) == 0 && kind >> 1 >= 3 && i >= 0 && new Guid(g.Skip((kind / 2 - 3) * 16).Take(16).ToArray()) == RDOMail.Sets[RDOMail.SetOf(lid)])
                             names[0x8000 + (int)Ltp.Rd(e, o + 6, 2)] = 0x8000 + i;
                     }
                 }

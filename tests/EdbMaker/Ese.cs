@@ -25,8 +25,8 @@ namespace ObleZo.Tests.EdbMaker
         public int Id;
         public int Codepage;
 
-        // Fixed-size types are fixed columns (ids 1..127), Text and Binary variable columns (128..255),
-        // LongText and LongBinary tagged columns (256..).
+        // In a table that is not AllTagged, fixed-size types are fixed columns (ids 1..127), Text and Binary
+        // variable columns (128..255), LongText and LongBinary tagged columns (256..).
         public int FixedSize
         {
             get
@@ -243,7 +243,7 @@ namespace ObleZo.Tests.EdbMaker
                 byte[] b;
                 bool isNull = !vals.TryGetValue(c.Id, out b);
                 if (!isNull) varData.Write(b, 0, b.Length);
-                ms.Write(BitConverter.GetBytes((ushort)(varData.Length | (isNull ? 0x8000 : 0))), 0, 2);
+                ms.Write(BitConverter.GetBytes((ushort)((int)varData.Length | (isNull ? 0x8000 : 0))), 0, 2);
             }
             varData.WriteTo(ms);
             var tagged = t.Columns.Where(c => c.IsTagged && vals.ContainsKey(c.Id)).ToList();

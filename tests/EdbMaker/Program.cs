@@ -1,4 +1,4 @@
-// Test helper entry: mono EdbMaker.exe <Ex2007|Ex2010|Ex2013> <out.edb> writes the demo mailbox (EdbMaker.Demo).
+// Test helper entry: mono EdbMaker.exe <Ex2003|Ex2007|Ex2010|Ex2013> <out.edb> writes the demo mailbox (SampleEdb.Demo).
 using System;
 
 namespace ObleZo.Tests.EdbMaker
@@ -10,10 +10,10 @@ namespace ObleZo.Tests.EdbMaker
             EdbLayout layout;
             if (args.Length != 2 || !Enum.TryParse(args[0], true, out layout))
             {
-                Console.Error.WriteLine("usage: EdbMaker.exe <Ex2007|Ex2010|Ex2013> <out.edb>");
+                Console.Error.WriteLine("usage: EdbMaker.exe <Ex2003|Ex2007|Ex2010|Ex2013> <out.edb>");
                 return 2;
             }
-            EdbMaker.Write(args[1], layout, EdbMaker.Demo());
+            SampleEdb.Write(args[1], layout, SampleEdb.Demo());
             return 0;
         }
     }

@@ -1,9 +1,9 @@
-// Test helper: writes a small Exchange mailbox database (.edb) in one of the three layouts ObleZo reads, from
-// sample mailboxes, folders and items (EdbMaker.Write). Names follow Exchange's column naming (type letter + tag:
+// Test helper: writes a small Exchange mailbox database (.edb) in one of the layouts ObleZo reads, from
+// sample mailboxes, folders and items (SampleEdb.Write). Names follow Exchange's column naming (type letter + tag:
 // B bool, L long, N binary, Q 8-byte id, S string, T time, D double) as the column lists of Util.Edb.cs ask for;
 // every column is tagged and the columns of a table are ordered by name (ESENT lists them by name).
 //
-// Ex2007 (2003/2007, 8 KiB pages; ClsData.8/.10/.11, ClsMain.FillDataToEsobleZoTable):
+// Ex2007 (8 KiB pages) and Ex2003 (the same with 4 KiB pages; ClsData.8/.10/.11, ClsMain.FillDataToEsobleZoTable):
 //   Mailbox   Q6748 root folder id (8 bytes, hex is the MailboxNames key), S3001 name       (GetMailboxColumn)
 //   Folders   L3600 0, L3601 level (0 root), Q6748 id, Q6749 parent id (zeros for a root), Q674a empty,
 //             S3001 name (empty for a root), S3613 class (IPF.Note...)                           (GetFoldersColumn)
@@ -43,7 +43,7 @@ using System.Text;
 
 namespace ObleZo.Tests.EdbMaker
 {
-    public enum EdbLayout { Ex2007, Ex2010, Ex2013 }
+    public enum EdbLayout { Ex2003, Ex2007, Ex2010, Ex2013 }
 
     public enum ItemKind { Mail, Contact, Appointment, Task }
 
@@ -91,17 +91,20 @@ namespace ObleZo.Tests.EdbMaker
         public SampleMailbox(string name, int number = 0) { Name = name; Number = number; }
     }
 
-    public static class EdbMaker
+    public static class SampleEdb
     {
         // Writes the mailboxes to sPath in the given layout. Mailboxes without a Number (100-999) get 101, 102, ...
-        // Each item (with its bodies) must fit in one page: 8 KiB for Ex2007, 32 KiB for the others.
+        // Each item (with its bodies) must fit in one page: 4 KiB for Ex2003, 8 KiB for Ex2007, else 32 KiB.
         public static void Write(string sPath, EdbLayout layout, params SampleMailbox[] mailboxes)
         {
             for (int i = 0; i < mailboxes.Length; i++)
+            {
                 if (mailboxes[i].Number == 0) mailboxes[i].Number = 101 + i;
+                if (mailboxes[i].Number < 100 || mailboxes[i].Number > 999) throw new ArgumentException("A mailbox Number has 3 digits.");
+            }
             var b = new Builder();
             if (layout == EdbLayout.Ex2013) b.Build2013(mailboxes); else b.Build2007(mailboxes, layout == EdbLayout.Ex2010);
-            EseWriter.Write(sPath, b.Tables, layout == EdbLayout.Ex2007 ? 8192 : 32768);
+            EseWriter.Write(sPath, b.Tables, layout == EdbLayout.Ex2003 ? 4096 : layout == EdbLayout.Ex2007 ? 8192 : 32768);
         }
 
         // One mailbox with an Inbox (two mails, one with an attachment), Contacts, Calendar and Tasks.
@@ -126,6 +129,7 @@ namespace ObleZo.Tests.EdbMaker
         class Builder
         {
             public List<EseTable> Tables = new List<EseTable>();
+            static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
             long nFolder = 0x24, nKey = 0x1000;
             int nDoc = 1;
 
@@ -243,8 +247,8 @@ namespace ObleZo.Tests.EdbMaker
                             tMessage.Row("CodePage", 65001, "CreationTime", when, "DateReceived", when, "DateSent", when, "FolderId", id,
                                 "HasAttachments", it.Attachments.Count > 0, "Importance", it.Importance, "IsRead", it.Read, "MessageClass", it.MessageClass,
                                 "MessageDocumentId", nDoc++, "NativeBody", Encoding.UTF8.GetBytes(it.HtmlBody ?? it.Body ?? ""),
-                                "OffPagePropertyBlob", it.Kind == ItemKind.Contact ? null : Encoding.ASCII.GetBytes(Headers(it)), "PropertyBlob", Blob2013(it),
-                                "RecipientList", it.To == null ? null : Encoding.ASCII.GetBytes("RecipientsMListM" + it.To.Replace(",", " ") + "Q"),
+                                "OffPagePropertyBlob", it.Kind == ItemKind.Contact ? null : Latin1.GetBytes(Headers(it, true)), "PropertyBlob", Blob2013(it),
+                                "RecipientList", it.To == null ? null : Latin1.GetBytes("RecipientsMListM" + it.To.Replace(",", " ") + "Q"),
                                 "Size", (long)Size(it), "SubobjectsBlob", sub.Count > 0 ? sub.ToArray() : null);
                         }
                     }, folderId);
@@ -280,26 +284,29 @@ namespace ObleZo.Tests.EdbMaker
                     parts.AddRange(new[] { it.Subject, it.Subject, it.Subject, it.Subject, it.Company, it.JobTitle, FileAs(it), it.Email, it.BusinessPhone, it.MobilePhone }.Select(s => (s ?? "") + "Q"));
                 else
                     parts.AddRange(new[] { "0000", it.Subject + "Q", (it.Location ?? "") + "Q", "end" });
-                byte[] text = Encoding.GetEncoding(28591).GetBytes(string.Join(M, parts));
+                byte[] text = Latin1.GetBytes(string.Join(M, parts));
                 if (it.Kind != ItemKind.Appointment) return text;
                 return Encoding.ASCII.GetBytes("ProP\0\0\0\0").Concat(BitConverter.GetBytes(it.Start.ToFileTime())).Concat(BitConverter.GetBytes(it.End.ToFileTime()))
                     .Concat(Encoding.ASCII.GetBytes(M)).Concat(text).ToArray();
             }
 
-            // Internet headers as FromToSubCCExtraction2010_2013 reads them (Content-Type after the others).
-            static string Headers(SampleItem it)
+            // Internet headers as FromToSubCCExtraction2010_2013 reads them (Content-Type after the others). With
+            // bBytes (2013, read one character per byte) text beyond Latin-1 goes in RFC 2047 encoded words, a
+            // sender's address staying outside them.
+            static string Headers(SampleItem it, bool bBytes = false)
             {
-                Func<string, string, string> line = (n, v) => string.IsNullOrEmpty(v) ? "" : n + ": " + Word(v) + "\r\n";
+                Func<string, string, string> line = (n, v) => string.IsNullOrEmpty(v) ? "" : n + ": " + (bBytes ? Word(v) : v) + "\r\n";
                 return "Received: from edbmaker\r\nDate: " + it.Date.ToString("r") + "\r\n" + line("From", it.From) + line("To", it.To) +
                     line("Subject", it.Subject) + "Message-ID: <" + it.Date.Ticks + "@edbmaker>\r\nMIME-Version: 1.0\r\n" +
                     "Content-Type: " + (it.HtmlBody != null ? "text/html" : "text/plain") + "; charset=utf-8\r\n";
             }
 
-            // Non-ASCII header text as an RFC 2047 encoded word.
             static string Word(string s)
             {
-                s = s ?? "";
-                return s.All(c => c < 128) ? s : "=?utf-8?B?" + Convert.ToBase64String(Encoding.UTF8.GetBytes(s)) + "?=";
+                int i = s.IndexOf('<');
+                if (s.All(c => c <= 0xff)) return s;
+                if (i > 0) return Word(s.Substring(0, i).Trim()) + " " + s.Substring(i);
+                return "=?utf-8?B?" + Convert.ToBase64String(Encoding.UTF8.GetBytes(s)) + "?=";
             }
 
             static void SplitAddress(string s, out string sName, out string sAddr)
