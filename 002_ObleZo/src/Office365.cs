@@ -461,9 +461,7 @@ namespace ObleZo
 
                     ClsData.sAppData = Util.GetAppDataPath(System.Windows.Forms.Application.StartupPath);
                     string folderpath = ClsData.sAppData;
-                    // The path is lowercased as a whole before the fixed segment is removed, so
-                    // ExchangeConnect always receives a lowercase path; the removal only matches
-                    // if that segment appears in it.
+                    // The fixed segment is removed so that ExchangeConnect gets the folder above it.
                     folderpath = folderpath.Replace(System.IO.Path.DirectorySeparatorChar + "2defbd4a818b221", "");
 
                     //we try to reconnect here
