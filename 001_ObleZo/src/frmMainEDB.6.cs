@@ -312,6 +312,8 @@ namespace ObleZo
             }
             else
             {
+                // The readers turn characters above U+00FF into numeric entities (Util.ConvertToHTMLEncode).
+                sText = HttpUtility.HtmlDecode(sText);
                 sHtml = "<html><body>" + HttpUtility.HtmlEncode(sText).Replace("\n", "<br>") + "</body></html>";
             }
             RichTextBox.Text = sText;
