@@ -67,6 +67,9 @@ namespace ObleZo
             {
                 frmChooseDB objChooseDB = new frmChooseDB();
                 objChooseDB.ShowDialog();
+                // Mono leaves the other windows disabled when a modal form ends by Hide, as frmChooseDB does.
+                foreach (Form objForm in Application.OpenForms)
+                    objForm.Enabled = true;
                 if (ClsData.FormChooseDBClose)
                 {
                     return;
