@@ -56,5 +56,17 @@ namespace ObleZo.Tests
             Assert.Equal("IPF.Appointment", Util.GetPSTMailType("IPM.Schedule.Meeting.Request", "IPF"));
             Assert.Equal("IPM.Contact", Util.GetPSTMailType("ipm.contact"));
         }
+
+        [Fact]
+        public void CompressedRtfAndDatesAsTheReadersGetThem()
+        {
+            byte[] bLzfu = Util.StringToByteArray("2d0000002b0000004c5a4675f1c5c7a703000a007263706731323542320af32068656c090020627705b06c647d0a800fa0");
+            Assert.Equal(@"{\rtf1\ansi\ansicpg1252\pard hello world}", Util.GetLzfuData(bLzfu, "", ""));
+            DateTime dt = new DateTime(2024, 3, 4, 10, 30, 0);
+            Assert.Equal(dt.ToString(), Util.ConvertToTime(dt.ToFileTime().ToString(), false));
+            Assert.Equal(dt.ToString(), Util.ConvertToTime(Util.FormatBytes1(BitConverter.GetBytes(dt.ToFileTime())), true));
+            Assert.Equal(dt.ToString(), Util.ConvertToTime(Util.FormatBytes1(BitConverter.GetBytes(dt.ToOADate())), true));
+            Assert.Equal("", Util.ConvertToTime("not a date", false));
+        }
     }
 }
