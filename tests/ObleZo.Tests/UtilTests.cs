@@ -1,3 +1,4 @@
+extern alias pst;
 using System;
 using System.Collections;
 using System.IO;
@@ -14,16 +15,16 @@ namespace ObleZo.Tests
         public void Dispose() { Util.DeleteFolder(sDir); }
 
         [Fact]
-        public void HashtableFileKeepsAnyTextAndIsUnreadableUntilComplete()
+        public void HashtableFileFromTheClientReadsBackInTheBackendOnlyWhenComplete()
         {
             Hashtable objHash = new Hashtable { { "SUBJECT", "a=b\nc ✓ 😀" }, { "EMPTY", "" } };
             Util.WriteHashtableToFile(ref objHash, sDir + "x.bim");
             Hashtable objRead = new Hashtable();
-            Assert.True(Util.ReadHashtableFromFile(sDir + "x.bim", ref objRead));
+            Assert.True(pst::ObleZo.Util.ReadHashtableFromFile(sDir + "x.bim", ref objRead));
             Assert.Equal("a=b\nc ✓ 😀", Util.AddItemsReadItemsfromHashTable(false, ref objRead, true, "SUBJECT", ""));
             Assert.Equal(2, objRead.Count);
             File.WriteAllText(sDir + "y.bim", "SUBJECT=aGk=\n");
-            Assert.False(Util.ReadHashtableFromFile(sDir + "y.bim", ref objRead));
+            Assert.False(pst::ObleZo.Util.ReadHashtableFromFile(sDir + "y.bim", ref objRead));
         }
 
         [Fact]
