@@ -493,9 +493,10 @@ namespace ObleZo
                                 }
                             }
                         }
-                        // Recursion happens even when the display choice rejected this node.
-                        // Children of a rejected node are attached to a node that is not in the
-                        // tree, so they do not show.
+                        // A node the display choice rejects is not added; its children attach to
+                        // pNode, so folders of the chosen kind below it still show.
+                        else
+                            NewNode = pNode;
                         PopulateTreeFromTable(sMailboxName, dr1, NewNode, sDisplayChoice, ref HshTreeValues);
                     }
                 }

@@ -559,13 +559,13 @@ namespace ObleZo
                 if (folderBrowserDialog1.ShowDialog() == DialogResult.OK)
                 {
                     // The chosen folder is tested by writing a probe file. On success the probe is
-                    // deleted. On failure the path is cleared and the browser is shown again, but
-                    // that second choice is not applied.
+                    // deleted. On failure the path is cleared and the choice starts again, so the
+                    // new folder is tested the same way.
                     if (!Util.WriteFile(folderBrowserDialog1.SelectedPath.Trim(), "tempfile", "Permission", Encoding.Unicode))
                     {
                         textPSTLocation.Text = "";
                         MessageBox.Show(this, "Selected location is not having required permission. Select a new location again!", "ObleZo");
-                        folderBrowserDialog1.ShowDialog();
+                        btnPSTLocation_Click(sender, e);
                     }
                     else
                     {

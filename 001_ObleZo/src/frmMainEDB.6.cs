@@ -288,6 +288,34 @@ namespace ObleZo
             }
         }
 
+        /// <summary>
+        /// Mono's DataGridView sorts by the cell text and never raises SortCompare: the rows are put
+        /// in listMailView_SortCompare's order here (dates as dates, sizes as numbers); ties and rows
+        /// it leaves unhandled keep their place.
+        /// </summary>
+        private void listMailView_Sorted(object sender, EventArgs e)
+        {
+            DataGridViewColumn clSorted = listMailView.SortedColumn;
+            if (Type.GetType("Mono.Runtime") == null || clSorted == null)
+            {
+                return;
+            }
+            int nDirection = listMailView.SortOrder == SortOrder.Descending ? -1 : 1;
+            List<DataGridViewRow> lstRows = new List<DataGridViewRow>();
+            foreach (DataGridViewRow dgRow in listMailView.Rows)
+            {
+                lstRows.Add(dgRow);
+            }
+            lstRows.Sort((dgRow1, dgRow2) =>
+            {
+                DataGridViewSortCompareEventArgs args = new DataGridViewSortCompareEventArgs(clSorted, dgRow1.Cells[clSorted.Index].Value, dgRow2.Cells[clSorted.Index].Value, dgRow1.Index, dgRow2.Index);
+                listMailView_SortCompare(listMailView, args);
+                return args.Handled && args.SortResult != 0 ? args.SortResult * nDirection : dgRow1.Index.CompareTo(dgRow2.Index);
+            });
+            listMailView.Rows.Clear();
+            listMailView.Rows.AddRange(lstRows.ToArray());
+        }
+
         private void AddToAttachmentList(string sAttachments, ref ListView lstAttachments)
         {
             lstAttachments.Items.Clear();

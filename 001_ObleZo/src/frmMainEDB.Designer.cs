@@ -330,6 +330,7 @@ namespace ObleZo
             this.listMailView.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.listMailView_CellMouseDown);
             this.listMailView.CellPainting += new System.Windows.Forms.DataGridViewCellPaintingEventHandler(this.listMailView_CellPainting);
             this.listMailView.SortCompare += new System.Windows.Forms.DataGridViewSortCompareEventHandler(this.listMailView_SortCompare);
+            this.listMailView.Sorted += new System.EventHandler(this.listMailView_Sorted);
             this.clType.Name = "clType";
             this.clType.Width = 40;
             this.clAttachment.Name = "clAttachment";
