@@ -440,12 +440,13 @@ namespace ObleZo
             return Encoding.UTF8.GetBytes(message.HtmlBody ?? message.TextBody ?? "");
         }
 
-        // Stages an attachment as [app data]/<name><item guid>, listed as the OST reader does under "ATTACH"
-        // (";"-separated paths, for the backend and Save As) and by name under "ATTACH_INCLUDE" (the filter).
+        // Stages an attachment as [app data]/<name><item guid> (for a Save As <name>, the name its EML gives it), listed
+        // as the OST reader does under "ATTACH" (";"-separated paths, for the backend and Save As) and by name under
+        // "ATTACH_INCLUDE" (the filter).
         internal static void SaveTmpAttachment(string sName, byte[] bData)
         {
             sName = sName.Substring(sName.LastIndexOfAny(new char[] { '\\', '/', ':' }) + 1);
-            string sFile = Path.Combine(ClsData.sAppData, sName + ClsData.GlobalGuid);
+            string sFile = Path.Combine(ClsData.sAppData, sName + (ReturnBoolean(ClsData.nSaveAsEmlMhtMsgHtmlTxtRtf) ? "" : ClsData.GlobalGuid));
             File.WriteAllBytes(sFile, bData);
             object oFiles = ClsData.REDEMPTION_OBJPARAM["ATTACH"], oNames = ClsData.REDEMPTION_OBJPARAM["ATTACH_INCLUDE"];
             ClsData.REDEMPTION_OBJPARAM["ATTACH"] = oFiles == null ? sFile : oFiles + ";" + sFile;

@@ -351,11 +351,11 @@ namespace ObleZo
 
                     if (File.Exists(Util.FormatFolderPath(Application.StartupPath) + Util.FormatFolderPath("Session") + "Report.txt"))
                     {
-                        btnViewLog.Visible = true;
+                        this.Invoke(new Action(() => btnViewLog.Visible = true)); // Mono shows no change made off the UI thread
                     }
                     else
                     {
-                        btnViewLog.Visible = false;
+                        this.Invoke(new Action(() => btnViewLog.Visible = false));
                     }
                 }));
 

@@ -133,6 +133,7 @@ namespace ObleZo
             // expected final path is derived by replacing "EML" with the chosen type.
             if (ClsData.SaveAsEmlMhtMsgConCal == "mail" && sFileSaveAsType != "EML" && sFileSaveAsType != "MHT")
             {
+                SaveAsFromEml(sNewDir, sSaveDir, sFileSaveAsType);
                 sSaveDir = sSaveDir.Replace("EML", sFileSaveAsType);                               
             }
 
@@ -273,6 +274,8 @@ namespace ObleZo
             {
                 ErrorReport frmErrorReport = new ErrorReport();
                 frmErrorReport.ShowDialog();
+                // Under Mono, finalizing an undisposed dialog that owned a message box crashes (freed font).
+                frmErrorReport.Dispose();
             }
             catch
             {
@@ -722,6 +725,7 @@ namespace ObleZo
                 ClsData.Office365LiveExchange = 1;
                 frmExchangeLogin fExchange = new frmExchangeLogin();
                 fExchange.ShowDialog();
+                fExchange.Dispose();
             }
             ClsData.CANCEL_OPERATION = false;
             // Any other choice, including closing the type dialog, ends the export here.
@@ -934,6 +938,7 @@ namespace ObleZo
             {
                 frmMultiMailBox.chkSelectAll.Checked = true;
                 frmMultiMailBox.ShowDialog();
+                frmMultiMailBox.Dispose();
                 return true;
             }
             return false;

@@ -76,6 +76,7 @@ namespace ObleZo
                 }
                 ClsData.sEDBPath = objChooseDB.RecoverEDBPath();
                 ClsData.sSTMPath = objChooseDB.RecoverSTMPath();
+                objChooseDB.Dispose();
 
                 // The page size is in the database header at offset 236; Exchange 2003 files leave it
                 // 0 and have 4 KB pages.
@@ -387,6 +388,41 @@ namespace ObleZo
             if (folderBrowserDialog1.ShowDialog() == DialogResult.OK)
             {
                 sEmlMHTFileNameSubject = folderBrowserDialog1.SelectedPath;
+            }
+        }
+
+        /// <summary>
+        /// Save As MSG, HTML, TXT or RTF of a mail: ObleZoPST.exe makes sSaveAsFile from the EML copied to
+        /// sEmlFile (002 ClsData.CreateMSGStore / CreateMhtEmlFromRedemption, which delete the EML) on the one
+        /// command of its run, "::SAVEAS::[file]::mail::[message class]::[EML]::[type]", then writes
+        /// INFO\[sequence name].server and ends. In debug mode an externally started backend takes it, as for an export.
+        /// </summary>
+        private void SaveAsFromEml(string sSaveAsFile, string sEmlFile, string sFileSaveAsType)
+        {
+            string sTempPath = Util.FormatFolderPath(ClsData.sAppData.Replace("2defbd4a818b221", ""));
+            string sSeqName = Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(sTempPath + "TCPSEQ");
+            Directory.CreateDirectory(sTempPath + "INFO");
+            Util.binary_writer_encode(sTempPath + Util.FormatFolderPath("TCPSEQ") + sSeqName + "1", "::SAVEAS::" + sSaveAsFile + "::mail::" + ClsData.SaveAsEmlMhtMsgConCalType + "::" + sEmlFile + "::" + sFileSaveAsType, Encoding.UTF8);
+            Util.binary_writer_encode(sTempPath + "tcpseqname", sSeqName, Encoding.UTF8);
+            System.Diagnostics.Process objPST = null;
+            if (!ClsData.PSTEXE_DEBUG_APPLICATION)
+            {
+                ClsData.PSTEXEID = "";
+                Util.TCPServerConnection(sTempPath, true);
+                ClsData.RECEIVETHREADCLOSE = true;
+                try
+                {
+                    objPST = System.Diagnostics.Process.GetProcessById(Convert.ToInt32(ClsData.PSTEXEID));
+                }
+                catch
+                {
+                    return;
+                }
+            }
+            while (!File.Exists(sTempPath + Util.FormatFolderPath("INFO") + sSeqName + ".server") && (objPST == null || !objPST.HasExited))
+            {
+                Thread.Sleep(10);
             }
         }
 

@@ -3457,7 +3457,7 @@ namespace ObleZo
                             {
                                 string sAttachName = string.Empty;
 
-                                int nPos = sPath.LastIndexOf("\\");
+                                int nPos = sPath.LastIndexOf(Path.DirectorySeparatorChar);
                                 if (nPos > 0)
                                 {
                                     try
