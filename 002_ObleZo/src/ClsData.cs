@@ -782,7 +782,9 @@ namespace ObleZo
                         }
 
                         #region Start Writing Records
-                        if (bExportToPst && !CANCEL_OPERATION)
+                        // An empty message replays the last folder; once that folder is answered (.server) the
+                        // replay must not take the items the client already stages for its next folder.
+                        if (bExportToPst && !CANCEL_OPERATION && !File.Exists(MailFolderInfoPath + sCloseClientFile + ".server"))
                         {
                             // start of the loop to enumerate the sub folders
 
