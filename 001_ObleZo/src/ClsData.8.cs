@@ -655,13 +655,8 @@ namespace ObleZo
 
                                                       
 
-                                                        string sWriteDataStatus = GetWriteDataNoRedmp(bVersion, sSelFolderIDItem, sBodyTableName,
-                                                                                                      sAttachmentTable, sMdbGUID, ref objClsDb,
-                                                                                                      ref ClsData.REDEMPTION_OBJPARAM, sMbNum, sType,
-                                                                                                      sAddlSubject, sDtSent, sDtRecvd, sPstFoldName);
-
                                                         // The trial limit is checked before this item is
-                                                        // counted. Once the count reaches MAX_DEMO_MAIL_CNT,
+                                                        // written. Once the count reaches MAX_DEMO_MAIL_CNT,
                                                         // the break leaves the foreach, and
                                                         // DEMO_APP_EXPORT_STOP then ends the record loop as
                                                         // well. Full archive output with bPSTAllowedFull
@@ -678,6 +673,11 @@ namespace ObleZo
                                                                 break;
                                                             }
                                                         }
+
+                                                        string sWriteDataStatus = GetWriteDataNoRedmp(bVersion, sSelFolderIDItem, sBodyTableName,
+                                                                                                      sAttachmentTable, sMdbGUID, ref objClsDb,
+                                                                                                      ref ClsData.REDEMPTION_OBJPARAM, sMbNum, sType,
+                                                                                                      sAddlSubject, sDtSent, sDtRecvd, sPstFoldName);
 
                                                         // A status of "includeexlude" means the write step
                                                         // filtered the item out, so it does not count toward

@@ -1579,11 +1579,9 @@ namespace ObleZo
                                 ClsData.AssignMailContactCalPropertiesNoRedmp(dr2,ref drRecv,ref drSend,sFlPath,out sFlPath,out drSubj,out drType);
 
 
-                                string sStatus1 = GetWriteDataNoRedmpOST(nMsgPtr, ref ClsData.REDEMPTION_OBJPARAM, sType, drSubj, drRecv, drSend, ref HSH_CONTACT_OST);
-
                                 // Once the trial counter reaches MAX_DEMO_MAIL_CNT, the export
-                                // stops unless the full-PST permission for this application type
-                                // is set.
+                                // stops before this item unless the full-PST permission for this
+                                // application type is set.
                                 if (ClsData.APPLICATION_TYPE == "OST" && ClsData.b100MailsAllowedOST && ClsData.nLimitMailCntTrailVersion >= ClsData.MAX_DEMO_MAIL_CNT)
                                 {
                                     if (ClsData.OFFICE365_LIVEEXCHANGE == "PST" && ClsData.bPSTAllowedFullOST)
@@ -1608,6 +1606,13 @@ namespace ObleZo
                                     }
                                 }
 
+                                if (ClsData.DEMO_APP_EXPORT_STOP)
+                                {
+                                    break;
+                                }
+
+                                string sStatus1 = GetWriteDataNoRedmpOST(nMsgPtr, ref ClsData.REDEMPTION_OBJPARAM, sType, drSubj, drRecv, drSend, ref HSH_CONTACT_OST);
+
                                 // Only items that were not excluded by the attachment filter count
                                 // toward the exported total and the trial counter.
                                 if (sStatus1.ToLower() != "includeexlude")
@@ -1624,11 +1629,6 @@ namespace ObleZo
                                 if (progressDialog != null)
                                 {
                                     progressDialog.SetlblTotalItems("Total items exported :" + frmMainEDB.TotalPSTitems.ToString());
-                                }
-
-                                if (ClsData.DEMO_APP_EXPORT_STOP)
-                                {
-                                    break;
                                 }
 
                                 // Pumps the UI message queue between items so the progress dialog

@@ -511,6 +511,7 @@ namespace ObleZo
                 ClsData.TCP_FILE_INDX_SEQUENCE++;
                 Util.binary_writer_encode(sTempPath + Util.FormatFolderPath("TCPSEQ") + ClsData.TCP_FILE_NAME_SEQUENCE + ClsData.TCP_FILE_INDX_SEQUENCE.ToString(), sMsg, Encoding.UTF8);
                 progressDialog.SetlblFileFolderName("Exporting folder: " + kvFolder.Value);
+                long nFolderItems = TotalPSTitems;
                 ReadFolderItems(drFolder, true, kvFolder.Value, ref progressDialog, ref objLoadProgress, sCloseClientFile, sMsg);
 
                 Util.WriteTxtFile(sTempPath + Util.FormatFolderPath("INFO") + sCloseClientFile + ".client", "", Encoding.UTF8);
@@ -519,6 +520,28 @@ namespace ObleZo
                     Thread.Sleep(10);
                     Application.DoEvents();
                 }
+                WriteReport(kvFolder.Value.Trim('\\') + ": " + (TotalPSTitems - nFolderItems) + " items exported", sFilePath == "" ? ClsData.OFFICE365_LIVEEXCHANGE : sFilePath);
+            }
+        }
+
+        // The report of the latest export, Session\Report.txt beside the program (btnViewLog_Click): a header
+        // when the export's first folder is done (REPORT_HEADER is cleared as an export starts), then a line a folder.
+        private static void WriteReport(string sLine, string sTarget)
+        {
+            try
+            {
+                string sReport = Path.Combine(Application.StartupPath, "Session", "Report.txt");
+                Directory.CreateDirectory(Path.GetDirectoryName(sReport));
+                if (!ClsData.REPORT_HEADER)
+                {
+                    File.WriteAllText(sReport, "ObleZo export report, " + DateTime.Now + Environment.NewLine + "Source: " + ClsData.sEDBPath + Environment.NewLine + "Target: " + sTarget + Environment.NewLine + Environment.NewLine);
+                    ClsData.REPORT_HEADER = true;
+                }
+                File.AppendAllText(sReport, sLine + Environment.NewLine);
+            }
+            catch (Exception ex)
+            {
+                Util.WriteTrace("Error WriteReport: " + ex.Message);
             }
         }
 

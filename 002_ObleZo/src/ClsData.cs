@@ -1677,7 +1677,7 @@ namespace ObleZo
                                                     // The new store is created in the folder of the
                                                     // current PST. The l > 0 guard skips the split when
                                                     // the path has no folder part.
-                                                    int l = sPstFileName.LastIndexOf("\\");
+                                                    int l = sPstFileName.LastIndexOf(Path.DirectorySeparatorChar);
                                                     if (l > 0)
                                                     {
                                                         string sSaveFileName = sPstFileName.Substring(0, l);
@@ -1713,7 +1713,9 @@ namespace ObleZo
 
                                                         // The folder path is rebuilt inside the new store so
                                                         // that later items land in the same folder as before
-                                                        // the split.
+                                                        // the split; the folders made so far are those of the
+                                                        // old store.
+                                                        PSTFLDLIST_HASH.Clear();
                                                         CreatePSTFolderHierarchy(sType, Mailboxname, sFolderPath, ref objFldPST, ref objInFld);
 
                                                         // The flag is cleared only after a successful

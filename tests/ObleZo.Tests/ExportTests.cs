@@ -1,0 +1,245 @@
+extern alias pst;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using ObleZo.Tests.EdbMaker;
+using Xunit;
+
+namespace ObleZo.Tests
+{
+    // Export to PST as the program joins it: the main window opens the source, its context menu's export asks the
+    // target (frmExportType) and the selection (frmMultipleMailbox) and stages the items; the backend's loop
+    // (ObleZoPST.exe's Main, run in-process as the debug mode's externally started helper) writes the PST, which
+    // pffexport reads back. The program starts as the trial (frmLogin).
+    public class ExportTests : IDisposable
+    {
+        private readonly string sDir = Path.Combine(Path.GetTempPath(), "exporttests-" + Guid.NewGuid().ToString("N"));
+        private readonly string sConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private string Out => Path.Combine(sDir, "out");
+
+        public ExportTests()
+        {
+            Directory.CreateDirectory(Out);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sDir);
+            new frmLogin(null).Dispose();
+            ClsData.LstOnlyTables.Clear();
+            ClsData.PSTEXE_DEBUG_APPLICATION = true;
+        }
+
+        public void Dispose()
+        {
+            ClsData.PSTEXE_DEBUG_APPLICATION = false;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", sConfig);
+            Util.DeleteFolder(sDir);
+        }
+
+        private static void Check(TreeNode node)
+        {
+            node.StateImageIndex = 1;
+            foreach (TreeNode child in node.Nodes)
+                Check(child);
+        }
+
+        // frmMultipleMailbox's controls from "name=value" pairs (check boxes and radio buttons 1).
+        private static Action<Form> Set(string sSettings) => form =>
+        {
+            foreach (string[] kv in sSettings.Split(' ').Select(s => s.Split('=')))
+            {
+                Control c = form.Controls.Find(kv[0], true)[0];
+                if (c is CheckBox || c is RadioButton)
+                    c.GetType().GetProperty("Checked").SetValue(c, kv[1] == "1");
+                else if (c is DateTimePicker)
+                    ((DateTimePicker)c).Value = DateTime.Parse(kv[1]);
+                else
+                    c.Text = kv[1];
+            }
+        };
+
+        // Opens the source, checks its first mailbox (or file) node (unless bCheck is false), sets the PST location
+        // and exports from the context menu; frmExportType keeps PST, setup fills frmMultipleMailbox before its Export
+        // click, other dialogs (the PST location browser) are cancelled. Returns the messages shown.
+        private string Export(string sType, string sSource, string sLocation, Action<Form> setup = null, bool bCheck = true)
+        {
+            Thread objBackend = new Thread(() => typeof(pst::ObleZo.ClsData).Assembly.EntryPoint.Invoke(null, null));
+            using (MessageBoxes boxes = new MessageBoxes())
+            using (System.Windows.Forms.Timer objTimer = new System.Windows.Forms.Timer { Interval = 20 })
+            {
+                objTimer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal && !f.GetType().Name.Contains("MessageBox")).ToList())
+                    {
+                        if (form is frmChooseDB)
+                        {
+                            ((frmChooseDB)form).Edbpath = sSource;
+                            form.Hide();
+                        }
+                        else if (form is frmExportType)
+                            ((Button)form.AcceptButton).PerformClick();
+                        else if (form is frmMultipleMailbox)
+                        {
+                            setup?.Invoke(form);
+                            ((Button)form.Controls.Find("cmdExport", true)[0]).PerformClick();
+                        }
+                        else
+                            form.Close();
+                    }
+                };
+                objTimer.Start();
+                using (frmMainEDB frm = SamplePst.OpenMain(sType, sSource))
+                {
+                    TreeView tree = (TreeView)frm.Controls.Find("TreeViewObleZo", true)[0];
+                    tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                    if (bCheck)
+                        Check(tree.SelectedNode);
+                    frm.Controls.Find("textPSTLocation", true)[0].Text = sLocation;
+                    objBackend.Start();
+                    try
+                    {
+                        frm.mnuExportAllMailboxes_Click(null, EventArgs.Empty);
+                        // A started export's closing message comes from its own thread, which then ends the backend.
+                        for (Stopwatch sw = Stopwatch.StartNew(); objBackend.IsAlive && boxes.All.Contains("continue with the export") && sw.Elapsed.TotalSeconds < 60; Thread.Sleep(10))
+                            Application.DoEvents();
+                    }
+                    finally
+                    {
+                        objBackend.Abort();
+                        // That thread's close of the progress window does not always arrive under Mono.
+                        foreach (FrmProgress objProgress in Application.OpenForms.OfType<FrmProgress>().ToList())
+                            objProgress.Close();
+                    }
+                }
+                return boxes.All;
+            }
+        }
+
+        // The folders of the PST below its root as pffexport reads them: "folder: item, item" (subjects, or a contact's
+        // name, with the attachments' names and text).
+        private static string ReadBack(string sPst)
+        {
+            string sOut = Path.ChangeExtension(sPst, null);
+            using (Process p = Process.Start(new ProcessStartInfo("pffexport", "-q -t \"" + sOut + "\" \"" + sPst + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+            }
+            // pffexport puts an item into a folder named by its kind and number (Message00001), its attachments below it.
+            string sRoot = Path.Combine(sOut + ".export", "Top of Personal Folders") + Path.DirectorySeparatorChar;
+            Func<string, bool> isItem = d => Regex.IsMatch(d, @"[A-Za-z]\d{5}$");
+            Func<string, string> item = d =>
+            {
+                string[] lines = File.ReadAllLines(Directory.GetFiles(d, "*.txt").First(f => !Regex.IsMatch(f, "(Recipients|ConversationIndex).txt$")));
+                string sAttachments = Path.Combine(d, "Attachments");
+                return (lines.FirstOrDefault(l => l.StartsWith("Subject:")) ?? lines.First(l => l.StartsWith("Display name:"))).Split(':')[1].Trim()
+                    + string.Concat((Directory.Exists(sAttachments) ? Directory.GetFiles(sAttachments) : new string[0]).Select(a => " [" + Path.GetFileName(a) + "=" + File.ReadAllText(a).Trim() + "]"));
+            };
+            return string.Join(" | ", Directory.GetDirectories(sRoot, "*", SearchOption.AllDirectories).Select(d => d.Substring(sRoot.Length))
+                .Where(d => !Regex.IsMatch(d, @"[A-Za-z]\d{5}(/|$)")).OrderBy(d => d)
+                .Select(d => d + ": " + string.Join(", ", Directory.GetDirectories(sRoot + d).Where(isItem).Select(item).OrderBy(s => s))));
+        }
+
+        private string ReadOutput() { return ReadBack(Directory.GetFiles(Out, "*.pst").Single()); }
+
+        // The sample EDB (SampleEdb.Demo with an empty Inbox\Sub) in the given layout.
+        private string DemoEdb(EdbLayout layout)
+        {
+            string sPath = Path.Combine(sDir, "box.edb");
+            SampleMailbox[] mailboxes = SampleEdb.Demo();
+            mailboxes[0].Folders[0].Subfolders.Add(new SampleFolder("Sub"));
+            SampleEdb.Write(sPath, layout, mailboxes);
+            return sPath;
+        }
+
+        // A source whose only folder, Inbox, holds the mails "Mail 01" to "Mail [n]": an EDB (2010 layout) or a PST.
+        private string Mails(string sType, int nMails)
+        {
+            string sPath = Path.Combine(sDir, "box." + sType.ToLower());
+            SampleMailbox mailbox = new SampleMailbox("Box");
+            mailbox.Folders.Add(new SampleFolder("Inbox"));
+            for (int i = 1; i <= nMails; i++)
+                mailbox.Folders[0].Items.Add(new SampleItem { Subject = "Mail " + i.ToString("00"), From = "a@x.org", To = "b@y.org", Body = "Text " + i, Date = new DateTime(2024, 3, 1).AddHours(i) });
+            if (sType == "EDB")
+            {
+                SampleEdb.Write(sPath, EdbLayout.Ex2010, mailbox);
+                return sPath;
+            }
+            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
+            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPath, 1, "Box");
+            Redemption.RDOFolder objInbox = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Inbox", "IPF.Note");
+            foreach (SampleItem it in mailbox.Folders[0].Items)
+            {
+                Redemption.RDOMail objMail = objInbox.Items.Add("IPM.Note");
+                objMail.Subject = it.Subject;
+                objMail.Body = it.Body;
+                objMail.SentOn = objMail.ReceivedTime = it.Date;
+                objMail.Save();
+            }
+            return sPath;
+        }
+
+        [Theory]
+        [InlineData("EDB", EdbLayout.Ex2007)]
+        [InlineData("EDB", EdbLayout.Ex2010)]
+        [InlineData("EDB", EdbLayout.Ex2013)]
+        [InlineData("PST", EdbLayout.Ex2007)]
+        public void ExportGivesThePstItsSourceHad(string sType, EdbLayout layout)
+        {
+            string sSource = Path.Combine(sDir, "box.pst");
+            if (sType == "EDB")
+                sSource = DemoEdb(layout);
+            else
+                SamplePst.Create(sSource);
+            Assert.Contains("Total mails exported: 5.", Export(sType, sSource, Out));
+            Assert.Equal(sType == "EDB"
+                ? "Calendar: Team meeting | Contacts: John Smith | Inbox: Hello Alice, Report attached [1_report.txt=quarterly numbers] | Inbox/Sub:  | Tasks: Write summary"
+                : "Calendar: Meet | Contacts: John Smith | Inbox: Hi [1_report.txt=attachment text], Second | Inbox/Sub:  | Tasks: Do it", ReadOutput());
+            string sReport = File.ReadAllText(Path.Combine(Application.StartupPath, "Session", "Report.txt"));
+            Assert.Contains("Source: " + sSource, sReport);
+            Assert.Contains("Inbox: 2 items exported", sReport);
+        }
+
+        [Theory]
+        [InlineData("chkIncludeExclude=1 chkSubj=1 txtSubject=REPORT", "Calendar:  | Contacts:  | Inbox: Report attached [1_report.txt=quarterly numbers] | Inbox/Sub:  | Tasks: ")]
+        [InlineData("chkIncludeExclude=1 radExclude=1 chkAfterDate=1 dtpickAfterDate=2024-03-05", "Calendar: Team meeting | Contacts: John Smith | Inbox: Hello Alice | Inbox/Sub:  | Tasks: Write summary")]
+        [InlineData("chkIncludeExclude=1 radExclude=1 chkAttach=1 txtAttach=report", "Calendar: Team meeting | Contacts: John Smith | Inbox: Hello Alice | Inbox/Sub:  | Tasks: Write summary")]
+        public void FilterKeepsOnlyTheItemsItShould(string sSettings, string sExpected)
+        {
+            Export("EDB", DemoEdb(EdbLayout.Ex2010), Out, Set(sSettings));
+            Assert.Equal(sExpected, ReadOutput());
+        }
+
+        [Fact]
+        public void SplitStartsASecondFilePastTheSize()
+        {
+            // The backend weighs the PST every 1000 items (its count set to 999 here) against the size in GB: with
+            // 0 GB, below the spin box's 1, the first item already passes it.
+            pst::ObleZo.ClsData.RecordCountVal = 999;
+            Export("EDB", Mails("EDB", 3), Out, f => { Set("chkSplitPST=1")(f); ClsData.nPstSplitSize = 0; });
+            // The backend takes the staged items in no set order.
+            Assert.Matches("^Inbox: Mail 0[1-3]$", ReadBack(Path.Combine(Out, "Box.pst")));
+            Assert.Matches("^Inbox: Mail 0[1-3], Mail 0[1-3]$", ReadBack(Path.Combine(Out, "Box(1).pst")));
+        }
+
+        [Theory]
+        [InlineData("EDB")]
+        [InlineData("PST")]
+        public void TrialStopsAt30(string sType)
+        {
+            Assert.Contains("only export upto 30 mails.\n\nTotal mails exported: 30.", Export(sType, Mails(sType, 35), Out));
+            Assert.Equal("Inbox: " + string.Join(", ", Enumerable.Range(1, 30).Select(i => "Mail " + i.ToString("00"))), ReadOutput());
+        }
+
+        [Fact]
+        public void NothingCheckedOrNoPstLocationStopsTheExport()
+        {
+            string sEdb = DemoEdb(EdbLayout.Ex2010);
+            Assert.Equal("Select (Check) one or more Mailboxes / Folders that you wish to export.", Export("EDB", sEdb, Out, null, false));
+            Assert.Contains("PST location cannot be empty.", Export("EDB", sEdb, ""));
+            Assert.Contains("PST location '" + Path.Combine(sDir, "none") + "' does not exists.", Export("EDB", sEdb, Path.Combine(sDir, "none")));
+            Assert.Empty(Directory.GetFiles(Out));
+        }
+    }
+}
