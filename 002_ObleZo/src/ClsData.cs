@@ -3358,7 +3358,7 @@ namespace ObleZo
                             {
                                 string sAttachName = string.Empty;
 
-                                int nPos = sPath.LastIndexOf("\\");
+                                int nPos = sPath.LastIndexOf(Path.DirectorySeparatorChar);
                                 if (nPos > 0)
                                 {
                                     try
@@ -3653,7 +3653,7 @@ namespace ObleZo
                             {
                                 string sAttachName = string.Empty;
 
-                                int nPos = sPath.LastIndexOf("\\");
+                                int nPos = sPath.LastIndexOf(Path.DirectorySeparatorChar);
                                 if (nPos > 0)
                                 {
                                     sAttachName = sPath.Substring(nPos + 1);
