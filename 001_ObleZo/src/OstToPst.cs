@@ -1576,7 +1576,7 @@ namespace ObleZo
                                 drSubj = string.Empty;
 
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "SPLITSIZE", ClsData.nPstSplitSize.ToString());
-                                ClsData.AssignMailContactCalPropertiesNoRedmp(dr2,ref drRecv,ref drSend,sFlPath,out sFlPath,out drSubj,out drType);
+                                ClsData.AssignMailContactCalPropertiesNoRedmp(dr2,ref drSend,ref drRecv,sFlPath,out sFlPath,out drSubj,out drType);
 
 
                                 // Once the trial counter reaches MAX_DEMO_MAIL_CNT, the export

@@ -336,7 +336,7 @@ namespace ObleZo
         {
             string sText = sBody.TrimStart().StartsWith("{\\rtf") ? Util.ConvertRTF2TEXT(sBody) : sBody;
             string sHtml = sText;
-            if (Regex.IsMatch(sText, @"<(html|body|div|p|br|table)\b", RegexOptions.IgnoreCase))
+            if (Regex.IsMatch(sText, @"<(html|body|div|p|br|table|meta)\b", RegexOptions.IgnoreCase))
             {
                 sText = Regex.Replace(sText, @"<(head|style|script)\b.*?</\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                 sText = Regex.Replace(sText, @"<br\s*/?>|</(p|div|tr)>", "\n", RegexOptions.IgnoreCase);

@@ -233,6 +233,18 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void PstItemKeepsItsSentAndReceivedTimes()
+        {
+            Export("PST", Mails("PST", 1), Out);
+            string sPst = Directory.GetFiles(Out, "*.pst").Single();
+            ReadBack(sPst);
+            string sItem = File.ReadAllText(Directory.GetFiles(Path.ChangeExtension(sPst, null) + ".export", "OutlookHeaders.txt", SearchOption.AllDirectories).Single());
+            string sTime = new DateTime(2024, 3, 1, 1, 0, 0).ToUniversalTime().ToString("MMM dd, yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Matches("Client submit time:\\s+" + sTime, sItem);
+            Assert.Matches("Delivery time:\\s+" + sTime, sItem);
+        }
+
+        [Fact]
         public void NothingCheckedOrNoPstLocationStopsTheExport()
         {
             string sEdb = DemoEdb(EdbLayout.Ex2010);

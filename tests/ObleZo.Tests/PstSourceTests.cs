@@ -63,6 +63,22 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void PreviewOfABodyWithOnlyAMetaTagShowsItsText()
+        {
+            string sPst = Path.Combine(sDir, "meta.pst");
+            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
+            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
+            Redemption.RDOMail objMail = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Inbox", "IPF.Note").Items.Add("IPM.Note");
+            objMail.Subject = "Invoice"; objMail.HTMLBody = "<meta charset=utf-8>Invoice number 3 is due."; objMail.SentOn = objMail.ReceivedTime = SamplePst.Sent;
+            objMail.Save();
+            using (frmMainEDB frm = SamplePst.OpenMain("PST", sPst))
+            {
+                frm.Show();
+                Assert.Equal(new[] { "RichTextBox=Invoice number 3 is due." }, Preview(frm, Find<TreeView>(frm, "TreeViewObleZo").Nodes[0].Nodes[0].Nodes[0], 0, "RichTextBox"));
+            }
+        }
+
+        [Fact]
         public void FileThatIsNotAPstIsRefused()
         {
             string sPath = Path.Combine(sDir, "bad.ost");
