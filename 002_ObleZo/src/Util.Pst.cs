@@ -93,6 +93,13 @@ namespace ObleZo
                     obj365Contact.CompanyName = HashValue(h, "COMPANY");
                     obj365Contact.JobTitle = HashValue(h, "JOBTITLE");
                     obj365Contact.FileAs = HashValue(h, "FILEAS") != "" ? HashValue(h, "FILEAS") : sName;
+                    obj365Contact.EmailAddresses[EmailAddressKey.EmailAddress1] = HashValue(h, "EMAIL");
+                    obj365Contact.EmailAddresses[EmailAddressKey.EmailAddress2] = HashValue(h, "EMAIL2");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.HomePhone] = HashValue(h, "HOMEPHONE");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.MobilePhone] = HashValue(h, "MOBILEPHONE");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone] = HashValue(h, "BUSINESSPHONE");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.BusinessFax] = HashValue(h, "FAX");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.Pager] = HashValue(h, "PAGER");
                 }
 
                 if (obj365Contactgrp != null && sName != "")

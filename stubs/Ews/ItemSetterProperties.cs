@@ -1,9 +1,13 @@
 // Part of the EWS stand-in: the item properties that ObleZoPST's Util setters (002 Util.Pst.cs) set, as plain
 // values that Item.Save writes with the item's other properties.
 using System;
+using System.Collections.Generic;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
+    public enum EmailAddressKey { EmailAddress1, EmailAddress2 }
+    public enum PhoneNumberKey { HomePhone, MobilePhone, BusinessPhone, BusinessFax, Pager }
+
     public partial class Item
     {
         public DateTime? DateTimeSent { get; set; }
@@ -18,6 +22,8 @@ namespace Microsoft.Exchange.WebServices.Data
         public string CompanyName { get; set; }
         public string JobTitle { get; set; }
         public string FileAs { get; set; }
+        public Dictionary<EmailAddressKey, string> EmailAddresses { get; } = new Dictionary<EmailAddressKey, string>();
+        public Dictionary<PhoneNumberKey, string> PhoneNumbers { get; } = new Dictionary<PhoneNumberKey, string>();
     }
 
     public partial class Appointment

@@ -133,6 +133,15 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void ContactKeepsItsEmailAddressAndPhones()
+        {
+            Export("365", "Contacts", "alice@example.com");
+            string sText = File.ReadAllText(Directory.GetFiles(Path.Combine(sStore, "alice@example.com", "Contacts")).Single());
+            Assert.Contains("EmailAddresses: [EmailAddress1, john.smith@example.com]", sText);
+            Assert.Contains("[BusinessPhone, 555 0100 123]", sText);
+        }
+
+        [Fact]
         public void UnknownUserIsRefusedAndNothingIsExported()
         {
             using (MessageBoxes boxes = new MessageBoxes())
