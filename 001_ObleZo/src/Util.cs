@@ -392,10 +392,22 @@ namespace ObleZo
             return false;
         }
 
-        // MAILSIZE holds the item size in KB.
+        // MAILSIZE holds the item size in KB, attachments included, so for an OST/PST row the body itself is
+        // measured through the libpff message pointer in SEEKKEY. An EDB row holds no body size; its item size stands in.
         public static bool AvoidEmailWithMoreThan5MBBodyContent(DataRow dRow)
         {
             long nSizeKB;
+#if !OBLEZOPST
+            if (ClsData.APPLICATION_TYPE != "EDB")
+            {
+                IntPtr nMsgPtr = new IntPtr(Convert.ToInt64(dRow["SEEKKEY"])), ErrorMessage;
+                UIntPtr nHtml, nRtf, nText;
+                OstToPst.GetBodyHTMLSize(nMsgPtr, out nHtml, out ErrorMessage);
+                OstToPst.GetBodyRTFSize(nMsgPtr, out nRtf, out ErrorMessage);
+                OstToPst.GetBodyPlainTextSize(nMsgPtr, out nText, out ErrorMessage);
+                return Math.Max(nHtml.ToUInt64(), Math.Max(nRtf.ToUInt64(), nText.ToUInt64())) > 5 * 1024 * 1024;
+            }
+#endif
             return long.TryParse(Convert.ToString(dRow["MAILSIZE"]), out nSizeKB) && nSizeKB > 5 * 1024;
         }
 

@@ -153,8 +153,9 @@ namespace ObleZo.Tests
             return sPath;
         }
 
-        // A source whose only folder, Inbox, holds the mails "Mail 01" to "Mail [n]": an EDB (2010 layout) or a PST.
-        private string Mails(string sType, int nMails)
+        // A source whose only folder, Inbox, holds the mails "Mail 01" to "Mail [n]": an EDB (2010 layout) or a PST
+        // (each mail with the attachment big.bin when given).
+        private string Mails(string sType, int nMails, byte[] attachment = null)
         {
             string sPath = Path.Combine(sDir, "box." + sType.ToLower());
             SampleMailbox mailbox = new SampleMailbox("Box");
@@ -175,6 +176,11 @@ namespace ObleZo.Tests
                 objMail.Subject = it.Subject;
                 objMail.Body = it.Body;
                 objMail.SentOn = objMail.ReceivedTime = it.Date;
+                if (attachment != null)
+                {
+                    File.WriteAllBytes(Path.Combine(sDir, "big.bin"), attachment);
+                    objMail.Attachments.Add(Path.Combine(sDir, "big.bin"), 1, 1, "big.bin");
+                }
                 objMail.Save();
             }
             return sPath;
@@ -233,12 +239,14 @@ namespace ObleZo.Tests
         }
 
         [Fact]
-        public void PstItemKeepsItsSentAndReceivedTimes()
+        public void PstItemKeepsItsTimesAndAnAttachmentPast5MB()
         {
-            Export("PST", Mails("PST", 1), Out);
-            string sPst = Directory.GetFiles(Out, "*.pst").Single();
-            ReadBack(sPst);
-            string sItem = File.ReadAllText(Directory.GetFiles(Path.ChangeExtension(sPst, null) + ".export", "OutlookHeaders.txt", SearchOption.AllDirectories).Single());
+            byte[] attachment = new byte[5 * 1024 * 1024 + 1024];
+            new Random(13).NextBytes(attachment);
+            Assert.Contains("Total mails exported: 1.", Export("PST", Mails("PST", 1, attachment), Out));
+            Assert.StartsWith("Inbox: Mail 01 [1_big.bin=", ReadOutput());
+            Assert.Equal(attachment, File.ReadAllBytes(Directory.GetFiles(Out, "1_big.bin", SearchOption.AllDirectories).Single()));
+            string sItem = File.ReadAllText(Directory.GetFiles(Out, "OutlookHeaders.txt", SearchOption.AllDirectories).Single());
             string sTime = new DateTime(2024, 3, 1, 1, 0, 0).ToUniversalTime().ToString("MMM dd, yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             Assert.Matches("Client submit time:\\s+" + sTime, sItem);
             Assert.Matches("Delivery time:\\s+" + sTime, sItem);
