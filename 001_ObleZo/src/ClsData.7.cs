@@ -39,7 +39,7 @@ namespace ObleZo
                     {
                         if (!HashConCalTask.ContainsKey("EMAIL"))
                         {
-                            HashConCalTask.Add("EMAIL", s.Replace("EXM", "").Replace("EXM1", ""));
+                            HashConCalTask.Add("EMAIL", s.Replace("EXM1", "").Replace("EXM", ""));
                         }
                         else
                         {
@@ -49,7 +49,7 @@ namespace ObleZo
                             // copies of the same address out.
                             if (!sTemp.Contains(s) && !s.Contains(sTemp))
                             {
-                                sTemp = sTemp + ";" + s.Replace("EXM", "").Replace("EXM1", "");
+                                sTemp = sTemp + ";" + s.Replace("EXM1", "").Replace("EXM", "");
                                 HashConCalTask["EMAIL"] = sTemp;
                                 // nPos records the index of the first address appended after the
                                 // first one. It stays 0 when the record has only one distinct

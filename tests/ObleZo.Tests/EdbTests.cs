@@ -94,6 +94,28 @@ namespace ObleZo.Tests
             form.Hide();
         }
 
+        // A 2013 contact whose address carries the EXM1 tag shows the address without it.
+        [Fact]
+        public void Edb2013ContactAddressLosesItsExm1Tag()
+        {
+            SampleMailbox[] mailboxes = SampleEdb.Demo();
+            mailboxes[0].Folders.Single(f => f.Name == "Contacts").Items[0].Email = "EXM1john.smith@example.com";
+            string sEdb = Path.Combine(sDir, "sample.edb");
+            SampleEdb.Write(sEdb, EdbLayout.Ex2013, mailboxes);
+            Continue(sEdb);
+            frmMainEDB form = Application.OpenForms.OfType<frmMainEDB>().Single(f => f.Visible);
+            TreeView tree = Find<TreeView>(form, "TreeViewObleZo");
+            TreeNode nodeContacts = tree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Contacts");
+            Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(nodeContacts, MouseButtons.Left, 1, nodeContacts.Bounds.X + 2, nodeContacts.Bounds.Y + 2));
+            DataGridView list = Find<DataGridView>(form, "listMailView");
+            DataGridViewRow row = list.Rows[0];
+            list.ClearSelection();
+            row.Selected = true;
+            Raise(list, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(3, row.Index, 2, 2, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+            Assert.Equal("john.smith@example.com", Find<TextBox>(form, "txtContactEmail").Text);
+            form.Hide();
+        }
+
         [Fact]
         public void FileThatIsNoEdbIsRefusedAndTheSourceCanBeChosenAgain()
         {
