@@ -638,7 +638,7 @@ namespace ObleZo
                         }
                         i = i + 16;
                     }
-                    catch { }
+                    catch { i = i + 16; }
                 }
                 i = 0;
                 if (lstdatestr.Count > 0)
