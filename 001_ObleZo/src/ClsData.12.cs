@@ -273,8 +273,7 @@ namespace ObleZo
                             if ((sSplitBody.Count > index) && !string.IsNullOrEmpty(sSplitBody[index]))
                             {
                                 string s = sSplitBody[index];
-                                dateValue = Convert.ToInt64(s);
-                                if (Util.IsDigitsOnly(dateValue.ToString()))
+                                if (long.TryParse(s, out dateValue) && Util.IsDigitsOnly(dateValue.ToString()))
                                 {
                                     yearValue = Util.ConvertCalendarDateGetYearValue(dateValue.ToString(), "");
                                     if (yearValue.Contains("4500"))

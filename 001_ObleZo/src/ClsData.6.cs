@@ -145,10 +145,9 @@ namespace ObleZo
                         {
                             if (!string.IsNullOrEmpty(sArr_Corresp))
                             {
-                                // Each non-empty word overwrites sTemp rather than appending to
-                                // it. Only the last remaining word, with a trailing comma, is
-                                // passed on as the address piece.
-                                sTemp = sArr_Corresp.Trim(new char[] { ',' }) + ",";
+                                // The remaining words are joined by spaces and passed on, with a
+                                // trailing comma, as the address piece.
+                                sTemp = (sTemp.TrimEnd(new char[] { ',' }) + " " + sArr_Corresp.Trim(new char[] { ',' })).Trim() + ",";
                             }
                         }
                         GetContactAddress2013(sTemp, ref sOtherAdd, sEmail);

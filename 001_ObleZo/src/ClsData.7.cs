@@ -764,12 +764,12 @@ namespace ObleZo
                 string sattachments = string.Empty;
 
                 sHtmlBody = GetDynamicBodyContent2013(ref objClsdb, sBodyTableName, sSeekID, sType);
-                if (sAttStat.ToLower().ToString() != "false" && !string.IsNullOrEmpty(sAttStat))
+                if (!string.IsNullOrEmpty(sAttStat) && sAttStat.ToLower().ToString() != "false")
                 {
                     List<string> sAttchmentIDList = new List<string>();
                     // sAttStat holds the attachment count first, then one ID per attachment,
                     // joined by "^split^". A count larger than the number of IDs throws and
-                    // returns an empty string.
+                    // returns the body alone.
                     sAttchmentIDList = Util.LowMemSplit(sAttStat, "^split^", true);
                     int nAttachments = 0;
                     try
@@ -806,7 +806,7 @@ namespace ObleZo
                     }
                     catch
                     {
-                        return "";
+                        return sHtmlBody;
                     }
                     sAttchmentIDList.Clear();
                 }

@@ -144,7 +144,7 @@ namespace ObleZo {
             }
             catch (Exception e11)
             {
-                e11.ToString();
+                Util.WriteTrace("Error in GetOnlyTableNames :: " + e11.Message);
             }
 
             Util.WriteTrace("Debug: GetOnlyTableNames Total Tables : " + LstOnlyTables.Count.ToString());
@@ -169,15 +169,17 @@ namespace ObleZo {
                         Util.WriteTrace("Debug: GetAllTableAndColumnNames Adding Columns");
                         foreach (string str2 in LstOnlyTables.ToArray())
                         {
+                            if (str2 == "2013")
+                                continue;
                             List<string> list = new List<string>();
                             StringBuilder builder = new StringBuilder();
                             foreach (ColumnInfo info in Api.GetTableColumns(session, dbid, str2))
                             {
                                 list.Add(info.Name);
                             }
-                            // Dictionary.Add throws on a repeated lower-cased name, and the "2013"
-                            // marker has no columns to read; here either exception ends the whole
-                            // pass through the outer catch.
+                            // Dictionary.Add throws on a repeated lower-cased name, which ends the
+                            // whole pass through the outer catch; the "2013" marker, which has no
+                            // columns to read, is skipped above.
                             tblDictionary.Add(str2.ToLower(), list);
                         }
                     }

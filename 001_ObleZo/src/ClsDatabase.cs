@@ -92,8 +92,8 @@ namespace ObleZo
             try
             {
                 JET_SESID dbSessid = this.dbSessid;
-                Api.JetTerm((Instance) this.dbInstance);
                 Api.JetCloseDatabase(dbSessid, this.dbDbid, CloseDatabaseGrbit.None);
+                Api.JetTerm((Instance) this.dbInstance);
                 return true;
             }
             catch
