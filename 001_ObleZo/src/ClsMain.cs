@@ -1142,8 +1142,8 @@ namespace ObleZo
                             // The header lines are walked from last to first, so the first From,
                             // To, Cc or Subject met here is the one that stood lowest in the data.
                             // Once a field is set, later matches are ignored. Inside the loop,
-                            // iLoop + i indexes this reversed array, so the lines read as
-                            // continuations are the ones that stood above the header line in the
+                            // iLoop - i indexes this reversed array, so the lines read as
+                            // continuations are the ones that stood below the header line in the
                             // original order.
                             Array.Reverse(strArrayFrom);
                             int iLoop = -1;
@@ -1161,17 +1161,17 @@ namespace ObleZo
                                             sFromOutAdd = s.Replace("From:", "").Trim();
                                             if (!sFromOutAdd.ToLower().Contains("subject:") && !sFromOutAdd.ToLower().Contains("sender:") && !sFromOutAdd.ToLower().Contains("cc:") && !sFromOutAdd.ToLower().Contains("to:") && !sFromOutAdd.ToLower().Contains("message-id:"))
                                             {
-                                                if (strArrayFrom.Length > iLoop + 1)
+                                                if (iLoop > 0)
                                                 {
                                                     int i = 0;
                                                     while (true)
                                                     {
                                                         i++;
-                                                        if (strArrayFrom.Length <= i)
+                                                        if (iLoop < i)
                                                         {
                                                             break;
                                                         }
-                                                        string st = strArrayFrom[iLoop + i];
+                                                        string st = strArrayFrom[iLoop - i];
                                                         // A line counts as a folded continuation only if it
                                                         // has a CR, LF or tab in its first four characters.
                                                         // Lines that look like MIME boundaries or part
@@ -1215,17 +1215,17 @@ namespace ObleZo
                                         {
                                             sToAdd = s.Replace("To:", "").Trim();
                                             sToAdd = Util.DecodeQuotedPrintables(sToAdd, "");
-                                            if (strArrayFrom.Length > iLoop + 1)
+                                            if (iLoop > 0)
                                             {
                                                 int i = 0;
                                                 while (true)
                                                 {
                                                     i++;
-                                                    if (strArrayFrom.Length <= i)
+                                                    if (iLoop < i)
                                                     {
                                                         break;
                                                     }
-                                                    string st = strArrayFrom[iLoop + i];
+                                                    string st = strArrayFrom[iLoop - i];
                                                     int ichk = st.IndexOfAny(new char[] { '\r', '\n', '\t' });
                                                     if (ichk < 0 || ichk > 3 || st.ToLower().Contains("nextpart") || st.ToLower().Contains("boundary=") || st.ToLower().Contains("_part_") || st.ToLower().Contains("multipart") || st.Contains("@"))
                                                     {
@@ -1248,7 +1248,7 @@ namespace ObleZo
                                         str = s.Substring(0, 3);
                                         if (str.ToLower() == "cc:" && string.IsNullOrEmpty(sCCAdd))
                                         {
-                                            sCCAdd = s.Replace("CC:", "").Trim();
+                                            sCCAdd = s.Substring(3).Trim();
                                             sCCAdd = Util.DecodeQuotedPrintables(sCCAdd, "");
                                         }
                                     }
@@ -1258,12 +1258,12 @@ namespace ObleZo
                                         if (str.ToLower() == "subject:" && string.IsNullOrEmpty(sSubject))
                                         {
                                             sSubject = s.Replace("Subject:", "").Trim();
-                                            if (strArrayFrom.Length > iLoop + 1)
+                                            if (iLoop > 0)
                                             {
                                                 // A Subject header takes at most one continuation
                                                 // line. The line must start with whitespace within
                                                 // its first three characters.
-                                                string st = strArrayFrom[iLoop + 1];
+                                                string st = strArrayFrom[iLoop - 1];
                                                 int ichk = st.IndexOfAny(new char[] { '\r', '\n', '\t', ' ' }, 0, 3);
                                                 if (ichk >= 0 && ichk <= 3)
                                                 {

@@ -94,6 +94,27 @@ namespace ObleZo.Tests
             form.Hide();
         }
 
+        // A folded From header: its continuation line (below it) joins the sender, and the To header keeps only its own line.
+        [Theory]
+        [InlineData(EdbLayout.Ex2010)]
+        [InlineData(EdbLayout.Ex2013)]
+        public void FoldedFromHeaderJoinsItsOwnNextLine(EdbLayout layout)
+        {
+            SampleMailbox mailbox = new SampleMailbox("Box");
+            mailbox.Folders.Add(new SampleFolder("Inbox"));
+            mailbox.Folders[0].Items.Add(new SampleItem { Subject = "Folded", From = "alice@x.org (Alice\r\n\tExample)", To = "bob@y.org", Body = "Text" });
+            string sEdb = Path.Combine(sDir, "folded.edb");
+            SampleEdb.Write(sEdb, layout, mailbox);
+            Continue(sEdb);
+            frmMainEDB form = Application.OpenForms.OfType<frmMainEDB>().Single(f => f.Visible);
+            TreeView tree = Find<TreeView>(form, "TreeViewObleZo");
+            TreeNode nodeInbox = tree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Inbox");
+            Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(nodeInbox, MouseButtons.Left, 1, nodeInbox.Bounds.X + 2, nodeInbox.Bounds.Y + 2));
+            DataGridViewRow row = Find<DataGridView>(form, "listMailView").Rows.Cast<DataGridViewRow>().Single();
+            form.Hide();
+            Assert.Equal("alice@x.org (Alice Example)|bob@y.org", row.Cells["clFrom"].Value + "|" + row.Cells["clTo"].Value);
+        }
+
         [Fact]
         public void FileThatIsNoEdbIsRefusedAndTheSourceCanBeChosenAgain()
         {
