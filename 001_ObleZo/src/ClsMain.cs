@@ -232,10 +232,9 @@ namespace ObleZo
                     // The recursion runs for every child, matched or not, so deeper matching
                     // folders are still found under folders that were not in the name table.
                     TreeTableRecurssiveEnumerationForPSTExport(dr1, sInAutoNo, sSelectItemPathName, sSatrtPath, sTmpSelPath, ref progressDialog, ref HshTreeValues);
-                    // After each child the last path segment is dropped, whether or not this child
-                    // added one.
+                    // After each child that added a path segment, that segment is dropped again.
                     int iIdxComma = sTmpSelPath.LastIndexOf("\\");
-                    if (iIdxComma > 0)
+                    if (iIdxComma > 0 && HshTreeValues.ContainsValue(sDesc.ToLower()))
                     {
                         sTmpSelPath = sTmpSelPath.Substring(0, iIdxComma);
                     }

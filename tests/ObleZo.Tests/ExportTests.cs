@@ -62,7 +62,7 @@ namespace ObleZo.Tests
         // Opens the source, checks its first mailbox (or file) node (unless bCheck is false), sets the PST location
         // and exports from the context menu; frmExportType keeps PST, setup fills frmMultipleMailbox before its Export
         // click, other dialogs (the PST location browser) are cancelled. Returns the messages shown.
-        private string Export(string sType, string sSource, string sLocation, Action<Form> setup = null, bool bCheck = true)
+        private string Export(string sType, string sSource, string sLocation, Action<Form> setup = null, bool bCheck = true, Action<frmMainEDB> prepare = null)
         {
             Thread objBackend = new Thread(() => typeof(pst::ObleZo.ClsData).Assembly.EntryPoint.Invoke(null, null));
             using (MessageBoxes boxes = new MessageBoxes())
@@ -91,6 +91,7 @@ namespace ObleZo.Tests
                 objTimer.Start();
                 using (frmMainEDB frm = SamplePst.OpenMain(sType, sSource))
                 {
+                    prepare?.Invoke(frm);
                     TreeView tree = (TreeView)frm.Controls.Find("TreeViewObleZo", true)[0];
                     tree.SelectedNode = tree.Nodes[0].Nodes[0];
                     if (bCheck)
@@ -250,6 +251,27 @@ namespace ObleZo.Tests
             string sTime = new DateTime(2024, 3, 1, 1, 0, 0).ToUniversalTime().ToString("MMM dd, yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             Assert.Matches("Client submit time:\\s+" + sTime, sItem);
             Assert.Matches("Delivery time:\\s+" + sTime, sItem);
+        }
+
+        // With the Mail view, Inbox's contacts folder Addresses is not shown; Archive, listed after it, stays in Inbox.
+        [Fact]
+        public void FolderAfterAHiddenSiblingKeepsItsPath()
+        {
+            string sPst = Path.Combine(sDir, "box.pst");
+            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
+            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
+            Redemption.RDOFolder objInbox = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Inbox", "IPF.Note");
+            objInbox.Folders.Add("Addresses", "IPF.Contact");
+            Redemption.RDOMail objMail = objInbox.Folders.Add("Archive", "IPF.Note").Items.Add("IPM.Note");
+            objMail.Subject = "Kept";
+            objMail.Save();
+            Export("PST", sPst, Out, prepare: frm =>
+            {
+                OutlookStyleControls.OutlookBar bar = (OutlookStyleControls.OutlookBar)frm.Controls.Find("outlookBar2", true)[0];
+                bar.GetType().GetMethod("OnMouseUp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, bar.ButtonHeight + 5, 0) });
+            });
+            Assert.Equal("Inbox:  | Inbox/Archive: Kept", ReadOutput());
         }
 
         [Fact]
