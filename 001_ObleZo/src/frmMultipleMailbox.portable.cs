@@ -310,6 +310,10 @@ namespace ObleZo
             bool bNoSelect = false;
             bool bNOSelectWithValue = false;
             DataGridViewRow nosel365 = null;
+            // Each click builds the rows and targets afresh, so a row unchecked or a target
+            // changed after a failed click is not kept from that click.
+            ClsData.sMultipleMailboxes.Length = 0;
+            ClsData.MultipleMailboxes365Hash.Clear();
 
             try
             {
@@ -319,10 +323,8 @@ namespace ObleZo
                     if (Convert.ToBoolean(chk.Value))
                     {
                         bSelected = true;
-                        // Each chosen row is stored as name####tag####. The builder keeps its
-                        // contents after a failed click, so this check stops a second click from
-                        // adding the same row twice. A null Tag throws here, and the outer catch
-                        // ends the scan.
+                        // Each chosen row is stored as name####tag####, once. A null Tag throws
+                        // here, and the outer catch ends the scan.
                         if (!(ClsData.sMultipleMailboxes.ToString().Contains(row.Cells[1].Value + "####" + row.Cells[1].Tag.ToString() + "####")))
                         {
                             ClsData.sMultipleMailboxes.Append(row.Cells[1].Value).Append("####").Append(row.Cells[1].Tag.ToString()).Append("####");
@@ -335,8 +337,7 @@ namespace ObleZo
                                 bNoSelect = true;
                                 nosel365 = row;
                                 // The scan stops at the first checked row with no target, so later
-                                // rows are not added on this click. Rows already appended stay for
-                                // the next attempt.
+                                // rows are not added on this click.
                                 break;
                             }
                             else
@@ -352,8 +353,8 @@ namespace ObleZo
                             if (ClsData.MultipleMailboxes365Hash != null)
                             {
                                 // Keys are lower-case source names. A name already present keeps
-                                // the target stored on an earlier click. The value is column 2 as
-                                // it stands, which is null when nothing is picked.
+                                // the target of its first row. The value is column 2 as it stands,
+                                // which is null when nothing is picked.
                                 if(!ClsData.MultipleMailboxes365Hash.ContainsKey(row.Cells[1].Value.ToString().ToLower()))
                                 {
                                     ClsData.MultipleMailboxes365Hash.Add(row.Cells[1].Value.ToString().ToLower(), row.Cells[2].Value);

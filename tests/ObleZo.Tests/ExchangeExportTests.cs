@@ -141,6 +141,37 @@ namespace ObleZo.Tests
             Assert.Contains("[BusinessPhone, 555 0100 123]", sText);
         }
 
+        // A click refused for a row with no target, then Calendar unchecked and Contacts given another target: the
+        // second click takes the rows and targets as they now stand.
+        [Fact]
+        public void SecondExportClickTakesTheRowsAsTheyNowStand()
+        {
+            TreeNode nodeMailbox = Find<TreeView>(objMain, "TreeViewObleZo").Nodes[0].Nodes[0];
+            foreach (TreeNode node in nodeMailbox.Nodes.Cast<TreeNode>().Where(n => n.Text == "Calendar" || n.Text == "Contacts" || n.Text == "Inbox"))
+                node.StateImageIndex = 1;
+            ClsData.OFFICE365_LIVEEXCHANGE = "365";
+            ClsData.LST_365_EXCH_MAILBOX = new System.Collections.Generic.List<string> { "admin@example.com", "alice@example.com" };
+            string sContacts = "";
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                Answer(f =>
+                {
+                    DataGridViewRow[] rows = Find<DataGridView>(f, "lstMailboxes").Rows.Cast<DataGridViewRow>().ToArray();
+                    Func<string, DataGridViewRow> row = s => rows.Single(r => r.Cells[1].Value.ToString().EndsWith(s));
+                    row("Calendar").Cells[2].Value = row("Contacts").Cells[2].Value = "alice@example.com";
+                    Find<Button>(f, "cmdExport").PerformClick();
+                    row("Calendar").Cells[0].Value = false;
+                    row("Contacts").Cells[2].Value = row("Inbox").Cells[2].Value = "admin@example.com";
+                    sContacts = row("Contacts").Cells[1].Value.ToString().ToLower();
+                    Find<Button>(f, "cmdExport").PerformClick();
+                }, () => objMain.getAllMailboxes(false));
+                Assert.StartsWith("One or more corresponding Mailboxes from 'OFFICE 365' has not been selected.", boxes.All);
+            }
+            ClsData.OFFICE365_LIVEEXCHANGE = "";
+            Assert.Matches("^[^#]*Contacts####[0-9]+####[^#]*Inbox####[0-9]+####$", ClsData.sMultipleMailboxes.ToString());
+            Assert.Equal("admin@example.com", ClsData.MultipleMailboxes365Hash[sContacts]);
+        }
+
         [Fact]
         public void UnknownUserIsRefusedAndNothingIsExported()
         {
