@@ -340,7 +340,7 @@ namespace ObleZo
                                     	sDefaultMailbox = sOSTMBName;
                                         bFoldersFoundInFolderHierarchy = true;
                                     }
-                                	else if (string.IsNullOrEmpty(dataarray[5].ToString()))
+                                	else if (dataarray.Length == 5 || string.IsNullOrEmpty(dataarray[5].ToString()))
                                 	{
                                 		sDefaultMailbox = ClsData.MailboxNames[dataarray[2]].ToString();
                                 		bFoldersFoundInFolderHierarchy = true;
@@ -351,7 +351,7 @@ namespace ObleZo
                                 		return;
                                 	}
                                 }
-                                else if (string.IsNullOrEmpty(dataarray[5].ToString()))
+                                else if (dataarray.Length == 5 || string.IsNullOrEmpty(dataarray[5].ToString()))
                                 {
                                 	if (!string.IsNullOrEmpty(sOSTMBName))
                                     {

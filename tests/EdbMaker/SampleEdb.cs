@@ -93,6 +93,9 @@ namespace ObleZo.Tests.EdbMaker
 
     public static class SampleEdb
     {
+        // The columns of the 2003/2007/2010 folder tables (a test may leave some out).
+        public static string FolderColumns = "L3600:Long L3601:Long Q6748:Binary Q6749:Binary Q674a:Binary S3001:Text S3613:Text";
+
         // Writes the mailboxes to sPath in the given layout. Mailboxes without a Number (100-999) get 101, 102, ...
         // Each item (with its bodies) must fit in one page: 4 KiB for Ex2003, 8 KiB for Ex2007, else 32 KiB.
         public static void Write(string sPath, EdbLayout layout, params SampleMailbox[] mailboxes)
@@ -163,7 +166,6 @@ namespace ObleZo.Tests.EdbMaker
 
             public void Build2007(SampleMailbox[] mailboxes, bool b2010)
             {
-                const string FolderColumns = "L3600:Long L3601:Long Q6748:Binary Q6749:Binary Q674a:Binary S3001:Text S3613:Text";
                 var tMailbox = Table("Mailbox", "Q6748:Binary S3001:Text");
                 EseTable tFolders = b2010 ? null : Table("Folders", FolderColumns);
                 EseTable tMsg = b2010 ? null : Table("Msg", ItemColumns, "MsgIndex1", "N67b0");

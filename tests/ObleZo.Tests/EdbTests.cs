@@ -115,6 +115,29 @@ namespace ObleZo.Tests
             Assert.Equal("alice@x.org (Alice Example)|bob@y.org", row.Cells["clFrom"].Value + "|" + row.Cells["clTo"].Value);
         }
 
+        // A folder table without the name and class columns gives five fields a folder: the mailbox still takes its
+        // name from the mailbox table.
+        [Fact]
+        public void MailboxIsShownWhenItsFolderTableHasNoNameColumn()
+        {
+            string sEdb = Path.Combine(sDir, "sample.edb");
+            string sColumns = SampleEdb.FolderColumns;
+            SampleEdb.FolderColumns = "L3600:Long L3601:Long Q6748:Binary Q6749:Binary Q674a:Binary";
+            try
+            {
+                SampleEdb.Write(sEdb, EdbLayout.Ex2007, SampleEdb.Demo());
+            }
+            finally
+            {
+                SampleEdb.FolderColumns = sColumns;
+            }
+            using (new MessageBoxes())
+                Continue(sEdb);
+            frmMainEDB form = Application.OpenForms.OfType<frmMainEDB>().Single(f => f.Visible);
+            form.Hide();
+            Assert.Equal("Alice Example", Find<TreeView>(form, "TreeViewObleZo").Nodes[0].Nodes.Cast<TreeNode>().Single().Text);
+        }
+
         [Fact]
         public void FileThatIsNoEdbIsRefusedAndTheSourceCanBeChosenAgain()
         {
