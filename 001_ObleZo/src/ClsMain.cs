@@ -758,6 +758,7 @@ namespace ObleZo
                             NewNode.ImageIndex = 13;
                             NewNode.SelectedImageIndex = 13;
                             sOutType = "contacts";
+                            return;
                         }
                         break;
                 }
@@ -767,10 +768,10 @@ namespace ObleZo
                     NewNode.ImageIndex = 6;
                     NewNode.SelectedImageIndex = 6;
                     sOutType = "calendar";
+                    return;
                 }
-                // Reached only for types that no case matched. Any icon or category set above is
-                // replaced here, so such folders always get the plain folder icon (9 at mailbox
-                // level, 4 below) and category "all".
+                // Reached only for types that no case or word above matched. Such folders get the
+                // plain folder icon (9 at mailbox level, 4 below) and category "all".
                 if (bfirstLevel)
                 {
                     NewNode.ImageIndex = 9;
@@ -1632,9 +1633,9 @@ namespace ObleZo
         {
             try
             {
-                // Fewer than seven fields returns an empty recipient and leaves sDataArray
+                // Fewer than thirteen fields returns an empty recipient and leaves sDataArray
                 // untouched.
-                if (sDataArrayTmp.Length < 7)
+                if (sDataArrayTmp.Length < 13)
                 {
                     return "";
                 }

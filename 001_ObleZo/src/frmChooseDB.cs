@@ -100,7 +100,7 @@ namespace ObleZo
                 else if (MessageBox.Show(this, "WARNING: We recommend you to take the copy of EDB file before you proceed with the recovery as the recovery operation may alter the EDB / STM file content during recovery operation. \n\nWould you like to proceed with the recovery operation?\n", "ObleZo", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {                    
                     
-                    Edbpath = txtEDBPath.Text;
+                    Edbpath = txtEDBPath.Text.Trim();
                     StmPath = txtSTMPath.Text;
                     this.Hide();
                     Application.DoEvents();
@@ -173,6 +173,7 @@ namespace ObleZo
             {
                 redbrush = new SolidBrush(System.Drawing.Color.AliceBlue);
                 e.Graphics.FillRectangle(redbrush, clientRec);
+                redbrush.Dispose();
             }
 
             Rectangle fileBottom = new Rectangle(0, this.Height - 1, this.Width, 4);
@@ -186,6 +187,7 @@ namespace ObleZo
             e.Graphics.FillRectangle(fileBordercrl, fileLeft);
             e.Graphics.FillRectangle(fileBordercrl, filePanelTop);
             e.Graphics.FillRectangle(fileBordercrl, fileRight);
+            fileBordercrl.Dispose();
         }
         private void pic_Close_Click(object sender, EventArgs e)
         {

@@ -75,6 +75,7 @@ namespace ObleZo
             {
                 SolidBrush br = new SolidBrush(System.Drawing.Color.AliceBlue);
                 e.Graphics.FillRectangle(br, rc);
+                br.Dispose();
             }
             // These rectangles use the outer Width and Height, which match the client size only
             // because the form has no border. The bottom strip is 4 tall but starts at Height - 1,
@@ -88,6 +89,7 @@ namespace ObleZo
             e.Graphics.FillRectangle(brushBorder1, rectLeft1);
             e.Graphics.FillRectangle(brushBorder1, rectTop1);
             e.Graphics.FillRectangle(brushBorder1, rectRight1);
+            brushBorder1.Dispose();
         }
 
         private void frmEDBOST_MouseDown(object sender, MouseEventArgs e)
@@ -314,7 +316,7 @@ namespace ObleZo
                         }
                         // The OST path is stored in sEDBPath, the same field the PST branch uses,
                         // and sSTMPath is cleared.
-                        ClsData.sEDBPath = txtOSTPath.Text;
+                        ClsData.sEDBPath = txtOSTPath.Text.Trim();
                         ClsData.sSTMPath = "";
                     }
                     catch
@@ -343,7 +345,7 @@ namespace ObleZo
                             bContinueClicked = false;
                             return;
                         }
-                        ClsData.sEDBPath = txtPSTPath.Text;
+                        ClsData.sEDBPath = txtPSTPath.Text.Trim();
                         ClsData.sSTMPath = "";
                     }
                     catch

@@ -249,6 +249,7 @@ namespace ObleZo
             e.Graphics.FillRectangle(fillBrush, recLeft);
             e.Graphics.FillRectangle(fillBrush, recTop);
             e.Graphics.FillRectangle(fillBrush, recRight);
+            fillBrush.Dispose();
         }
 
         private void MultipleMailbox_MouseDown(object sender, MouseEventArgs e)
@@ -550,6 +551,9 @@ namespace ObleZo
                 chkBeforeDate.Checked = false;
 
                 chkSubj.Checked = false;
+
+                chkAttach.Checked = false;
+                txtAttach.Enabled = false;
             }
         }
 
