@@ -232,10 +232,9 @@ namespace ObleZo
                     // The recursion runs for every child, matched or not, so deeper matching
                     // folders are still found under folders that were not in the name table.
                     TreeTableRecurssiveEnumerationForPSTExport(dr1, sInAutoNo, sSelectItemPathName, sSatrtPath, sTmpSelPath, ref progressDialog, ref HshTreeValues);
-                    // After each child the last path segment is dropped, whether or not this child
-                    // added one.
+                    // After each child that added a path segment, that segment is dropped again.
                     int iIdxComma = sTmpSelPath.LastIndexOf("\\");
-                    if (iIdxComma > 0)
+                    if (iIdxComma > 0 && HshTreeValues.ContainsValue(sDesc.ToLower()))
                     {
                         sTmpSelPath = sTmpSelPath.Substring(0, iIdxComma);
                     }
@@ -341,7 +340,7 @@ namespace ObleZo
                                     	sDefaultMailbox = sOSTMBName;
                                         bFoldersFoundInFolderHierarchy = true;
                                     }
-                                	else if (string.IsNullOrEmpty(dataarray[5].ToString()))
+                                	else if (dataarray.Length == 5 || string.IsNullOrEmpty(dataarray[5].ToString()))
                                 	{
                                 		sDefaultMailbox = ClsData.MailboxNames[dataarray[2]].ToString();
                                 		bFoldersFoundInFolderHierarchy = true;
@@ -352,7 +351,7 @@ namespace ObleZo
                                 		return;
                                 	}
                                 }
-                                else if (string.IsNullOrEmpty(dataarray[5].ToString()))
+                                else if (dataarray.Length == 5 || string.IsNullOrEmpty(dataarray[5].ToString()))
                                 {
                                 	if (!string.IsNullOrEmpty(sOSTMBName))
                                     {
@@ -759,6 +758,7 @@ namespace ObleZo
                             NewNode.ImageIndex = 13;
                             NewNode.SelectedImageIndex = 13;
                             sOutType = "contacts";
+                            return;
                         }
                         break;
                 }
@@ -768,10 +768,10 @@ namespace ObleZo
                     NewNode.ImageIndex = 6;
                     NewNode.SelectedImageIndex = 6;
                     sOutType = "calendar";
+                    return;
                 }
-                // Reached only for types that no case matched. Any icon or category set above is
-                // replaced here, so such folders always get the plain folder icon (9 at mailbox
-                // level, 4 below) and category "all".
+                // Reached only for types that no case or word above matched. Such folders get the
+                // plain folder icon (9 at mailbox level, 4 below) and category "all".
                 if (bfirstLevel)
                 {
                     NewNode.ImageIndex = 9;
@@ -1142,8 +1142,8 @@ namespace ObleZo
                             // The header lines are walked from last to first, so the first From,
                             // To, Cc or Subject met here is the one that stood lowest in the data.
                             // Once a field is set, later matches are ignored. Inside the loop,
-                            // iLoop + i indexes this reversed array, so the lines read as
-                            // continuations are the ones that stood above the header line in the
+                            // iLoop - i indexes this reversed array, so the lines read as
+                            // continuations are the ones that stood below the header line in the
                             // original order.
                             Array.Reverse(strArrayFrom);
                             int iLoop = -1;
@@ -1161,17 +1161,17 @@ namespace ObleZo
                                             sFromOutAdd = s.Replace("From:", "").Trim();
                                             if (!sFromOutAdd.ToLower().Contains("subject:") && !sFromOutAdd.ToLower().Contains("sender:") && !sFromOutAdd.ToLower().Contains("cc:") && !sFromOutAdd.ToLower().Contains("to:") && !sFromOutAdd.ToLower().Contains("message-id:"))
                                             {
-                                                if (strArrayFrom.Length > iLoop + 1)
+                                                if (iLoop > 0)
                                                 {
                                                     int i = 0;
                                                     while (true)
                                                     {
                                                         i++;
-                                                        if (strArrayFrom.Length <= i)
+                                                        if (iLoop < i)
                                                         {
                                                             break;
                                                         }
-                                                        string st = strArrayFrom[iLoop + i];
+                                                        string st = strArrayFrom[iLoop - i];
                                                         // A line counts as a folded continuation only if it
                                                         // has a CR, LF or tab in its first four characters.
                                                         // Lines that look like MIME boundaries or part
@@ -1215,17 +1215,17 @@ namespace ObleZo
                                         {
                                             sToAdd = s.Replace("To:", "").Trim();
                                             sToAdd = Util.DecodeQuotedPrintables(sToAdd, "");
-                                            if (strArrayFrom.Length > iLoop + 1)
+                                            if (iLoop > 0)
                                             {
                                                 int i = 0;
                                                 while (true)
                                                 {
                                                     i++;
-                                                    if (strArrayFrom.Length <= i)
+                                                    if (iLoop < i)
                                                     {
                                                         break;
                                                     }
-                                                    string st = strArrayFrom[iLoop + i];
+                                                    string st = strArrayFrom[iLoop - i];
                                                     int ichk = st.IndexOfAny(new char[] { '\r', '\n', '\t' });
                                                     if (ichk < 0 || ichk > 3 || st.ToLower().Contains("nextpart") || st.ToLower().Contains("boundary=") || st.ToLower().Contains("_part_") || st.ToLower().Contains("multipart") || st.Contains("@"))
                                                     {
@@ -1248,7 +1248,7 @@ namespace ObleZo
                                         str = s.Substring(0, 3);
                                         if (str.ToLower() == "cc:" && string.IsNullOrEmpty(sCCAdd))
                                         {
-                                            sCCAdd = s.Replace("CC:", "").Trim();
+                                            sCCAdd = s.Substring(3).Trim();
                                             sCCAdd = Util.DecodeQuotedPrintables(sCCAdd, "");
                                         }
                                     }
@@ -1258,12 +1258,12 @@ namespace ObleZo
                                         if (str.ToLower() == "subject:" && string.IsNullOrEmpty(sSubject))
                                         {
                                             sSubject = s.Replace("Subject:", "").Trim();
-                                            if (strArrayFrom.Length > iLoop + 1)
+                                            if (iLoop > 0)
                                             {
                                                 // A Subject header takes at most one continuation
                                                 // line. The line must start with whitespace within
                                                 // its first three characters.
-                                                string st = strArrayFrom[iLoop + 1];
+                                                string st = strArrayFrom[iLoop - 1];
                                                 int ichk = st.IndexOfAny(new char[] { '\r', '\n', '\t', ' ' }, 0, 3);
                                                 if (ichk >= 0 && ichk <= 3)
                                                 {
@@ -1633,9 +1633,9 @@ namespace ObleZo
         {
             try
             {
-                // Fewer than seven fields returns an empty recipient and leaves sDataArray
+                // Fewer than thirteen fields returns an empty recipient and leaves sDataArray
                 // untouched.
-                if (sDataArrayTmp.Length < 7)
+                if (sDataArrayTmp.Length < 13)
                 {
                     return "";
                 }
