@@ -28,8 +28,8 @@ namespace ObleZo
                 {
 
                     // The version string picks both the index and how the key is built. Any value
-                    // other than "2003" or "2010" sets no index and makes no key, so the seek runs
-                    // on whatever state the table is in.
+                    // other than "2003" or "2010" sets no index and makes no key, so the seek fails
+                    // and the result is empty.
                     if (bVersion == "2003")
                     {
                         //seek by message header
@@ -64,14 +64,13 @@ namespace ObleZo
                     //JetSeek table
                     try
                     {
-                        // SeekGE lands on the first record whose key is equal to or greater than
-                        // the one given, so a missing key can still leave the cursor on a
-                        // neighbouring record. A failed seek is ignored and the formatters then
-                        // read the current position.
-                        Api.JetSeek(session, table, SeekGrbit.SeekGE);
+                        // SeekEQ needs the record of this very key. Without one the result is
+                        // empty, so a neighbouring record is never read in its place.
+                        Api.JetSeek(session, table, SeekGrbit.SeekEQ);
                     }
                     catch
                     {
+                        return string.Empty;
                     }
 
                     // The query is lazy: the formatters only run inside the join below, so an
@@ -125,9 +124,9 @@ namespace ObleZo
                         Api.MakeKey(session, table, str, Encoding.Unicode, MakeKeyGrbit.NewKey);
                     }
 
-                    // Unlike FromToMailAddress, a seek failure here is not ignored. It goes to the
-                    // outer catch and the method returns empty.
-                    Api.JetSeek(session, table, SeekGrbit.SeekGE);
+                    // SeekEQ needs the record of this very key. A missing key goes to the outer
+                    // catch and the method returns empty.
+                    Api.JetSeek(session, table, SeekGrbit.SeekEQ);
 
                     var entries = from formatter in columnFormatters_mails
                                   select QuoteForCsv(formatter(session, table));

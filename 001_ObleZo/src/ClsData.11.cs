@@ -439,7 +439,7 @@ namespace ObleZo
                         if (sEmail.Contains("@") && sEmail.ToUpper().Contains("SMTP"))
                         {
                             int ipos = sEmail.ToUpper().LastIndexOf("SMTP");
-                            sEmail = sEmail.Substring(ipos + "SMTP".Length);
+                            sEmail = sEmail.Substring(ipos + "SMTP".Length).TrimStart(':');
                             HashConCalTask["EMAIL"] = sEmail;
                         }
                         if (sEmail.Contains("/")) HashConCalTask["EMAIL"] = "";
@@ -941,13 +941,13 @@ namespace ObleZo
                         strCDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8286", ref HashConCalTask, "COMPLETEDDATE");
 
                     if (string.IsNullOrEmpty(strRDate))
-                        strRDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8032", ref HashConCalTask, "REMINDERDDATE");
+                        strRDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8032", ref HashConCalTask, "REMINDERDATE");
                     if (string.IsNullOrEmpty(strRDate))
-                        strRDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8033", ref HashConCalTask, "REMINDERDDATE");
+                        strRDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8033", ref HashConCalTask, "REMINDERDATE");
                     if (string.IsNullOrEmpty(strRDate))
-                        strRDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8005", ref HashConCalTask, "REMINDERDDATE");
+                        strRDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8005", ref HashConCalTask, "REMINDERDATE");
                     if (string.IsNullOrEmpty(strRDate))
-                        strRDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8006", ref HashConCalTask, "REMINDERDDATE");
+                        strRDate = Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "t8006", ref HashConCalTask, "REMINDERDATE");
                     
                     // The first matching category column wins. ms80db has the highest priority
                     // here, whereas the calendar branch reads only ms80e0.

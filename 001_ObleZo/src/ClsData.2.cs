@@ -78,7 +78,7 @@ namespace ObleZo
                                     continue;
                                 case JET_coltyp.Text:
                                     {
-                                        Encoding encoding = colInfo.Cp == JET_CP.Unicode ? Encoding.Unicode : Encoding.Unicode;
+                                        Encoding encoding = colInfo.Cp == JET_CP.Unicode ? Encoding.Unicode : Encoding.GetEncoding(1252);
                                         // S1000 is stored as text but is shown as formatted raw
                                         // bytes, not decoded.
                                         if (colInfo.Name == "S1000")
@@ -91,7 +91,7 @@ namespace ObleZo
                                     continue;
                                 case JET_coltyp.LongText:
                                     {
-                                        Encoding encodinglngtext = colInfo.Cp == JET_CP.Unicode ? Encoding.Unicode : Encoding.Unicode;
+                                        Encoding encodinglngtext = colInfo.Cp == JET_CP.Unicode ? Encoding.Unicode : Encoding.GetEncoding(1252);
                                         if (colInfo.Name == "S1000")
                                         {
                                             columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));

@@ -618,7 +618,7 @@ namespace ObleZo
                                 {
 
                                     int j = strEmails.ToUpper().LastIndexOf("SMTP");
-                                    strEmails = strEmails.Substring(j + "SMTP".Length);
+                                    strEmails = strEmails.Substring(j + "SMTP".Length).TrimStart(':');
                                     HashConCalTask["EMAIL"] = strEmails;
                                 }
 
@@ -1657,24 +1657,24 @@ namespace ObleZo
                             }
                             if (string.IsNullOrEmpty(sReminderdate))
                             {
-                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8032", ref HashConCalTask, "REMINDERDDATE", false,false); 
+                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8032", ref HashConCalTask, "REMINDERDATE", false,false); 
                                 // reminder date
                             }
                             if (string.IsNullOrEmpty(sReminderdate))
                             {
-                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8033", ref HashConCalTask, "REMINDERDDATE", false,false); 
+                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8033", ref HashConCalTask, "REMINDERDATE", false,false); 
                                 // reminder date
                             }
 
                             if (string.IsNullOrEmpty(sReminderdate))
                             {
-                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8005", ref HashConCalTask, "REMINDERDDATE", false,false); 
+                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8005", ref HashConCalTask, "REMINDERDATE", false,false); 
                                 // reminder date
                             }
                             if (string.IsNullOrEmpty(sReminderdate))
                             {
 
-                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8006", ref HashConCalTask, "REMINDERDDATE", false,false); 
+                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8006", ref HashConCalTask, "REMINDERDATE", false,false); 
                                 // reminder date
                             }
 

@@ -16,7 +16,7 @@
 //             of its attachments, N67b4 recipients, S7d internet headers (From/To/Subject, FromToMailAddress),
 //             Q6748 folder, S1a class and the contact/calendar/task columns GetBodyContent20032007 reads first:
 //             S3a06 S3a11 S8010 S8012 S3a16 S3a17 S3a08 S3a09, S8208 location, T60/T61 start/end,
-//             T8205/T8206 task start/due, D8121 fraction complete
+//             T8032 task reminder, T8205/T8206 task start/due, D8121 fraction complete
 //   1-23      attachments (DecideAttachmentTable): N67b0 key, N3701 data, S3707 name; index MsgFolderIndex6
 // Ex2010 (32 KiB pages): Mailbox as above; per mailbox, <n> = its 3-digit number (frmMainEDB.6 takes it from
 // the tree ids, which Folder-<n> prefixes with it):
@@ -66,8 +66,10 @@ namespace ObleZo.Tests.EdbMaker
         public string GivenName, Surname, Email, Company, JobTitle, BusinessPhone, MobilePhone;
         // Appointment (Start, End, Location) and task (Start, Due, PercentComplete 0..100)
         public string Location;
-        public DateTime Start, End, Due;
+        public DateTime Start, End, Due, Reminder;
         public int PercentComplete;
+        // Listed in its folder only: no Msg/Body record holds its body and details (2003-2010 layouts).
+        public bool ListedOnly;
 
         public string MessageClass
         {
@@ -88,6 +90,9 @@ namespace ObleZo.Tests.EdbMaker
         public string Name;
         public int Number;
         public List<SampleFolder> Folders = new List<SampleFolder>();
+        // 1252: the text columns of the tables of its items are single-byte (2003/2007: its item lists, and Msg and
+        // 1-23, which all mailboxes share; 2010: its Folder-, MsgHeader- and Body-).
+        public int TextCodepage = 1200;
         public SampleMailbox(string name, int number = 0) { Name = name; Number = number; }
     }
 
@@ -157,7 +162,7 @@ namespace ObleZo.Tests.EdbMaker
 
             const string ItemColumns = "L3fde:Long L3ffd:Long N1013:LongBinary N67b0:Binary N67b3:LongBinary N67b4:LongBinary N67b5:LongBinary N67b6:LongBinary Q6748:Binary " +
                 "S1a:Text S1000:LongText S7d:LongText S3a06:Text S3a11:Text S8010:Text S8012:Text S3a16:Text S3a17:Text S3a08:Text " +
-                "S3a09:Text S8208:Text T60:Currency T61:Currency T8205:Currency T8206:Currency D8121:IEEEDouble";
+                "S3a09:Text S8208:Text T60:Currency T61:Currency T8032:Currency T8205:Currency T8206:Currency D8121:IEEEDouble";
             const string ListColumns = "Be1b:Bit L17:Long Le07:Long Le08:Long N67b0:Binary S1035:Text S1a:Text S3d:Text S4031:Text " +
                 "S42:Text Se1d:Text T39:Currency T6709:Currency Te06:Currency";
 
@@ -166,8 +171,9 @@ namespace ObleZo.Tests.EdbMaker
                 const string FolderColumns = "L3600:Long L3601:Long Q6748:Binary Q6749:Binary Q674a:Binary S3001:Text S3613:Text";
                 var tMailbox = Table("Mailbox", "Q6748:Binary S3001:Text");
                 EseTable tFolders = b2010 ? null : Table("Folders", FolderColumns);
-                EseTable tMsg = b2010 ? null : Table("Msg", ItemColumns, "MsgIndex1", "N67b0");
-                EseTable tAtt = b2010 ? null : Table("1-23", "N67b0:Binary N3701:LongBinary S3707:LongText", "MsgFolderIndex6", "N67b0");
+                int nShared = mailboxes.Max(m => m.TextCodepage);
+                EseTable tMsg = b2010 ? null : Codepage(Table("Msg", ItemColumns, "MsgIndex1", "N67b0"), nShared);
+                EseTable tAtt = b2010 ? null : Codepage(Table("1-23", "N67b0:Binary N3701:LongBinary S3707:LongText", "MsgFolderIndex6", "N67b0"), nShared);
                 foreach (var mb in mailboxes)
                 {
                     byte[] root = Id(ref nFolder);
@@ -175,16 +181,16 @@ namespace ObleZo.Tests.EdbMaker
                     EseTable tList = null, tBody = null;
                     if (b2010)
                     {
-                        tFolders = Table("Folder-" + mb.Number, FolderColumns);
-                        tList = Table("MsgHeader-" + mb.Number, ListColumns + " Q6748:Binary", "MsgHeader FIDMID Index", "Q6748", "N67b0");
-                        tBody = Table("Body-" + mb.Number, ItemColumns + " N3701:LongBinary S3001:Text", "BodyIndex1", "N67b0");
+                        tFolders = Codepage(Table("Folder-" + mb.Number, FolderColumns), mb.TextCodepage);
+                        tList = Codepage(Table("MsgHeader-" + mb.Number, ListColumns + " Q6748:Binary", "MsgHeader FIDMID Index", "Q6748", "N67b0"), mb.TextCodepage);
+                        tBody = Codepage(Table("Body-" + mb.Number, ItemColumns + " N3701:LongBinary S3001:Text", "BodyIndex1", "N67b0"), mb.TextCodepage);
                     }
                     tFolders.Row("L3600", 0, "L3601", 0, "Q6748", root, "Q6749", new byte[8]);
                     Walk(TopOf(mb), root, (f, id, parent) =>
                     {
                         tFolders.Row("L3600", 0, "L3601", 1, "Q6748", id, "Q6749", parent, "S3001", f.Name, "S3613", f.Class);
                         if (!b2010)
-                            tList = Table("1-" + BitConverter.ToInt64(id.Skip(2).Reverse().Concat(new byte[2]).ToArray(), 0).ToString("X"), ListColumns, "MsgFolderIndex6", "N67b0");
+                            tList = Codepage(Table("1-" + BitConverter.ToInt64(id.Skip(2).Reverse().Concat(new byte[2]).ToArray(), 0).ToString("X"), ListColumns, "MsgFolderIndex6", "N67b0"), mb.TextCodepage);
                         foreach (var it in f.Items)
                         {
                             byte[] key = Id(ref nKey);
@@ -201,13 +207,13 @@ namespace ObleZo.Tests.EdbMaker
                             tList.Row("Be1b", it.Attachments.Count > 0, "L17", it.Importance, "Le07", it.Read ? 1 : 0, "Le08", Size(it), "N67b0", key,
                                 "S1035", "<" + Hex(key) + "@edbmaker>", "S1a", it.MessageClass, "S4031", sAddr, "S42", sName, "Se1d", it.Subject,
                                 "T39", it.Date.ToFileTime(), "T6709", it.Date.ToFileTime(), "Te06", it.Date.ToFileTime(), "Q6748", b2010 ? id : null);
-                            (b2010 ? tBody : tMsg).Row("N67b0", key, "Q6748", id, "S1a", it.MessageClass, "L3fde", 65001, "L3ffd", 65001,
+                            if (!it.ListedOnly) (b2010 ? tBody : tMsg).Row("N67b0", key, "Q6748", id, "S1a", it.MessageClass, "L3fde", 65001, "L3ffd", 65001,
                                 "S1000", it.Body, "N1013", it.HtmlBody == null ? null : Encoding.UTF8.GetBytes(it.HtmlBody),
                                 "N67b3", attKeys.Count > 0 ? attKeys.ToArray() : null, "N67b4", it.To == null ? null : Encoding.ASCII.GetBytes(it.To.Replace(",", "\0\0")),
                                 "S7d", it.Kind == ItemKind.Mail ? Headers(it) : null,
                                 "S3a06", it.GivenName, "S3a11", it.Surname, "S8010", it.Email, "S8012", FileAs(it), "S3a16", it.Company, "S3a17", it.JobTitle,
                                 "S3a08", it.BusinessPhone, "S3a09", it.MobilePhone, "S8208", it.Location,
-                                "T60", Time(it.Kind == ItemKind.Appointment, it.Start), "T61", Time(it.Kind == ItemKind.Appointment, it.End),
+                                "T60", Time(it.Kind == ItemKind.Appointment, it.Start), "T61", Time(it.Kind == ItemKind.Appointment, it.End), "T8032", Time(it.Kind == ItemKind.Task, it.Reminder),
                                 "T8205", Time(it.Kind == ItemKind.Task, it.Start), "T8206", Time(it.Kind == ItemKind.Task, it.Due),
                                 "D8121", it.Kind == ItemKind.Task ? (object)(it.PercentComplete / 100.0) : null);
                         }
@@ -253,6 +259,12 @@ namespace ObleZo.Tests.EdbMaker
                         }
                     }, folderId);
                 }
+            }
+
+            static EseTable Codepage(EseTable t, int nCodepage)
+            {
+                foreach (var c in t.Columns) if (c.Codepage == 1200) c.Codepage = nCodepage;
+                return t;
             }
 
             static SampleFolder TopOf(SampleMailbox mb)

@@ -26,6 +26,9 @@ namespace ObleZo.Tests
 
         public void Dispose()
         {
+            // A failed case leaves its window up; the next one looks for the visible one.
+            foreach (frmMainEDB form in Application.OpenForms.OfType<frmMainEDB>().ToList())
+                form.Hide();
             Util.DeleteFolder(sDir);
             Environment.SetEnvironmentVariable("OBLEZO_SMTP_PORT", null);
         }
@@ -90,6 +93,95 @@ namespace ObleZo.Tests
             row.Selected = true;
             Raise(list, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(3, row.Index, 2, 2, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
             Assert.Equal("See the report.", Find<RichTextBox>(form, "RichTextBox").Text.Trim());
+            Assert.Equal("report.txt", Find<ListView>(form, "lstMailAttach").Items.Cast<ListViewItem>().Single().Text);
+            form.Hide();
+        }
+
+        // Writes the mailbox, opens it and lists its folder sFolder.
+        private frmMainEDB OpenFolder(EdbLayout layout, SampleMailbox mailbox, string sFolder)
+        {
+            string sEdb = Path.Combine(sDir, "sample.edb");
+            SampleEdb.Write(sEdb, layout, mailbox);
+            Continue(sEdb);
+            frmMainEDB form = Application.OpenForms.OfType<frmMainEDB>().Single(f => f.Visible);
+            ListFolder(form, sFolder);
+            return form;
+        }
+
+        private static void ListFolder(frmMainEDB form, string sFolder)
+        {
+            TreeView tree = Find<TreeView>(form, "TreeViewObleZo");
+            TreeNode node = tree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == sFolder);
+            Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 1, node.Bounds.X + 2, node.Bounds.Y + 2));
+        }
+
+        private static DataGridViewRow Preview(frmMainEDB form, string sSubject)
+        {
+            DataGridView list = Find<DataGridView>(form, "listMailView");
+            DataGridViewRow row = list.Rows.Cast<DataGridViewRow>().Single(r => r.Cells["clSubject"].Value.ToString() == sSubject);
+            list.ClearSelection();
+            row.Selected = true;
+            Raise(list, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(3, row.Index, 2, 2, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+            return row;
+        }
+
+        // An item listed in its folder whose body record is missing: the next item's record (a greater key) must
+        // not stand in for it, neither for its sender and recipients in the list nor for its body in the preview.
+        [Theory]
+        [InlineData(EdbLayout.Ex2007)]
+        [InlineData(EdbLayout.Ex2010)]
+        public void ItemWithoutItsRecordGetsNoOtherItemsSenderOrBody(EdbLayout layout)
+        {
+            var inbox = new SampleFolder("Inbox");
+            inbox.Items.Add(new SampleItem { Subject = "Lost record", From = "dan@example.com", ListedOnly = true });
+            inbox.Items.Add(new SampleItem { Subject = "Hello Alice", From = "Bob Sender <bob@example.com>", To = "carol@example.com", Body = "Second mail." });
+            var mailbox = new SampleMailbox("Alice Example");
+            mailbox.Folders.Add(inbox);
+            frmMainEDB form = OpenFolder(layout, mailbox, "Inbox");
+            DataGridViewRow row = Preview(form, "Lost record");
+            Assert.DoesNotContain("bob", row.Cells["clFrom"].Value.ToString());
+            Assert.DoesNotContain("carol", row.Cells["clTo"].Value.ToString());
+            Assert.Equal("", Find<RichTextBox>(form, "RichTextBox").Text.Trim());
+            form.Hide();
+        }
+
+        // A contact's address stored with its "SMTP:" prefix, and a task's reminder date (converted as its start is).
+        [Theory]
+        [InlineData(EdbLayout.Ex2007)]
+        [InlineData(EdbLayout.Ex2010)]
+        public void ContactAddressLosesItsPrefixAndTaskReminderIsADate(EdbLayout layout)
+        {
+            var contacts = new SampleFolder("Contacts", "IPF.Contact");
+            contacts.Items.Add(new SampleItem { Kind = ItemKind.Contact, Subject = "John Smith", GivenName = "John", Surname = "Smith", Email = "SMTP:john.smith@example.com" });
+            var tasks = new SampleFolder("Tasks", "IPF.Task");
+            DateTime start = new DateTime(2024, 3, 7, 9, 0, 0);
+            tasks.Items.Add(new SampleItem { Kind = ItemKind.Task, Subject = "Write summary", Start = start, Due = start.AddDays(1), Reminder = start });
+            var mailbox = new SampleMailbox("Alice Example");
+            mailbox.Folders.AddRange(new[] { contacts, tasks });
+            frmMainEDB form = OpenFolder(layout, mailbox, "Contacts");
+            Preview(form, "John Smith");
+            Assert.Equal("john.smith@example.com", Find<TextBox>(form, "txtContactEmail").Text);
+            ListFolder(form, "Tasks");
+            Preview(form, "Write summary");
+            var hash = (System.Collections.Hashtable)typeof(frmMainEDB).GetField("HashConCalTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            Assert.NotEqual("", Find<TextBox>(form, "txtTasksStDate").Text);
+            Assert.Equal(Find<TextBox>(form, "txtTasksStDate").Text, hash["REMINDERDATE"]);
+            form.Hide();
+        }
+
+        // Text and long text columns in the single-byte code page (1252): folder names, subjects, senders and
+        // attachment names.
+        [Theory]
+        [InlineData(EdbLayout.Ex2007)]
+        [InlineData(EdbLayout.Ex2010)]
+        public void SingleByteTextColumnsAreRead(EdbLayout layout)
+        {
+            SampleMailbox mailbox = SampleEdb.Demo()[0];
+            mailbox.TextCodepage = 1252;
+            frmMainEDB form = OpenFolder(layout, mailbox, "Inbox");
+            DataGridView list = Find<DataGridView>(form, "listMailView");
+            Assert.Equal("Hello Alice|Report attached", string.Join("|", list.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["clSubject"].Value).OrderBy(s => s)));
+            Assert.Contains("carol@example.com", Preview(form, "Report attached").Cells["clFrom"].Value.ToString());
             Assert.Equal("report.txt", Find<ListView>(form, "lstMailAttach").Items.Cast<ListViewItem>().Single().Text);
             form.Hide();
         }
