@@ -181,10 +181,10 @@ namespace ObleZo
 
 
                     }
-                    catch
+                    catch (Exception showException)
                     {
-
-
+                        decodeBytes = null;
+                        Util.WriteTrace("Error in GetDynamicAttachmnetContent20032007 :: " + showException.Message);
                     }
 
                 }
@@ -197,8 +197,7 @@ namespace ObleZo
 
             }
             // This returns null when refid is empty, no columns match, no content column is
-            // usable, or any step throws. Errors inside the inner block are swallowed without a
-            // trace.
+            // usable, or any step throws. Errors inside the inner block are traced as well.
             return decodeBytes;
         }
 
@@ -306,9 +305,9 @@ namespace ObleZo
                         Api.JetSetCurrentIndex(session, tableid_mails, "MessagePK");
                     }
                     Api.MakeKey(session, tableid_mails, iRefVal, MakeKeyGrbit.NewKey);
-                    // This uses SeekGE, not an exact match, so a missing id lands on the next
-                    // higher key instead of failing.
-                    Api.JetSeek(session, tableid_mails, SeekGrbit.SeekGE);
+                    // SeekEQ needs the record of this very id. A missing id throws, and the
+                    // method returns "".
+                    Api.JetSeek(session, tableid_mails, SeekGrbit.SeekEQ);
                     IEnumerable<string> columnValues_mails = columnFormatters_mails
                         .Select(formatter => QuoteForCsv(formatter(session, tableid_mails)));
                     
