@@ -247,17 +247,17 @@ namespace ObleZo
                     if (ClsData.CANCEL_OPERATION && ClsData.DISK_IO_ERROR)
                     {
                         bShowPopup = true;
-                        MessageBox.Show(this, "Export operation has been stopped. Reason: Ensure that you have enough free disk space to export Mailbox data to the below location. \n\nLocation: " + sPSTFilePath, "ObleZo");
+                        this.Invoke(new Action(() => MessageBox.Show(this, "Export operation has been stopped. Reason: Ensure that you have enough free disk space to export Mailbox data to the below location. \n\nLocation: " + sPSTFilePath, "ObleZo")));
                     }
                     else if (ClsData.CANCEL_OPERATION && !ClsData.B_CO_E_WRONGOSFORAPP)
                     {
                         bShowPopup = true;
-                        MessageBox.Show(this, "Export operation has been stopped. Reason: Operation has been cancelled by the user.", "ObleZo");
+                        this.Invoke(new Action(() => MessageBox.Show(this, "Export operation has been stopped. Reason: Operation has been cancelled by the user.", "ObleZo")));
                     }
                     else if (ClsData.CANCEL_OPERATION && ClsData.B_CO_E_WRONGOSFORAPP)
                     {
                         bShowPopup = true;
-                        MessageBox.Show(this, "Export operation has been stopped. Install Microsoft Outlook 64-bit version on your computer and try again!\n\nNote: After upgrading to Microsoft Outlook 64-bit, for the ObleZo application compatibility, download and install ObleZo again from https://www.oblezo.example", "ObleZo - Microsoft Outlook 64-bit");
+                        this.Invoke(new Action(() => MessageBox.Show(this, "Export operation has been stopped. Install Microsoft Outlook 64-bit version on your computer and try again!\n\nNote: After upgrading to Microsoft Outlook 64-bit, for the ObleZo application compatibility, download and install ObleZo again from https://www.oblezo.example", "ObleZo - Microsoft Outlook 64-bit")));
                     }
                     else
                     {
@@ -272,62 +272,62 @@ namespace ObleZo
                         {
                             if (ClsData.OFFICE365_LIVEEXCHANGE == "PST" && !ClsData.bPSTAllowedFull)
                             {
-                                MessageBox.Show(this, "Your EDB Recovery license is FREE trial license and you can only export upto 30 mails.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "Your EDB Recovery license is FREE trial license and you can only export upto 30 mails.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "365")
                             {
-                                MessageBox.Show(this, "For your EDB Recovery license, you can only export upto 30 mails to your Office 365.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "For your EDB Recovery license, you can only export upto 30 mails to your Office 365.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "LIVE")
                             {
-                                MessageBox.Show(this, "For your EDB Recovery license, you can only export upto 30 mails to your Live Exchange Server.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "For your EDB Recovery license, you can only export upto 30 mails to your Live Exchange Server.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "PST" && ClsData.bPSTAllowedFull)
                             {
-                                MessageBox.Show(this, "Export operation has been completed.\n\nTotal mails exported: " + TotalPSTitems.ToString(), "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "Export operation has been completed.\n\nTotal mails exported: " + TotalPSTitems.ToString(), "ObleZo")));
                             }
                         }
                         else if (!bOSTAllowPSTSave && ClsData.APPLICATION_TYPE == "OST")
                         {
                             if (ClsData.OFFICE365_LIVEEXCHANGE == "PST" && !ClsData.bPSTAllowedFullOST)
                             {
-                                MessageBox.Show(this, "Your OST Recovery license is FREE trial license and you can only export upto 30 mails.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "Your OST Recovery license is FREE trial license and you can only export upto 30 mails.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "365")
                             {
-                                MessageBox.Show(this, "For your OST Recovery license, you can only export upto 30 mails to your Office 365.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "For your OST Recovery license, you can only export upto 30 mails to your Office 365.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "LIVE")
                             {
-                                MessageBox.Show(this, "For your OST Recovery license, you can only export upto 30 mails to your Live Exchange Server.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "For your OST Recovery license, you can only export upto 30 mails to your Live Exchange Server.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "PST" && ClsData.bPSTAllowedFullOST)
                             {
-                                MessageBox.Show(this, "Export operation has been completed.\n\nTotal mails exported: " + TotalPSTitems.ToString(), "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "Export operation has been completed.\n\nTotal mails exported: " + TotalPSTitems.ToString(), "ObleZo")));
                             }
                         }
                         else if (!bOutlookAllowPSTSave && ClsData.APPLICATION_TYPE == "PST")
                         {
                             if (ClsData.OFFICE365_LIVEEXCHANGE == "PST" && !ClsData.bPSTAllowedFullOutlook)
                             {
-                                MessageBox.Show(this, "Your PST Recovery license is FREE trial license and you can only export upto 30 mails.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "Your PST Recovery license is FREE trial license and you can only export upto 30 mails.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "365")
                             {
-                                MessageBox.Show(this, "For your PST Recovery license, you can only export upto 30 mails to your Office 365.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "For your PST Recovery license, you can only export upto 30 mails to your Office 365.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "LIVE")
                             {
-                                MessageBox.Show(this, "For your PST Recovery license, you can only export upto 30 mails to your Live Exchange Server.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "For your PST Recovery license, you can only export upto 30 mails to your Live Exchange Server.\n\nTotal mails exported: " + TotalPSTitems.ToString() + ". \n\nUpgrade your trial account now and export all the emails from your Mailbox / Folders.\n\nVisit \"https://www.oblezo.example\" to Upgrade your account with FLAT 50% discount offer!", "ObleZo")));
                             }
                             else if (ClsData.OFFICE365_LIVEEXCHANGE == "PST" && ClsData.bPSTAllowedFullOutlook)
                             {
-                                MessageBox.Show(this, "Export operation has been completed.\n\nTotal mails exported: " + TotalPSTitems.ToString(), "ObleZo");
+                                this.Invoke(new Action(() => MessageBox.Show(this, "Export operation has been completed.\n\nTotal mails exported: " + TotalPSTitems.ToString(), "ObleZo")));
                             }
                         }
                         else
                         {
-                            MessageBox.Show(this, "Export operation has been completed.\n\nTotal mails exported: " + TotalPSTitems.ToString(), "ObleZo");
+                            this.Invoke(new Action(() => MessageBox.Show(this, "Export operation has been completed.\n\nTotal mails exported: " + TotalPSTitems.ToString(), "ObleZo")));
                         }
                     }
 
@@ -426,13 +426,12 @@ namespace ObleZo
                         sAllMailboxs = splitBuildArr[i].ToString();
 
                         // Entries in the split list come in pairs: a mailbox or folder path
-                        // followed by the key used to look up its exclude list. When that key is
-                        // not in the exclude table, the loop also advances past it here, so the
-                        // next pass starts on the following path.
-                        string sNodeExcludeList = splitBuildArr[i + 1].ToString();
+                        // followed by the key used to look up its exclude list. The loop always
+                        // advances past the key here, so the next pass starts on the following
+                        // path; a path whose key is in the exclude table is not exported.
+                        string sNodeExcludeList = splitBuildArr[++i].ToString();
                         if (!ClsData.HASH_TREE_UNCHECK_SUBFOLDERS_EXCLUDE_LIST.ContainsKey(sNodeExcludeList))
                         {
-                            i++;
                             string sSELMAILSTORE = TreeViewObleZo.Nodes[0].Text;
                             TreeNode treeNode = null;
 
@@ -485,12 +484,16 @@ namespace ObleZo
 
                 // Clearing OPER_START releases the background wait loop, which then shows the
                 // result message. The catch block clears it too, so a failure does not leave the
-                // dialog open for ever.
+                // dialog open for ever, and a failure after the start is reported as stopped.
                 OPER_START = false;
             }
             catch (Exception ex)
             {
                 Util.WriteTrace("Error ExportMailboxAndShowProgress: " + ex.ToString());
+                if (OPER_START)
+                {
+                    ClsData.CANCEL_OPERATION = true;
+                }
                 OPER_START = false;
             }
         }

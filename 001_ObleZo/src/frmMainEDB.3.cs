@@ -294,6 +294,7 @@ namespace ObleZo
                 {
                     br = new SolidBrush(Color.AliceBlue);
                     e.Graphics.FillRectangle(br, rect);
+                    br.Dispose();
                 }   
 
                 //Border for the whole form                
@@ -308,6 +309,7 @@ namespace ObleZo
                 e.Graphics.FillRectangle(brBorder, rectLeft);
                 e.Graphics.FillRectangle(brBorder, rectTop);
                 e.Graphics.FillRectangle(brBorder, rectRight);
+                brBorder.Dispose();
             }
             catch
             {
@@ -580,7 +582,7 @@ namespace ObleZo
                     // WM_NCHITTEST packs screen coordinates in LParam: the low 16 bits are X and
                     // the high 16 bits are Y. Example: LParam 0x00C80064 gives X = 100 and Y =
                     // 200, which are then converted to client coordinates before the edge tests.
-                    Point p = new Point(m.LParam.ToInt32() & 0xffff, m.LParam.ToInt32() >> 16);
+                    Point p = new Point((short)(m.LParam.ToInt32() & 0xffff), m.LParam.ToInt32() >> 16);
                     p = PointToClient(p);
 
                     // The corner tests must come before the plain edge tests, because a point in a
@@ -832,11 +834,12 @@ namespace ObleZo
                         if (!bIsCurrentBranchChecked)
                         {
                             string sFullPath = currentNode.FullPath.ToString();
-                            // The top node's text is removed from the full path, first together
-                            // with the separator and then on its own. The top node itself
-                            // therefore ends up with an empty path and is never listed.
-                            sFullPath = sFullPath.Replace(sTopNode + "\\", "");
-                            sFullPath = sFullPath.Replace(sTopNode, "");
+                            // The top node's text is removed from the front of the full path,
+                            // together with the separator, so a folder whose name holds that text
+                            // keeps it. The top node itself ends up with an empty path and is
+                            // never listed.
+                            sFullPath = sFullPath.StartsWith(sTopNode + "\\") ? sFullPath.Substring(sTopNode.Length + 1) : sFullPath;
+                            sFullPath = sFullPath == sTopNode ? "" : sFullPath;
                             if (!string.IsNullOrEmpty(sFullPath))
                             {
                                 string sParentNode = string.Empty;

@@ -241,7 +241,7 @@ namespace ObleZo
                     string dateTimeFormatWithShortTime = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern;
                     // A value such as "2013/05/07 9:05:03" matches this second format whatever the
                     // current culture is.
-                    string formatForyyyyMMdd = "yyyy/MM/dd H:mm:ss";
+                    string formatForyyyyMMdd = "yyyy'/'MM'/'dd H':'mm':'ss";
                     string[] datetimeFormats = { dateTimeFormatWithShortTime, formatForyyyyMMdd };
 
                     // Empty date cells count as 1/1/0001 12:00, so they sort before every real
@@ -267,8 +267,8 @@ namespace ObleZo
                     Int64 dt2 = 0;
                     try
                     {
-                        dt1 = Convert.ToInt64(listMailView.Rows[e.RowIndex1].Cells["clSize"].Value.ToString());
-                        dt2 = Convert.ToInt64(listMailView.Rows[e.RowIndex2].Cells["clSize"].Value.ToString());
+                        Int64.TryParse(Convert.ToString(listMailView.Rows[e.RowIndex1].Cells["clSize"].Value), out dt1);
+                        Int64.TryParse(Convert.ToString(listMailView.Rows[e.RowIndex2].Cells["clSize"].Value), out dt2);
                     }
                     catch
                     {

@@ -523,10 +523,9 @@ namespace ObleZo
                     // characters, so "ab" becomes "ab00000000000000".
                     string[] strAttachName = sColumnName.Split(new string[] { "^split^" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    // An ATTSTAT with no entries makes strAttachName empty, and indexing it throws
-                    // into the outer catch. A count larger than the number of names throws inside
-                    // the loop; the inner catch then drops every attachment for this item.
-                    if (sColumnName.ToLower().ToString() != "false" && !string.IsNullOrEmpty(strAttachName[0]))
+                    // An ATTSTAT with no entries lists no attachments. A count larger than the
+                    // number of names lists the names there are.
+                    if (sColumnName.ToLower().ToString() != "false" && strAttachName.Length > 0)
                     {
                         int iCount = 0;
                         try
@@ -535,7 +534,7 @@ namespace ObleZo
                             StringBuilder sb = new StringBuilder();
                             string s = string.Empty;
 
-                            for (int i = 1; i <= iCount; i++)
+                            for (int i = 1; i <= iCount && i < strAttachName.Length; i++)
                             {
                                 if (!strAttachName[i].ToString().ToLower().Contains("full"))
                                 {
@@ -718,8 +717,7 @@ namespace ObleZo
                             }
                     }
                 }
-                // The 2013 layout has no task reader. Its default case lists attachments in the
-                // contact list, not the mail list.
+                // The 2013 layout has no task reader.
                 if (nVno == 2013)
                 {
                     switch (spanel)
@@ -753,8 +751,8 @@ namespace ObleZo
                             }
                         default:
                             {
-                                lstContactAttachment.Visible = true;
-                                AddToAttachmentList(sAttch, ref lstContactAttachment);
+                                lstMailAttach.Visible = true;
+                                AddToAttachmentList(sAttch, ref lstMailAttach);
                                 break;
                             }
                     }

@@ -62,6 +62,7 @@ namespace ObleZo.Tests.EdbMaker
         public bool Read = true;
         public int Importance = 1;
         public List<SampleAttachment> Attachments = new List<SampleAttachment>();
+        public bool NoAttachmentFlag; // 2013: HasAttachments left unset
         // Contact
         public string GivenName, Surname, Email, Company, JobTitle, BusinessPhone, MobilePhone;
         // Appointment (Start, End, Location) and task (Start, Due, PercentComplete 0..100)
@@ -245,7 +246,7 @@ namespace ObleZo.Tests.EdbMaker
                             }
                             byte[] when = BitConverter.GetBytes(it.Date.ToFileTime());
                             tMessage.Row("CodePage", 65001, "CreationTime", when, "DateReceived", when, "DateSent", when, "FolderId", id,
-                                "HasAttachments", it.Attachments.Count > 0, "Importance", it.Importance, "IsRead", it.Read, "MessageClass", it.MessageClass,
+                                "HasAttachments", it.NoAttachmentFlag ? null : (object)(it.Attachments.Count > 0), "Importance", it.Importance, "IsRead", it.Read, "MessageClass", it.MessageClass,
                                 "MessageDocumentId", nDoc++, "NativeBody", Encoding.UTF8.GetBytes(it.HtmlBody ?? it.Body ?? ""),
                                 "OffPagePropertyBlob", it.Kind == ItemKind.Contact ? null : Latin1.GetBytes(Headers(it, true)), "PropertyBlob", Blob2013(it),
                                 "RecipientList", it.To == null ? null : Latin1.GetBytes("RecipientsMListM" + it.To.Replace(",", " ") + "Q"),

@@ -94,6 +94,29 @@ namespace ObleZo.Tests
             form.Hide();
         }
 
+        // A 2013 item whose HasAttachments is unset has an empty attachment state: it is shown with no attachments.
+        [Fact]
+        public void Edb2013MailWithNoAttachmentStateIsShown()
+        {
+            SampleMailbox[] mailboxes = SampleEdb.Demo();
+            mailboxes[0].Folders[0].Items[0].NoAttachmentFlag = true;
+            string sEdb = Path.Combine(sDir, "sample.edb");
+            SampleEdb.Write(sEdb, EdbLayout.Ex2013, mailboxes);
+            Continue(sEdb);
+            frmMainEDB form = Application.OpenForms.OfType<frmMainEDB>().Single(f => f.Visible);
+            TreeView tree = Find<TreeView>(form, "TreeViewObleZo");
+            TreeNode nodeInbox = tree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Inbox");
+            Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(nodeInbox, MouseButtons.Left, 1, nodeInbox.Bounds.X + 2, nodeInbox.Bounds.Y + 2));
+            DataGridView list = Find<DataGridView>(form, "listMailView");
+            DataGridViewRow row = list.Rows.Cast<DataGridViewRow>().Single(r => r.Cells["clSubject"].Value.ToString() == "Hello Alice");
+            list.ClearSelection();
+            row.Selected = true;
+            Raise(list, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(3, row.Index, 2, 2, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+            Assert.Equal("First test mail.\nSecond line.", Find<RichTextBox>(form, "RichTextBox").Text.Trim());
+            Assert.Empty(Find<ListView>(form, "lstMailAttach").Items);
+            form.Hide();
+        }
+
         [Fact]
         public void FileThatIsNoEdbIsRefusedAndTheSourceCanBeChosenAgain()
         {

@@ -252,6 +252,33 @@ namespace ObleZo.Tests
             Assert.Matches("Delivery time:\\s+" + sTime, sItem);
         }
 
+        // The export's waiting thread hands its closing message to the window's thread.
+        [Fact]
+        public void ClosingMessageIsShownOnTheWindowsThread()
+        {
+            int nBoxes = 0, nOtherThread = 0;
+            using (System.Windows.Forms.Timer objTimer = new System.Windows.Forms.Timer { Interval = 1 })
+            {
+                objTimer.Tick += (s, e) =>
+                {
+                    try
+                    {
+                        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox") && f.IsHandleCreated && f.Tag == null).ToList())
+                        {
+                            f.Tag = "seen";
+                            nBoxes++;
+                            nOtherThread += f.InvokeRequired ? 1 : 0;
+                        }
+                    }
+                    catch (InvalidOperationException) { } // the list changed while it was read
+                };
+                objTimer.Start();
+                Assert.Contains("Total mails exported: 2.", Export("EDB", Mails("EDB", 2), Out));
+            }
+            Assert.True(nBoxes >= 2);
+            Assert.Equal(0, nOtherThread);
+        }
+
         [Fact]
         public void NothingCheckedOrNoPstLocationStopsTheExport()
         {
