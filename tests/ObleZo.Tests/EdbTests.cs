@@ -191,6 +191,19 @@ namespace ObleZo.Tests
             return row;
         }
 
+        // A 2013 item whose HasAttachments is unset has an empty attachment state: it is shown with no attachments.
+        [Fact]
+        public void Edb2013MailWithNoAttachmentStateIsShown()
+        {
+            SampleMailbox mailbox = SampleEdb.Demo()[0];
+            mailbox.Folders[0].Items[0].NoAttachmentFlag = true;
+            frmMainEDB form = OpenFolder(EdbLayout.Ex2013, mailbox, "Inbox");
+            Preview(form, "Hello Alice");
+            Assert.Equal("First test mail.\nSecond line.", Find<RichTextBox>(form, "RichTextBox").Text.Trim());
+            Assert.Empty(Find<ListView>(form, "lstMailAttach").Items);
+            form.Hide();
+        }
+
         // An item listed in its folder whose body record is missing: the next item's record (a greater key) must
         // not stand in for it, neither for its sender and recipients in the list nor for its body in the preview.
         [Theory]
