@@ -838,8 +838,7 @@ namespace ObleZo
                             // together with the separator, so a folder whose name holds that text
                             // keeps it. The top node itself ends up with an empty path and is
                             // never listed.
-                            sFullPath = sFullPath.StartsWith(sTopNode + "\\") ? sFullPath.Substring(sTopNode.Length + 1) : sFullPath;
-                            sFullPath = sFullPath == sTopNode ? "" : sFullPath;
+                            sFullPath = PathBelowTop(sFullPath, sTopNode);
                             if (!string.IsNullOrEmpty(sFullPath))
                             {
                                 string sParentNode = string.Empty;

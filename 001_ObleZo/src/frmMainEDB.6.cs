@@ -458,12 +458,19 @@ namespace ObleZo
         {
             foreach (TreeNode currentNode in nodes)
             {
-                if (currentNode.Tag != null && currentNode.Tag.ToString() == sTag && currentNode.FullPath.Replace(sTopNode + "\\", "").Replace(sTopNode, "") == sPath)
+                if (currentNode.Tag != null && currentNode.Tag.ToString() == sTag && PathBelowTop(currentNode.FullPath, sTopNode) == sPath)
                 {
                     treeNode = currentNode;
                 }
                 SelectMailboxFoldersForExport(currentNode.Nodes, sTopNode, sPath, sTag, ref treeNode);
             }
+        }
+
+        // The path below the tree's root: the root's text is taken off the front only, so a folder whose name holds
+        // it keeps it, and the root itself gives "".
+        private static string PathBelowTop(string sFullPath, string sTopNode)
+        {
+            return sFullPath.StartsWith(sTopNode + "\\") ? sFullPath.Substring(sTopNode.Length + 1) : sFullPath == sTopNode ? "" : sFullPath;
         }
 
         private void SetSelTreeNode(TreeNode treeNode)
@@ -486,7 +493,7 @@ namespace ObleZo
                 return;
             }
             string sTopNode = TreeViewObleZo.Nodes[0].Text;
-            string sSelectedPath = nodeMailbox.FullPath.Replace(sTopNode + "\\", "").Replace(sTopNode, "");
+            string sSelectedPath = PathBelowTop(nodeMailbox.FullPath, sTopNode);
             while (nodeMailbox.Level > 1)
             {
                 nodeMailbox = nodeMailbox.Parent;
