@@ -405,7 +405,7 @@ namespace ObleZo
         #region Exchange Connect
         /// <summary>
         /// This runs on a worker thread. It fills the mailbox list only when the connect succeeded,
-        /// and it always sets OFFICE365_THREAD at the end of the try block so the waiting caller
+        /// and it always sets OFFICE365_THREAD at the end, after an error too, so the waiting caller
         /// can go on.
         /// </summary>
         private static void ConnectOffice365()
@@ -457,6 +457,7 @@ namespace ObleZo
 			catch (Exception ex)
 			{
 				sOffice365ErrorDesc = ex.ToString();
+				OFFICE365_THREAD = true;
 			}
 		}
 		private static void Security()
@@ -1565,7 +1566,12 @@ namespace ObleZo
                                                 }
                                             }
                                         }
-                                        catch { }
+                                        catch
+                                        {
+                                            // An item that cannot be made in its target folder goes to the
+                                            // outer catch, which leaves it out of the exported count.
+                                            throw;
+                                        }
 
                                         #region Assign Qurey Specific Properties
 
@@ -3206,8 +3212,8 @@ namespace ObleZo
                                         "TO", ""
                                     );
 
-                        // Recipients are cleaned one by one and joined with ';' for EWS. The
-                        // cleaned list replaces TO in the table.
+                        // Recipients are cleaned one by one and joined with ';'. EWS gets each
+                        // one as a recipient of its own; the cleaned list replaces TO in the table.
                         string[] recCol = recList.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
                         string tsString = string.Empty;
@@ -3226,7 +3232,7 @@ namespace ObleZo
                             tsString = tsString.TrimEnd(new char[] { ';' });
                             if (obj365Mail != null)
                             {
-                                obj365Mail.ToRecipients.Add(tsString);
+                                obj365Mail.ToRecipients.AddRange(tsString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
                             }
 
                             if (HASHMAIL.ContainsKey("TO"))
@@ -3519,11 +3525,11 @@ namespace ObleZo
                                     if (objMail != null)
                                     {
                                         // Redemption attachment collections are 1-based. nCount is
-                                        // therefore raised before Add, and Item(nCount) then
-                                        // points at the attachment just added. For example, the
-                                        // first attachment is Item(1).
-                                        nCount++;
+                                        // therefore raised once Add has succeeded, and Item(nCount)
+                                        // then points at the attachment just added. For example,
+                                        // the first attachment is Item(1).
                                         objMail.Attachments.Add(sPath, ATTACH_BY_VALUE, 1, sAttachName);
+                                        nCount++;
                                         if (!string.IsNullOrEmpty(sContentID))
                                         {
                                             (objMail.Attachments.Item(nCount)).ContentID = sContentID;
@@ -3531,8 +3537,8 @@ namespace ObleZo
                                     }
                                     else if (objContact != null)
                                     {
-                                        nCount++;
                                         objContact.Attachments.Add(sPath, ATTACH_BY_VALUE, 1, sAttachName);
+                                        nCount++;
                                         if (!string.IsNullOrEmpty(sContentID))
                                         {
                                             (objContact.Attachments.Item(nCount)).ContentID = sContentID;
@@ -3540,8 +3546,8 @@ namespace ObleZo
                                     }
                                     else if (objContactgrp != null)
                                     {
-                                        nCount++;
                                         objContactgrp.Attachments.Add(sPath, ATTACH_BY_VALUE, 1, sAttachName);
+                                        nCount++;
                                         if (!string.IsNullOrEmpty(sContentID))
                                         {
                                             (objContactgrp.Attachments.Item(nCount)).ContentID = sContentID;
@@ -3549,8 +3555,8 @@ namespace ObleZo
                                     }
                                     else if (objCalendar != null)
                                     {
-                                        nCount++;
                                         objCalendar.Attachments.Add(sPath, ATTACH_BY_VALUE, 1, sAttachName);
+                                        nCount++;
                                         if (!string.IsNullOrEmpty(sContentID))
                                         {
                                             (objCalendar.Attachments.Item(nCount)).ContentID = sContentID;
@@ -3558,8 +3564,8 @@ namespace ObleZo
                                     }
                                     else if (objTasks != null)
                                     {
-                                        nCount++;
                                         objTasks.Attachments.Add(sPath, ATTACH_BY_VALUE, 1, sAttachName);
+                                        nCount++;
                                         if (!string.IsNullOrEmpty(sContentID))
                                         {
                                             (objTasks.Attachments.Item(nCount)).ContentID = sContentID;
@@ -3632,7 +3638,7 @@ namespace ObleZo
         }
 
         /// <summary>
-        /// Attachments are added by file name only, without the folder part.
+        /// Attachments are added from their staged files; Chilkat names each by its file name.
         /// </summary>
         public static void AddAttachmentsToChilkatFromHash(Hashtable HashWriteDetails, ref Chilkat.Email email)
         {
@@ -3660,7 +3666,7 @@ namespace ObleZo
                                 }
                                 if (email != null)
                                 {
-                                    email.AddFileAttachment(sAttachName);
+                                    email.AddFileAttachment(sPath);
                                 }
                             }
                         }
@@ -3679,6 +3685,8 @@ namespace ObleZo
             string sInSaveEMLFilePath, string sHTMLData, Hashtable HashWriteDetails,
             ref bool bAttAdded, bool bPlainContent, bool bMHTData, string sMessageID)
         {
+            Chilkat.Mht mht = null;
+            Chilkat.Email email = null;
             try
             {
                 if (!bMHTData && !File.Exists(sInHtmlFilePath))
@@ -3686,8 +3694,8 @@ namespace ObleZo
                     return;
                 }
 
-                Chilkat.Mht mht = new Chilkat.Mht();
-                Chilkat.Email email = new Chilkat.Email();
+                mht = new Chilkat.Mht();
+                email = new Chilkat.Email();
 
                 //declaring variables assignments
                 bAttAdded = false;
@@ -3901,6 +3909,19 @@ namespace ObleZo
             catch
             {
             }
+            finally
+            {
+                // The return after a failed unlock and an error skip the disposal above.
+                if (email != null)
+                {
+                    email.Dispose();
+                }
+
+                if (mht != null)
+                {
+                    mht.Dispose();
+                }
+            }
         }
 
         private static void ReassignCharsetForChilkat(string sInHtmlFilePath,
@@ -4084,16 +4105,16 @@ namespace ObleZo
 
                     sFullRTF = Util.FormatFolderPath(sAppData) + sFileName + ".rtf";
 
-                    // Content that looks like MIME or headers goes through the mail path. Text
-                    // without a "Received:" header near the start and without "mime-version:" is
-                    // treated as plain HTML and used as the body. Real MIME is rebuilt by Chilkat
-                    // and imported.
+                    // Content that looks like MIME or headers, and is no RTF, goes through the mail
+                    // path. Text without a "Received:" header near the start and without
+                    // "mime-version:" is treated as plain HTML and used as the body. Real MIME is
+                    // rebuilt by Chilkat and imported.
                     if ((strMailthreads.ToLower().Contains("Content-Type:".ToLower())
                             || strMailthreads.ToLower().Contains("Received:".ToLower())
                             || strMailthreads.ToLower().Contains("Content-Type: multipart".ToLower())
                             )
                         && (!strMailthreads.ToLower().Contains(@"\rtf1\")
-                            || !strMailthreads.ToLower().Contains(@"\rtf\")
+                            && !strMailthreads.ToLower().Contains(@"\rtf\")
                             ))
                     {
                         // Only the first 20 characters are searched for "Received:"; shorter text
@@ -5407,6 +5428,10 @@ namespace ObleZo
                         }
 
                         EnumeratePSTFolders(fld, bEnumerateAll, sSearchPath, ref objOutFolder, ref bFound);
+                        if (bFound)
+                        {
+                            return;
+                        }
                     }
                 }
             }

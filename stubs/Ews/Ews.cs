@@ -163,6 +163,7 @@ namespace Microsoft.Exchange.WebServices.Data
     public class EmailAddressCollection : Collection<EmailAddress>
     {
         public EmailAddress Add(string smtpAddress) { var a = new EmailAddress(smtpAddress); Add(a); return a; }
+        public void AddRange(IEnumerable<string> smtpAddresses) { foreach (string s in smtpAddresses) Add(s); }
     }
 
     public class MessageBody

@@ -142,6 +142,24 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void MailToTwoPeopleKeepsEachAsARecipient()
+        {
+            SampleMailbox mailbox = new SampleMailbox("Alice Example");
+            mailbox.Folders.Add(new SampleFolder("Team"));
+            mailbox.Folders[0].Items.Add(new SampleItem { Subject = "For both", From = "Dan <dan@example.com>", To = "alice@example.com; bob@example.com", Body = "n" });
+            string sEdb = Path.Combine(sDir, "team.edb");
+            SampleEdb.Write(sEdb, EdbLayout.Ex2010, mailbox);
+            objMain.Dispose();
+            ClsData.dtEsedbTree.Clear();
+            ClsData.LstOnlyTables.Clear();
+            Answer(f => { if (f is frmChooseDB) { ((frmChooseDB)f).Edbpath = sEdb; f.Hide(); } }, () => objMain = new frmMainEDB());
+            objMain.Show();
+            Export("365", "Team", "alice@example.com");
+            string sText = File.ReadAllText(Directory.GetFiles(Path.Combine(sStore, "alice@example.com", "Team")).Single());
+            Assert.Contains("ToRecipients: alice@example.com; bob@example.com", sText);
+        }
+
+        [Fact]
         public void UnknownUserIsRefusedAndNothingIsExported()
         {
             using (MessageBoxes boxes = new MessageBoxes())
