@@ -291,6 +291,25 @@ namespace Redemption
             get => P.TryGetValue(0x10130102, out var v) ? Encoding.UTF8.GetString((byte[])v) : null;
             set => S(0x10130102, string.IsNullOrEmpty(value) ? null : Encoding.UTF8.GetBytes(value));
         }
+        // Kept as PR_RTF_COMPRESSED: LZFu of literal runs only, ended by the reference to the write position.
+        public string RTFBody
+        {
+            set
+            {
+                byte[] r = Encoding.GetEncoding(1252).GetBytes(value);
+                var z = new List<byte>();
+                for (int i = 0, n = 8; n == 8; i += 8)
+                {
+                    n = Math.Min(8, r.Length - i);
+                    z.Add((byte)(n < 8 ? 1 << n : 0));
+                    z.AddRange(r.Skip(i).Take(n));
+                    if (n < 8) z.AddRange(new[] { (byte)((207 + r.Length) >> 4 & 0xFF), (byte)((207 + r.Length) << 4 & 0xF0) });
+                }
+                uint crc = 0;
+                foreach (byte b in z) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ ((crc & 1) * 0xEDB88320); }
+                S(0x10090102, new[] { z.Count + 12, r.Length, 0x75465A4C, (int)crc }.SelectMany(BitConverter.GetBytes).Concat(z).ToArray());
+            }
+        }
         public DateTime ReceivedTime { get => D(0x0E060040); set => S(0x0E060040, value); }
         public DateTime SentOn { get => D(0x00390040); set => S(0x00390040, value); }
         public bool Sent { get => (G<int>(0x0E070003) & 8) == 0; set => Flag(8, !value); }

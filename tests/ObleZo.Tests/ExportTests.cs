@@ -253,6 +253,24 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void RtfBodyThatQuotesAHeaderIsConverted()
+        {
+            string sPst = Path.Combine(sDir, "box.pst");
+            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
+            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
+            Redemption.RDOMail objMail = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Inbox", "IPF.Note").Items.Add("IPM.Note");
+            objMail.Subject = "Forwarded";
+            objMail.RTFBody = @"{\rtf1\ansi\ansicpg1252 Forwarded note\par Received: from mx.example.org\par See you}";
+            objMail.SentOn = objMail.ReceivedTime = new DateTime(2024, 3, 1);
+            objMail.Save();
+            Assert.Contains("Total mails exported: 1.", Export("PST", sPst, Out));
+            Assert.Equal("Inbox: Forwarded", ReadOutput());
+            string sBody = string.Concat(Directory.GetFiles(Out, "Message.*", SearchOption.AllDirectories).Select(File.ReadAllText));
+            Assert.Contains("See you", sBody);
+            Assert.DoesNotContain(@"\rtf1", sBody);
+        }
+
+        [Fact]
         public void NothingCheckedOrNoPstLocationStopsTheExport()
         {
             string sEdb = DemoEdb(EdbLayout.Ex2010);
