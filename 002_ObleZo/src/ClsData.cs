@@ -1524,6 +1524,9 @@ namespace ObleZo
                                                 if (nLiveOffice365 == (int)enumLiveOffice365.SERVERLESS)
                                                 {
                                                     Redemption.RDOJournalItem objJournal = (Redemption.RDOJournalItem)objFldItems.Add(Util.GetPSTMailType(sType, "IPM"));
+                                                    // The entry is written and saved through the mail object, as
+                                                    // the upload below does with an EmailMessage.
+                                                    objMail = objJournal;
 
                                                 }
                                                 else if ((nLiveOffice365 != (int)enumLiveOffice365.SERVERLESS))

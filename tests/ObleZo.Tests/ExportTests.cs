@@ -271,6 +271,23 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void JournalEntryReachesThePst()
+        {
+            string sPst = Path.Combine(sDir, "box.pst");
+            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
+            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
+            Redemption.RDOMail objEntry = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Journal", "IPF.Journal").Items.Add("IPM.Activity");
+            objEntry.Subject = "Call with Bob";
+            objEntry.Body = "Talked about the plan.";
+            objEntry.SentOn = objEntry.ReceivedTime = new DateTime(2024, 3, 1);
+            objEntry.Save();
+            Assert.Contains("Total mails exported: 1.", Export("PST", sPst, Out));
+            // pffexport counts the entry but writes out no item of the class the export gives it (IPM.Journal).
+            using (Process p = Process.Start(new ProcessStartInfo("pffexport", "-t \"" + Path.Combine(sDir, "j") + "\" \"" + Directory.GetFiles(Out, "*.pst").Single() + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+                Assert.Contains("item 1 out of 1 of type: IPM.Journal.", p.StandardOutput.ReadToEnd());
+        }
+
+        [Fact]
         public void NothingCheckedOrNoPstLocationStopsTheExport()
         {
             string sEdb = DemoEdb(EdbLayout.Ex2010);
