@@ -302,6 +302,41 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void RtfBodyThatQuotesAHeaderIsConverted()
+        {
+            string sPst = Path.Combine(sDir, "box.pst");
+            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
+            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
+            Redemption.RDOMail objMail = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Inbox", "IPF.Note").Items.Add("IPM.Note");
+            objMail.Subject = "Forwarded";
+            objMail.RTFBody = @"{\rtf1\ansi\ansicpg1252 Forwarded note\par Received: from mx.example.org\par See you}";
+            objMail.SentOn = objMail.ReceivedTime = new DateTime(2024, 3, 1);
+            objMail.Save();
+            Assert.Contains("Total mails exported: 1.", Export("PST", sPst, Out));
+            Assert.Equal("Inbox: Forwarded", ReadOutput());
+            string sBody = string.Concat(Directory.GetFiles(Out, "Message.*", SearchOption.AllDirectories).Select(File.ReadAllText));
+            Assert.Contains("See you", sBody);
+            Assert.DoesNotContain(@"\rtf1", sBody);
+        }
+
+        [Fact]
+        public void JournalEntryReachesThePst()
+        {
+            string sPst = Path.Combine(sDir, "box.pst");
+            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
+            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
+            Redemption.RDOMail objEntry = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Journal", "IPF.Journal").Items.Add("IPM.Activity");
+            objEntry.Subject = "Call with Bob";
+            objEntry.Body = "Talked about the plan.";
+            objEntry.SentOn = objEntry.ReceivedTime = new DateTime(2024, 3, 1);
+            objEntry.Save();
+            Assert.Contains("Total mails exported: 1.", Export("PST", sPst, Out));
+            // pffexport counts the entry but writes out no item of the class the export gives it (IPM.Journal).
+            using (Process p = Process.Start(new ProcessStartInfo("pffexport", "-t \"" + Path.Combine(sDir, "j") + "\" \"" + Directory.GetFiles(Out, "*.pst").Single() + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+                Assert.Contains("item 1 out of 1 of type: IPM.Journal.", p.StandardOutput.ReadToEnd());
+        }
+
+        [Fact]
         public void NothingCheckedOrNoPstLocationStopsTheExport()
         {
             string sEdb = DemoEdb(EdbLayout.Ex2010);
