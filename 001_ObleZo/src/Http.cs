@@ -40,9 +40,9 @@ namespace ObleZo
                     System.Net.ServicePointManager.ServerCertificateValidationCallback
                         = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAllCertifications);
                     if (bTls)
-                        System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                        System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     else
-                        System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3;
+                        System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
 
                 }
                 System.Net.WebRequest objWebRequest = System.Net.WebRequest.Create(sURL);

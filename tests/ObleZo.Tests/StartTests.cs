@@ -67,6 +67,46 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void SignInOverHttpsOffersTls12()
+        {
+            TcpListener objListener = new TcpListener(IPAddress.Loopback, 0);
+            objListener.Start();
+            byte[] bHello = new byte[11];
+            // The licence server over https: reads the client's hello up to the version it offers (bytes 9 and 10), then closes.
+            Thread objServer = new Thread(() =>
+            {
+                try
+                {
+                    using (TcpClient objClient = objListener.AcceptTcpClient())
+                        for (int n = 0, nRead; n < bHello.Length && (nRead = objClient.GetStream().Read(bHello, n, bHello.Length - n)) > 0; n += nRead) { }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true };
+            objServer.Start();
+            Environment.SetEnvironmentVariable("OBLEZO_LICENCE_URL", "https://127.0.0.1:" + ((IPEndPoint)objListener.LocalEndpoint).Port + "/licence");
+            try
+            {
+                using (MessageBoxes boxes = new MessageBoxes())
+                using (frmLogin frmSignIn = new frmLogin(null))
+                {
+                    frmSignIn.Show();
+                    frmSignIn.Controls["txtUserName"].Text = "tester@local.example";
+                    frmSignIn.Controls["txtLicenceKey"].Text = "ABCD-1234";
+                    ((Button)frmSignIn.Controls["btnSignIn"]).PerformClick();
+                    Assert.Contains("Unable to reach the licence server", boxes.All);
+                }
+                Assert.True(objServer.Join(5000));
+                Assert.Equal(new byte[] { 0x16, 3, 3 }, new[] { bHello[0], bHello[9], bHello[10] });
+            }
+            finally
+            {
+                objListener.Stop();
+                Environment.SetEnvironmentVariable("OBLEZO_LICENCE_URL", null);
+                Application.OpenForms.OfType<frmEDBOST>().ToList().ForEach(f => f.Dispose());
+            }
+        }
+
+        [Fact]
         public void SourceChooserNamesAMissingTypeAnEmptyPathAndAMissingFile()
         {
             using (MessageBoxes boxes = new MessageBoxes())
