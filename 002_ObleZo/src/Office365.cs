@@ -203,13 +203,15 @@ namespace ObleZo
 
                 try
                 {
-                    // If Save fails, Update with AutoResolve is tried, then once more. A second
-                    // failure is traced only in debug mode and the item is not uploaded. The outer
-                    // catch still traces file-read errors in every mode.
+                    // If Save fails on a new item, Update cannot save it, so the error goes to the
+                    // outer catch and its trace. Otherwise Update with AutoResolve is tried, then
+                    // once more; a second failure is traced only in debug mode.
                     e_message.Save(folder);
                 }
                 catch
                 {
+                    if (e_message.IsNew)
+                        throw;
                     try
                     {
                         try
@@ -268,6 +270,8 @@ namespace ObleZo
                 }
                 catch (Exception ex)
                 {
+                    if (contact.IsNew)
+                        throw;
                     try
                     {
                         try
@@ -325,6 +329,8 @@ namespace ObleZo
                 }
                 catch (Exception ex)
                 {
+                    if (appointment.IsNew)
+                        throw;
 
                     try
                     {
@@ -686,12 +692,13 @@ namespace ObleZo
 
                 try
                 {
-                    // Same save-then-twice-Update pattern. Unlike the other uploaders, file-read
-                    // errors here are also traced only in debug mode.
+                    // Same save-then-twice-Update pattern as mail.
                     tasks.Save(folder);
                 }
                 catch (Exception ex)
                 {
+                    if (tasks.IsNew)
+                        throw;
                     try
                     {
                         try
@@ -716,8 +723,7 @@ namespace ObleZo
             }
             catch (Exception ex)
             {
-                if (ClsData.DEBUG_APPLICATION == true)
-                    Util.WriteTrace("Error in uploaditemtask " + ex.ToString());
+                Util.WriteTrace("Error in uploaditemtask " + ex.ToString());
             }
         }
 
@@ -821,8 +827,9 @@ namespace ObleZo
                 {
 
                     // The address property differs by target: WindowsEmailAddress for Office 365
-                    // and PrimarySmtpAddress on-premises. A null value makes ToString throw, which
-                    // ends the loop.
+                    // and PrimarySmtpAddress on-premises. A mailbox without that value is skipped.
+                    if (psObject.Members[bOffice365 ? "WindowsEmailAddress" : "PrimarySmtpAddress"]?.Value == null)
+                        continue;
                     if (bOffice365)
                     {
                         list_mailbox.Add(psObject.Members["WindowsEmailAddress"].Value.ToString());
@@ -874,7 +881,10 @@ namespace ObleZo
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Util.WriteTrace("Error in ListMailboxes " + ex.ToString());
+            }
 
             if (list_mailbox.Count > 0)
                 list_mailbox.Sort();
@@ -927,8 +937,7 @@ namespace ObleZo
                         }
                         catch (Exception ex)
                         {
-                            if (ClsData.DEBUG_APPLICATION == true)
-                                Util.WriteTrace("Error in Import365OnlineServer 1 : " + ex.ToString());
+                            Util.WriteTrace("Error in Import365OnlineServer 1 : " + ex.ToString());
 
                             // Each item gets its own Update-then-retry, so a failure on one does
                             // not stop the others. A second failure on any item skips all

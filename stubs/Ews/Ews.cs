@@ -219,6 +219,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public string Subject { get; set; }
         public Importance? Importance { get; set; }
         public AttachmentCollection Attachments { get; } = new AttachmentCollection();
+        public bool IsNew => stem == null;
 
         public void SetExtendedProperty(ExtendedPropertyDefinition extendedPropertyDefinition, object value) => extended[extendedPropertyDefinition.Tag] = value;
 
@@ -240,13 +241,13 @@ namespace Microsoft.Exchange.WebServices.Data
             Write(stem);
         }
 
-        // Properties whose value is null or an empty collection are not written.
+        // Properties whose value is null or an empty collection are not written, nor IsNew.
         void Write(string s)
         {
             if (MimeContent != null) File.WriteAllBytes(s + ".eml", MimeContent.Content);
             else File.WriteAllLines(s + ".txt", new[] { "Type: " + GetType().Name }
                 .Concat(GetType().GetProperties().Select(p => new { p.Name, Value = p.GetValue(this) })
-                    .Where(x => x.Value != null && !(x.Value is ICollection c && c.Count == 0))
+                    .Where(x => x.Value != null && x.Name != nameof(IsNew) && !(x.Value is ICollection c && c.Count == 0))
                     .Select(x => x.Name + ": " + (x.Value is IEnumerable e && !(x.Value is string) ? string.Join("; ", e.Cast<object>()) : x.Value)))
                 .Concat(extended.Select(x => $"ExtendedProperty 0x{x.Key:X4}: {x.Value}")));
             foreach (var a in Attachments.OfType<FileAttachment>()) File.Copy(a.FileName, s + "_" + MailStore.Safe(a.Name), true);

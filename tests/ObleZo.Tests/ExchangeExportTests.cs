@@ -142,6 +142,16 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void AnItemTheServerDoesNotSaveIsTraced()
+        {
+            // alice's Inbox takes no new item: it leads where no file can be made, even by root.
+            Process.Start("ln", "-s /proc/self \"" + Path.Combine(sStore, "alice@example.com", "Inbox") + "\"").WaitForExit();
+            Export("365", "Inbox", "alice@example.com");
+            string sTrace = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ObleZo", "mailtrace.txt");
+            Assert.Contains(File.ReadAllLines(sTrace), s => s.Contains("Error in Import365OnlineServer 1 : ") && s.Contains(sStore));
+        }
+
+        [Fact]
         public void UnknownUserIsRefusedAndNothingIsExported()
         {
             using (MessageBoxes boxes = new MessageBoxes())
