@@ -66,18 +66,21 @@ namespace ObleZo
                 }
                 // Set before Save so the property goes out with the create request. Every uploaded
                 // mail gets the value 1.
-                ExtendedPropertyDefinition PidTagMessageFlagsProp = new ExtendedPropertyDefinition(3591, MapiPropertyType.IntegerArray);
+                ExtendedPropertyDefinition PidTagMessageFlagsProp = new ExtendedPropertyDefinition(3591, MapiPropertyType.Integer);
 
                 // Set the property on the e-mail message.
                 emailMessage.SetExtendedProperty(PidTagMessageFlagsProp, 1);
                 try
                 {
-                    // If Save throws, Update is tried twice with AutoResolve. An error from the
-                    // second try is dropped with no trace entry.
+                    // If Save throws on a new item, Update cannot save it, so the error goes to the
+                    // trace below. Otherwise Update is tried twice with AutoResolve, and an error
+                    // from the second try is dropped with no trace entry.
                     emailMessage.Save(folder);
                 }
                 catch (Exception ex)
                 {
+                    if (emailMessage.IsNew)
+                        throw;
                     try
                     {
                         try
@@ -103,7 +106,7 @@ namespace ObleZo
         }
         /// <summary>
         /// Same read-and-save sequence as for mail, but for a contact file. A failed Update after a
-        /// failed Save is discarded silently, and only errors outside that block reach the trace.
+        /// failed Save of a saved item is discarded silently; other errors reach the trace.
         /// </summary>
         static void UploadItemContact(ref ExchangeService service, ref FolderId folder, string path)
         {
@@ -135,6 +138,8 @@ namespace ObleZo
                 }
                 catch (Exception ex)
                 {
+                    if (contact.IsNew)
+                        throw;
                     try
                     {
                         try
@@ -191,6 +196,8 @@ namespace ObleZo
                 }
                 catch (Exception ex)
                 {
+                    if (appointment.IsNew)
+                        throw;
                     try
                     {
                         try
@@ -274,7 +281,7 @@ namespace ObleZo
         static Folder GetFolder(FolderId parentFolderId, string folderName, string folderType, ref ExchangeService m_exchangeService)
         {
             // Same find-or-create as at the top level, but under parentFolderId. Any failure
-            // returns null with no detail and no trace.
+            // is traced and returns null.
             try
             {
                 FindFoldersResults folders = m_exchangeService.FindFolders(parentFolderId, new FolderView(int.MaxValue));
@@ -293,10 +300,12 @@ namespace ObleZo
                 }
                 catch (Exception ex)
                 {
+                    Util.WriteTrace("Error in GetFolder : " + ex.ToString());
                 }
             }
             catch (Exception ex)
             {
+                Util.WriteTrace("Error in GetFolder : " + ex.ToString());
             }
             return null;
         }
@@ -332,7 +341,7 @@ namespace ObleZo
 
         /// <summary>
         /// Returns the cached folder for the path, or resolves it on the server and caches it.
-        /// Errors are swallowed, and folder then keeps whatever it held before.
+        /// Errors are traced, and folder then keeps whatever it held before.
         /// </summary>
         public void CheckforFolderID(string folderpath, string folderType, ref ExchangeService service_local, ref Folder folder)
         {
@@ -362,6 +371,7 @@ namespace ObleZo
             }
             catch (Exception ex)
             {
+                Util.WriteTrace("Error in CheckforFolderID : " + ex.ToString());
             }
         }
 
@@ -374,7 +384,7 @@ namespace ObleZo
 		private static void UploadItemTask(ref ExchangeService service, ref FolderId folder, string path)
         {
             // Same sequence for a task file. The second Update is not guarded here, so its
-            // exception reaches the outer catch and is dropped with no trace entry.
+            // exception reaches the outer catch and its trace, as a failed Save of a new item does.
             try
             {
                 Task task = new Task(service);
@@ -404,6 +414,8 @@ namespace ObleZo
                 }
                 catch (Exception ex)
                 {
+                    if (task.IsNew)
+                        throw;
                     try
                     {
                         task.Update(ConflictResolutionMode.AutoResolve);
@@ -416,6 +428,7 @@ namespace ObleZo
             }
             catch (Exception ex)
             {
+                Util.WriteTrace("Error in uploaditemtask " + ex.ToString());
             }
         }
 
@@ -537,11 +550,12 @@ namespace ObleZo
                 Collection<PSObject> PsMailBoxes = remotePipe.Invoke();
                 foreach (PSObject Mailbox in PsMailBoxes)
                 {
+                    // Office 365 results are read from WindowsEmailAddress and on-premises ones
+                    // from PrimarySmtpAddress. A mailbox without that value is skipped.
+                    if (Mailbox.Members[bOffice365 ? "WindowsEmailAddress" : "PrimarySmtpAddress"]?.Value == null)
+                        continue;
                     if (bOffice365)
                     {
-                        // Office 365 results are read from WindowsEmailAddress and on-premises
-                        // ones from PrimarySmtpAddress. A mailbox without that property gives a
-                        // null member, which ends the whole listing through the catch.
                         mailboxes.Add(Mailbox.Members["WindowsEmailAddress"].Value.ToString());// .DisplayName
                     }
                     else
@@ -576,7 +590,7 @@ namespace ObleZo
             // count is passed as ResultSize.
             using (var invoker = PowerShell.Create())
             {
-                invoker.AddCommand("Get-Users");
+                invoker.AddCommand("Get-User");
                 invoker.AddParameter("ResultSize", count);
                 runspace.Open();
                 invoker.Runspace = runspace;
