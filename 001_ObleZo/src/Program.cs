@@ -29,10 +29,10 @@ namespace ObleZo
                 // get install folder path from the running assembly
                 assemblyFolderPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
                 assemblyPath = Path.Combine( assemblyFolderPath, ChilkatRootFileName + $"{(IntPtr.Size == 4 ? "32" : "64")}.dll" );
-                // LoadFrom is attempted for every unresolved assembly name, not only the Chilkat
-                // one. Whatever name was requested, this handler answers with the Chilkat library,
-                // so the first handler that returns non-null wins and the next handler is not
-                // reached for that request.
+                // Only a request for the assembly in that file is answered; any other name is left
+                // to the next handler.
+                if (AssemblyName.GetAssemblyName(assemblyPath).Name != new AssemblyName(args.Name).Name)
+                    return null;
                 loadedAssembly = Assembly.LoadFrom(assemblyPath);
             }
             catch
@@ -54,6 +54,8 @@ namespace ObleZo
                 // get install folder path from the running assembly
                 assemblyFolderPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
                 assemblyPath = Path.Combine( assemblyFolderPath, AutomationRootFileName + $"{(IntPtr.Size == 4 ? "32" : "64")}.dll" );
+                if (AssemblyName.GetAssemblyName(assemblyPath).Name != new AssemblyName(args.Name).Name)
+                    return null;
                 loadedAssembly = Assembly.LoadFrom(assemblyPath);
 
                 return loadedAssembly;
@@ -133,8 +135,7 @@ namespace ObleZo
 
 
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
-            // Because the Chilkat handler is attached first and ignores args.Name, this handler
-            // only gets a chance when loading the Chilkat file failed and null was returned.
+            // Each handler answers only for the assembly in its own file, so the order does not matter.
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolveSysMgmt);
 
             Application.EnableVisualStyles();
