@@ -125,8 +125,9 @@ namespace ObleZo
                 }
             }
 
-            // Flushes the text after the last encoded word, or the whole input when none was
-            // found.
+            // Flushes a word whose "=?" was never closed, then the text after the last
+            // encoded word, or the whole input when none was found.
+            out_string.Append(buffer.ToString());
             out_string.Append(remainder.ToString());
 
             return out_string.ToString();
@@ -165,9 +166,16 @@ namespace ObleZo
             // specified in the input.
             System.Text.Encoding enc = System.Text.Encoding.ASCII;
             // For "=?UTF-8?Q?...", the charset is 5 characters, so the encoding letter is at index
-            // 8 and the encoded text starts at index 10. An unknown charset name makes GetEncoding
-            // throw, and nothing in this class catches it.
-            if (!String.IsNullOrEmpty(characterEncoding)) enc = System.Text.Encoding.GetEncoding(characterEncoding);
+            // 8 and the encoded text starts at index 10. A word in a charset the runtime does not
+            // know is returned unchanged.
+            try
+            {
+                if (!String.IsNullOrEmpty(characterEncoding)) enc = System.Text.Encoding.GetEncoding(characterEncoding);
+            }
+            catch (ArgumentException)
+            {
+                return input;
+            }
 
             // Get the encoding type (Base64=B. Quoted Printable=Q) of the remaining encoded input.
             // EG For the same input as the prior comment, will turn up "Q"
