@@ -61,10 +61,12 @@ namespace ObleZo
         {
             try
             {
-                // A new poller starts only when none reports itself running; true is returned in
-                // both cases.
+                // A new poller starts only when none reports itself running; the flag is set here
+                // already, so a second call before the thread runs starts no other. true is
+                // returned in both cases.
                 if (ClsData.RECEIVETHREAD == false)
                 {
+                    ClsData.RECEIVETHREAD = true;
                     t = new Thread(new ThreadStart(this.StartRecieve));
                     t.Start();
                 }
