@@ -834,8 +834,8 @@ namespace ObleZo
 
         /// <summary>
         /// Decides whether an item is skipped by the subject and sent-date filters. bContinue is
-        /// only changed when filters are on. A sent date that cannot be parsed ends in the catch,
-        /// and the item is then included.
+        /// only changed when filters are on. With a date filter on, a sent date that cannot be
+        /// parsed ends in the catch, and the item is then included.
         /// </summary>
         public static void IncludeExcludeMails(string sDateSent, string sSubject, ref bool bContinue)
         {
@@ -873,10 +873,10 @@ namespace ObleZo
                         // returns less than zero if date1 is earlier than date2
                         // returns greater than zero if date1 is later than date2
 
-                        var dtSent = Convert.ToDateTime(sDateSent);
+                        var dtSent = (IncludeExcludeAfterCheck || IncludeExcludeBeforeCheck) ? Convert.ToDateTime(sDateSent) : DateTime.MinValue;
                         // When several filters are enabled, each check sets bContinue again, so
-                        // the last enabled check decides. The combined blocks below enforce all
-                        // checks together only when both date checks are enabled.
+                        // the last enabled check decides. The combined blocks below then enforce
+                        // all enabled checks together.
                         if (IncludeExcludeAfterCheck)
                         {
                             int nDtAfter = DateTime.Compare(dtSent, IncludeExcludeAfterDate);
@@ -933,6 +933,11 @@ namespace ObleZo
                                 bContinue = true;
                             }
                         }
+                        else if (IncludeExcludeSubjCheck && (!string.IsNullOrEmpty(IncludeExcludeSubject)) && !bSubjCheck)
+                        {
+                            // SKIP THE MAIL ITEM
+                            bContinue = true;
+                        }
                     }
                     else if (IncludeExclude == 2) //EXCLUDE SELECTED
                     {
@@ -955,7 +960,7 @@ namespace ObleZo
                         // returns 0 if equal
                         // returns less than zero if date1 is earlier than date2
                         // returns greater than zero if date1 is later than date2
-                        var dtSent = Convert.ToDateTime(sDateSent);
+                        var dtSent = (IncludeExcludeAfterCheck || IncludeExcludeBeforeCheck) ? Convert.ToDateTime(sDateSent) : DateTime.MinValue;
                         if (IncludeExcludeAfterCheck)
                         {
                             int nDtAfter = DateTime.Compare(dtSent, IncludeExcludeAfterDate);
@@ -993,7 +998,8 @@ namespace ObleZo
                         }
 
                         // With all three filters on, the item is skipped only when all three
-                        // matched, and with both dates on, only when both matched. Otherwise it is
+                        // matched, with both dates on, only when both matched, and with the
+                        // subject and one date on, only when both matched. Otherwise it is
                         // included.
                         if (IncludeExcludeSubjCheck && IncludeExcludeAfterCheck && IncludeExcludeBeforeCheck)
                         {
@@ -1008,6 +1014,10 @@ namespace ObleZo
                             {
                                 bContinue = false;
                             }
+                        }
+                        else if (IncludeExcludeSubjCheck && (!string.IsNullOrEmpty(IncludeExcludeSubject)) && !bSubjCheck)
+                        {
+                            bContinue = false;
                         }
                     }
                 }

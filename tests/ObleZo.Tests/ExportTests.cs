@@ -218,6 +218,19 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void SubjectFilterWithOneDateFilterTakesBoth()
+        {
+            // Include: "report" and after 1 January, which every item is; exclude: "hello" and after 5 March, which none is.
+            string sEdb = DemoEdb(EdbLayout.Ex2010);
+            Export("EDB", sEdb, Out, Set("chkIncludeExclude=1 chkSubj=1 txtSubject=REPORT chkAfterDate=1 dtpickAfterDate=2024-01-01"));
+            Assert.Equal("Calendar:  | Contacts:  | Inbox: Report attached [1_report.txt=quarterly numbers] | Inbox/Sub:  | Tasks: ", ReadOutput());
+            string sOut2 = Path.Combine(sDir, "out2");
+            Directory.CreateDirectory(sOut2);
+            Export("EDB", sEdb, sOut2, Set("chkIncludeExclude=1 radExclude=1 chkSubj=1 txtSubject=hello chkAfterDate=1 dtpickAfterDate=2024-03-05"));
+            Assert.Equal("Calendar: Team meeting | Contacts: John Smith | Inbox: Hello Alice, Report attached [1_report.txt=quarterly numbers] | Inbox/Sub:  | Tasks: Write summary", ReadBack(Directory.GetFiles(sOut2, "*.pst").Single()));
+        }
+
+        [Fact]
         public void SplitStartsASecondFilePastTheSize()
         {
             // The backend weighs the PST every 1000 items (its count set to 999 here) against the size in GB: with
