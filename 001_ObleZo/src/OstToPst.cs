@@ -121,7 +121,7 @@ namespace ObleZo
         public static extern int GetItemType(IntPtr I, out UInt32 ItemType, out IntPtr ErrorMessage);
 
         [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_free")]
-        public static extern int FreeItem(IntPtr I, out IntPtr ErrorMessage);
+        public static extern int FreeItem(ref IntPtr I, out IntPtr ErrorMessage);
         
         [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_identifier")]
         public static extern int GetIdentifier(IntPtr I, out UInt32 Identifier, out IntPtr ErrorMessage);
@@ -406,10 +406,10 @@ namespace ObleZo
 
             for (int errorMessageIndex = 0; errorMessageIndex < er.number_of_messages; errorMessageIndex++)
             {
-                int ErrorMessageLength = Marshal.ReadInt32(er.sizes_uint_array, errorMessageIndex);
+                int ErrorMessageLength = Marshal.ReadInt32(er.sizes_uint_array, errorMessageIndex * IntPtr.Size);
                 if (ErrorMessageLength > 0)
                 {
-                    IntPtr nativePtr = Marshal.ReadIntPtr(er.messages_string_array, errorMessageIndex);
+                    IntPtr nativePtr = Marshal.ReadIntPtr(er.messages_string_array, errorMessageIndex * IntPtr.Size);
                     String Message = Marshal.PtrToStringAuto(nativePtr);
                     Errors.Add(Message);
                 }
@@ -984,7 +984,8 @@ namespace ObleZo
 
         /// <summary>
         /// Builds a comma-separated list of attachment long names, each followed by a trailing
-        /// comma. When bWritePst is true, each attachment is also saved to the app data folder.
+        /// comma. When bWritePst is true, each attachment with a long name is also saved to the app
+        /// data folder.
         /// Whatever has been built so far is returned even on an error.
         /// </summary>
         public static string GetAttachmentForAnyMessage(IntPtr nMsgPtr,bool bWritePst)
@@ -1022,14 +1023,16 @@ namespace ObleZo
                             sAttachBuilder.Append(sFilename);
                             sAttachBuilder.Append(",");
 
-                            if (bWritePst)
+                            if (bWritePst && !string.IsNullOrEmpty(sFilename))
                             {
                                 // The GUID suffix from ClsData.GlobalGuid, which is renewed for
                                 // each message, keeps same-named attachments from different
                                 // messages from overwriting each other.
                                 SaveContentsOST(AttachmentPtr, Util.FormatFolderPath(ClsData.sAppData) + GetAttachmentFileName(sFilename) + ClsData.GlobalGuid);
                             }
+                            OstToPst.FreeItem(ref AttachmentPtr, out ErrorMessage1);
                         }
+                        OstToPst.FreeItem(ref AttachmentsPtr, out ErrorMessage1);
                     }
                 }
                 return sAttachBuilder.ToString();
@@ -1410,8 +1413,10 @@ namespace ObleZo
                                         // because the name is what forms the target path.
                                         SaveContentsOST(AttachmentPtr, Util.FormatFolderPath(ClsData.sAppData) + GetAttachmentFileName(sFilename) + ClsData.GlobalGuid);
                                     }
+                                    OstToPst.FreeItem(ref AttachmentPtr, out ErrorMessage);
                                 }
                             }
+                            OstToPst.FreeItem(ref AttachmentsPtr, out ErrorMessage);
                         }
                     }
                     catch (Exception ex1)
@@ -1639,8 +1644,9 @@ namespace ObleZo
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Util.WriteTrace("Error in GetEmailMessagesFromFolderOST : " + ex.ToString());
             }
         }
 
@@ -1781,6 +1787,11 @@ namespace ObleZo
                         ret = OstToPst.GetItemType(nMsg, out itemType, out ErrorMessage);
 
                         GetEmailMessagesFromFolderOST(ref nMsg, i, ref objClsMain, itemType, sFldName, bWritePst, ref progressDialog, ref objLoadProgress, ref objLstViewMail, ref objImageList, sObjPstFolder, sFolderPath, sFldType);
+
+                        // An exported message is released here. A listed one stays open, because
+                        // its preview reads it again through the SEEKKEY of its row.
+                        if (bWritePst)
+                            OstToPst.FreeItem(ref nMsg, out ErrorMessage);
                         
                         if (ClsData.DEMO_APP_EXPORT_STOP)
                         {
