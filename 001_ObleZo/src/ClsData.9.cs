@@ -680,7 +680,7 @@ namespace ObleZo
 
                 // Calendar text that already holds iCalendar "BEGIN:" blocks is dropped, so the
                 // body file is written empty.
-                if (sMailType == "CALENDAR" && sBody.Contains("BEGIN:"))
+                if (sMailType == "calendardata" && sBody.Contains("BEGIN:"))
                     sBody = "";
 
                 string sRedmObject = Util.AddItemsReadItemsfromHashTable(false, ref REDEMPTION_OBJPARAM, true, (string)"REDMOBJTYPE", (string)"");
@@ -939,8 +939,8 @@ namespace ObleZo
                     }
                 }
 
-                // sType1 is already the lower-case "...data" name, so the calendar check in the
-                // writer, which compares with "CALENDAR", does not match it.
+                // sType1 is already the lower-case "...data" name, which the calendar check in the
+                // writer compares with.
                 WriteMailDataToPSTNoRedmp(sRedemp, sSubject, sType1, ref HashWriteDetails, ref htEmailBody);
                 sRedemp = string.Empty;                
             }
