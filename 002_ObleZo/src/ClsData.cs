@@ -4537,6 +4537,7 @@ namespace ObleZo
                                                 ref OFFICE365_SERVICE, 
                                                 ref obj365Mail, 
                                                 ref obj365Contact,
+                                                ref obj365Contactgrp,
                                                 ref obj365Calendar, 
                                                 ref obj365Tasks, 
                                                 sFolderPathPST,

@@ -893,7 +893,7 @@ namespace ObleZo
         }
 
         public static void Import365OnlineServer(ref ExchangeService service_365, ref EmailMessage obj365Mail,
-                                ref Contact obj365Contact, ref Appointment obj365Calendar, ref Task obj365Tasks,
+                                ref Contact obj365Contact, ref ContactGroup obj365Contactgrp, ref Appointment obj365Calendar, ref Task obj365Tasks,
                                 string folderpath, string folderType, string itemType)
         {
             try
@@ -920,7 +920,7 @@ namespace ObleZo
                         try
                         {
                             // All non-null prepared items are saved into the same folder, in the
-                            // order mail, contact, appointment, task. If one Save throws, the
+                            // order mail, contact, contact group, appointment, task. If one Save throws, the
                             // later ones are not saved in this block; the fallback below then
                             // calls Update on each.
                             if (obj365Mail != null)
@@ -928,6 +928,9 @@ namespace ObleZo
 
                             if (obj365Contact != null)
                                 obj365Contact.Save(folder_id);
+
+                            if (obj365Contactgrp != null)
+                                obj365Contactgrp.Save(folder_id);
 
                             if (obj365Calendar != null)
                                 obj365Calendar.Save(folder_id);
