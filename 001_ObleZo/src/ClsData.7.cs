@@ -768,8 +768,8 @@ namespace ObleZo
                 {
                     List<string> sAttchmentIDList = new List<string>();
                     // sAttStat holds the attachment count first, then one ID per attachment,
-                    // joined by "^split^". A count larger than the number of IDs throws and
-                    // returns the body alone.
+                    // joined by "^split^". A count larger than the number of IDs lists the IDs
+                    // there are; an error returns the body alone.
                     sAttchmentIDList = Util.LowMemSplit(sAttStat, "^split^", true);
                     int nAttachments = 0;
                     try
@@ -777,7 +777,7 @@ namespace ObleZo
                         nAttachments = Convert.ToInt32(sAttchmentIDList[0]);
                         StringBuilder sbAttachments = new StringBuilder();
                         string sData = string.Empty;
-                        for (int iAtt = 1; iAtt <= nAttachments; iAtt++)
+                        for (int iAtt = 1; iAtt <= nAttachments && iAtt < sAttchmentIDList.Count; iAtt++)
                         {
                             // IDs containing "full" are skipped and add no name.
                             if (!sAttchmentIDList[iAtt].ToString().ToLower().Contains("full"))
