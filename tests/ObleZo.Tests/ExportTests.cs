@@ -44,6 +44,14 @@ namespace ObleZo.Tests
                 Check(child);
         }
 
+        // A new PST at sPath; its top folder.
+        private static Redemption.RDOFolder NewPst(string sPath)
+        {
+            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
+            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPath, 1, "Box");
+            return objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0);
+        }
+
         // frmMultipleMailbox's controls from "name=value" pairs (check boxes and radio buttons 1).
         private static Action<Form> Set(string sSettings) => form =>
         {
@@ -168,9 +176,7 @@ namespace ObleZo.Tests
                 SampleEdb.Write(sPath, EdbLayout.Ex2010, mailbox);
                 return sPath;
             }
-            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
-            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPath, 1, "Box");
-            Redemption.RDOFolder objInbox = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Inbox", "IPF.Note");
+            Redemption.RDOFolder objInbox = NewPst(sPath).Folders.Add("Inbox", "IPF.Note");
             foreach (SampleItem it in mailbox.Folders[0].Items)
             {
                 Redemption.RDOMail objMail = objInbox.Items.Add("IPM.Note");
@@ -271,9 +277,7 @@ namespace ObleZo.Tests
         public void FolderAfterAHiddenSiblingKeepsItsPath()
         {
             string sPst = Path.Combine(sDir, "box.pst");
-            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
-            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
-            Redemption.RDOFolder objInbox = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Inbox", "IPF.Note");
+            Redemption.RDOFolder objInbox = NewPst(sPst).Folders.Add("Inbox", "IPF.Note");
             objInbox.Folders.Add("Addresses", "IPF.Contact");
             Redemption.RDOMail objMail = objInbox.Folders.Add("Archive", "IPF.Note").Items.Add("IPM.Note");
             objMail.Subject = "Kept";
@@ -318,9 +322,7 @@ namespace ObleZo.Tests
         public void RtfBodyThatQuotesAHeaderIsConverted()
         {
             string sPst = Path.Combine(sDir, "box.pst");
-            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
-            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
-            Redemption.RDOMail objMail = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Inbox", "IPF.Note").Items.Add("IPM.Note");
+            Redemption.RDOMail objMail = NewPst(sPst).Folders.Add("Inbox", "IPF.Note").Items.Add("IPM.Note");
             objMail.Subject = "Forwarded";
             objMail.RTFBody = @"{\rtf1\ansi\ansicpg1252 Forwarded note\par Received: from mx.example.org\par See you}";
             objMail.SentOn = objMail.ReceivedTime = new DateTime(2024, 3, 1);
@@ -336,9 +338,7 @@ namespace ObleZo.Tests
         public void JournalEntryReachesThePst()
         {
             string sPst = Path.Combine(sDir, "box.pst");
-            Redemption.RDOSession objSession = RedemptionLoader.new_RDOSession();
-            Redemption.RDOPstStore objStore = objSession.LogonPstStore(sPst, 1, "Box");
-            Redemption.RDOMail objEntry = objSession.GetFolderFromID(objStore.IPMRootFolder.EntryID, objStore.EntryID, 0).Folders.Add("Journal", "IPF.Journal").Items.Add("IPM.Activity");
+            Redemption.RDOMail objEntry = NewPst(sPst).Folders.Add("Journal", "IPF.Journal").Items.Add("IPM.Activity");
             objEntry.Subject = "Call with Bob";
             objEntry.Body = "Talked about the plan.";
             objEntry.SentOn = objEntry.ReceivedTime = new DateTime(2024, 3, 1);

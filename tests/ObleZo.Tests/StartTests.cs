@@ -12,6 +12,21 @@ namespace ObleZo.Tests
 {
     public class StartTests
     {
+        // Signs in on frmLogin against the licence server at sUrl; returns the messages shown.
+        private static string SignIn(string sUrl)
+        {
+            Environment.SetEnvironmentVariable("OBLEZO_LICENCE_URL", sUrl);
+            using (MessageBoxes boxes = new MessageBoxes())
+            using (frmLogin frmSignIn = new frmLogin(null))
+            {
+                frmSignIn.Show();
+                frmSignIn.Controls["txtUserName"].Text = "tester@local.example";
+                frmSignIn.Controls["txtLicenceKey"].Text = "ABCD-1234";
+                ((Button)frmSignIn.Controls["btnSignIn"]).PerformClick();
+                return boxes.All;
+            }
+        }
+
         [Fact]
         public void SignInStaysTrialWhenTheLicenceServerRefuses()
         {
@@ -41,18 +56,9 @@ namespace ObleZo.Tests
                 catch (Exception) { }
             }) { IsBackground = true };
             objServer.Start();
-            Environment.SetEnvironmentVariable("OBLEZO_LICENCE_URL", "http://127.0.0.1:" + ((IPEndPoint)objListener.LocalEndpoint).Port + "/licence");
             try
             {
-                using (MessageBoxes boxes = new MessageBoxes())
-                using (frmLogin frmSignIn = new frmLogin(null))
-                {
-                    frmSignIn.Show();
-                    frmSignIn.Controls["txtUserName"].Text = "tester@local.example";
-                    frmSignIn.Controls["txtLicenceKey"].Text = "ABCD-1234";
-                    ((Button)frmSignIn.Controls["btnSignIn"]).PerformClick();
-                    Assert.Contains("continues as trial version", boxes.All);
-                }
+                Assert.Contains("continues as trial version", SignIn("http://127.0.0.1:" + ((IPEndPoint)objListener.LocalEndpoint).Port + "/licence"));
                 Assert.True(objServer.Join(5000));
                 Assert.Contains("POST /licence", sRequest);
                 Assert.Contains("user=tester%40local.example&key=ABCD-1234", sRequest);
@@ -83,18 +89,9 @@ namespace ObleZo.Tests
                 catch (Exception) { }
             }) { IsBackground = true };
             objServer.Start();
-            Environment.SetEnvironmentVariable("OBLEZO_LICENCE_URL", "https://127.0.0.1:" + ((IPEndPoint)objListener.LocalEndpoint).Port + "/licence");
             try
             {
-                using (MessageBoxes boxes = new MessageBoxes())
-                using (frmLogin frmSignIn = new frmLogin(null))
-                {
-                    frmSignIn.Show();
-                    frmSignIn.Controls["txtUserName"].Text = "tester@local.example";
-                    frmSignIn.Controls["txtLicenceKey"].Text = "ABCD-1234";
-                    ((Button)frmSignIn.Controls["btnSignIn"]).PerformClick();
-                    Assert.Contains("Unable to reach the licence server", boxes.All);
-                }
+                Assert.Contains("Unable to reach the licence server", SignIn("https://127.0.0.1:" + ((IPEndPoint)objListener.LocalEndpoint).Port + "/licence"));
                 Assert.True(objServer.Join(5000));
                 Assert.Equal(new byte[] { 0x16, 3, 3 }, new[] { bHello[0], bHello[9], bHello[10] });
             }
