@@ -101,20 +101,10 @@ namespace ObleZo.Tests
         [Fact]
         public void Edb2013ContactAddressLosesItsExm1Tag()
         {
-            SampleMailbox[] mailboxes = SampleEdb.Demo();
-            mailboxes[0].Folders.Single(f => f.Name == "Contacts").Items[0].Email = "EXM1john.smith@example.com";
-            string sEdb = Path.Combine(sDir, "sample.edb");
-            SampleEdb.Write(sEdb, EdbLayout.Ex2013, mailboxes);
-            Continue(sEdb);
-            frmMainEDB form = Application.OpenForms.OfType<frmMainEDB>().Single(f => f.Visible);
-            TreeView tree = Find<TreeView>(form, "TreeViewObleZo");
-            TreeNode nodeContacts = tree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Contacts");
-            Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(nodeContacts, MouseButtons.Left, 1, nodeContacts.Bounds.X + 2, nodeContacts.Bounds.Y + 2));
-            DataGridView list = Find<DataGridView>(form, "listMailView");
-            DataGridViewRow row = list.Rows[0];
-            list.ClearSelection();
-            row.Selected = true;
-            Raise(list, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(3, row.Index, 2, 2, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+            SampleMailbox mailbox = SampleEdb.Demo()[0];
+            mailbox.Folders.Single(f => f.Name == "Contacts").Items[0].Email = "EXM1john.smith@example.com";
+            frmMainEDB form = OpenFolder(EdbLayout.Ex2013, mailbox, "Contacts");
+            Preview(form, "John Smith");
             Assert.Equal("john.smith@example.com", Find<TextBox>(form, "txtContactEmail").Text);
             form.Hide();
         }
@@ -128,13 +118,7 @@ namespace ObleZo.Tests
             SampleMailbox mailbox = new SampleMailbox("Box");
             mailbox.Folders.Add(new SampleFolder("Inbox"));
             mailbox.Folders[0].Items.Add(new SampleItem { Subject = "Folded", From = "alice@x.org (Alice\r\n\tExample)", To = "bob@y.org", Body = "Text" });
-            string sEdb = Path.Combine(sDir, "folded.edb");
-            SampleEdb.Write(sEdb, layout, mailbox);
-            Continue(sEdb);
-            frmMainEDB form = Application.OpenForms.OfType<frmMainEDB>().Single(f => f.Visible);
-            TreeView tree = Find<TreeView>(form, "TreeViewObleZo");
-            TreeNode nodeInbox = tree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Inbox");
-            Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(nodeInbox, MouseButtons.Left, 1, nodeInbox.Bounds.X + 2, nodeInbox.Bounds.Y + 2));
+            frmMainEDB form = OpenFolder(layout, mailbox, "Inbox");
             DataGridViewRow row = Find<DataGridView>(form, "listMailView").Rows.Cast<DataGridViewRow>().Single();
             form.Hide();
             Assert.Equal("alice@x.org (Alice Example)|bob@y.org", row.Cells["clFrom"].Value + "|" + row.Cells["clTo"].Value);
