@@ -42,169 +42,169 @@ namespace ObleZo
         #endregion libpff type declarations
 
         #region libpff function declarations          
-        [DllImport("libread.dll", EntryPoint = "libpff_get_version")]
+        [DllImport("libpff.dll", EntryPoint = "libpff_get_version")]
         public static extern string GetVersion();
 
-        [DllImport("libread.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_check_file_signature_wide")]        
+        [DllImport("libpff.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_check_file_signature_wide")]        
         public static extern int CheckFileSignature(String FilePath, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_initialize")]
+        [DllImport("libpff.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_initialize")]
         public static extern int Initialize(out IntPtr F, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_open_wide")]
+        [DllImport("libpff.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_open_wide")]
         public static extern int OpenFile(IntPtr F, String FilePath, int AccessFlags, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_close")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_close")]
         public static extern int CloseFile(IntPtr F, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_free")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_free")]
         public static extern int FreeFile(IntPtr F, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_is_corrupted")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_is_corrupted")]
         public static extern int IsCorrupted(IntPtr F, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_recover_items")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_recover_items")]
         public static extern int RecoverDeletedItems(IntPtr F, UInt32 RecoveryFlags, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_content_type")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_content_type")]
         public static extern int GetFileType(IntPtr F, out UInt32 FileType, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_type")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_type")]
         public static extern int GetArchitecture(IntPtr F, out UInt32 Width, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_encryption_type")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_encryption_type")]
         public static extern int GetEncryptionType(IntPtr F, out UInt32 EncryptionType, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_ascii_codepage")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_ascii_codepage")]
         public static extern int GetCodepage(IntPtr F, out int Codepage, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_number_of_orphan_items")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_number_of_orphan_items")]
         public static extern int GetNumberOfOrphanItems(IntPtr F, out int NumberOfOrphanItems, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_number_of_recovered_items")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_number_of_recovered_items")]
         public static extern int GetNumberOfRecoveredItems(IntPtr F, out int NumberOfRecoveredItems, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_root_folder")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_root_folder")]
         public static extern int GetRootFolder(IntPtr F, out IntPtr RootFolder, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_message_store")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_message_store")]
         public static extern int GetMessageStore(IntPtr F, out IntPtr MessageStore, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_root_item")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_root_item")]
         public static extern int GetRootItem(IntPtr F, out IntPtr RootItem, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_item_by_identifier")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_item_by_identifier")]
         public static extern int GetItemByIdentifier(IntPtr F, UInt32 Identifier, out IntPtr Item, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_orphan_item")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_orphan_item")]
         public static extern int GetOrphanItem(IntPtr F, int OrphanItemIndex, out IntPtr Item, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_recovered_item")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_file_get_recovered_item")]
         public static extern int GetRecoveredItem(IntPtr F, int RecoveredItemIndex, out IntPtr Item, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_number_of_sub_folders")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_number_of_sub_folders")]
         public static extern int GetNumberOfSubfolders(IntPtr F, out int NumberOfSubfolders, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_sub_folder")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_sub_folder")]
         public static extern int GetSubfolder(IntPtr F, int SubfolderIndex, out IntPtr Subfolder, out IntPtr ErrorMessage);
  
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_number_of_sub_messages")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_number_of_sub_messages")]
         public static extern int GetNumberOfSubmessages(IntPtr F, out int NumberOfSubmessages, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_sub_message")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_sub_message")]
         public static extern int GetSubmessage(IntPtr F, int SubmessageIndex, out IntPtr Submessage, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_type")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_folder_get_type")]
         public static extern int GetFolderType(IntPtr F, out UInt32 FolderType, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_type")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_type")]
         public static extern int GetItemType(IntPtr I, out UInt32 ItemType, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_free")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_free")]
         public static extern int FreeItem(ref IntPtr I, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_identifier")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_identifier")]
         public static extern int GetIdentifier(IntPtr I, out UInt32 Identifier, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_number_of_entries")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_number_of_entries")]
         public static extern int GetNumberOfEntries(IntPtr I, out UInt32 NumberOfEntries, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_number_of_sets")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_number_of_sets")]
         public static extern int GetNumberOfSets(IntPtr I, out UInt32 NumberOfSets, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_number_of_sub_items")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_number_of_sub_items")]
         public static extern int GetNumberOfSubitems(IntPtr I, out UInt32 NumberOfSubitems, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_sub_item")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_sub_item")]
         public static extern int GetSubitem(IntPtr I, int SubitemIndex, out IntPtr Subitem, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_value_type")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_value_type")]
         public static extern int GetItemValueType(IntPtr I, int ItemIndex, UInt32 EntryType, out IntPtr ValueType, UInt32 Flags, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_sub_item")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_sub_item")]
         public static extern int GetItemValueType(IntPtr I, int ItemIndex, int SubitemIndex, out IntPtr Subitem, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_utf8_string_size")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_utf8_string_size")]
         public static extern int GetStringEntrySize(IntPtr I, int SetIndex, UInt32 EntryType, out UIntPtr StringSize, UInt32 Flags, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_utf8_string")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_utf8_string")]
         public static extern int GetStringEntry(IntPtr I, int SetIndex, UInt32 EntryType, IntPtr Value, UIntPtr StringSize, UInt32 Flags, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_boolean")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_boolean")]
         public static extern int GetBooleanEntry(IntPtr I, int SetIndex, UInt32 EntryType, out UInt32 Value, UInt32 Flags, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_floating_point")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_floating_point")]
         public static extern int GetFloatingPointEntry(IntPtr I, int SetIndex, UInt32 EntryType, out Double Value, UInt32 Flags, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_32bit")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_32bit")]
         public static extern int GetIntegerEntry(IntPtr I, int SetIndex, UInt32 EntryType, out UInt32 Value, UInt32 Flags, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_filetime")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_item_get_entry_value_filetime")]
         public static extern int GetFloatingPointEntryDate(IntPtr I, int SetIndex, UInt32 EntryType, out UInt64 Value, UInt32 Flags, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_number_of_attachments")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_number_of_attachments")]
         public static extern int GetMessageAttachmentCount(IntPtr M, out int AttachmentCount, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_attachments")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_attachments")]
         public static extern int GetMessageAttachments(IntPtr M, out IntPtr Attachments, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_attachment")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_attachment")]
         public static extern int GetMessageAttachment(IntPtr M, int AttachmentIndex, out IntPtr Attachment, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_plain_text_body_size")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_plain_text_body_size")]
         public static extern int GetBodyPlainTextSize(IntPtr M, out UIntPtr BodySize, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_rtf_body_size")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_rtf_body_size")]
         public static extern int GetBodyRTFSize(IntPtr M, out UIntPtr BodySize, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_html_body_size")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_html_body_size")]
         public static extern int GetBodyHTMLSize(IntPtr M, out UIntPtr BodySize, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_plain_text_body")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_plain_text_body")]
         public static extern int GetBodyPlainText(IntPtr M, IntPtr Value, UIntPtr StringSize, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_rtf_body")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_rtf_body")]
         public static extern int GetBodyRTF(IntPtr M, IntPtr Value, UIntPtr StringSize, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_html_body")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_html_body")]
         public static extern int GetBodyHTML(IntPtr M, IntPtr Value, UIntPtr StringSize, out IntPtr ErrorMessage);
 
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_recipients")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_message_get_recipients")]
         public static extern int GetRecipients(IntPtr M, out IntPtr Recipients, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_attachment_get_type")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_attachment_get_type")]
         public static extern int GetAttachmentType(IntPtr A, out Int32 AttachmentType, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_attachment_get_data_size")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_attachment_get_data_size")]
         public static extern int GetAttachmentSize(IntPtr A, out UIntPtr AttachmentSize, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_attachment_data_read_buffer")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_attachment_data_read_buffer")]
         public static extern IntPtr GetAttachmentData(IntPtr A, IntPtr Buffer, UIntPtr BufferSize, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_attachment_data_seek_offset")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_attachment_data_seek_offset")]
         public static extern IntPtr AttachmentSeekOffset(IntPtr A, long Offset, Int32 Whence, out IntPtr ErrorMessage);
         
-        [DllImport("libread.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_appointment_start_time")]
+        [DllImport("libpff.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "libpff_appointment_start_time")]
         public static extern IntPtr appointment_start_time(IntPtr A, long time, out IntPtr ErrorMessage);
         //helper methods
         

@@ -278,7 +278,7 @@ namespace ObleZo
                     DisplayMailBodyAttchmentsOnUIOST(dRow, sPanel, ref HashConCalTask);
                     return;
                 }
-                // 2007 seek keys are "bytes#<Int64>", 2003 ones UTF-16 text (as ClsData.9 reads them).
+                // 2007 seek keys are "bytes#<Int64>", 2003 ones UTF-16 text (as ClsData.WriteItems reads them).
                 string sSeekKey = dRow["SEEKKEY"].ToString();
                 byte[] bSeekKey = sSeekKey.Contains("bytes#") ? BitConverter.GetBytes(Convert.ToInt64(sSeekKey.Substring(sSeekKey.IndexOf("bytes#") + 6))) : Encoding.Unicode.GetBytes(sSeekKey);
                 DisplayMailBodyAttchmentsOnUI(dRow, ClsData.nexchangeversion == 2010 || ClsData.nexchangeversion == 2013 ? ClsData.nexchangeversion : 2003, sPanel, bSeekKey, sSeekKey);

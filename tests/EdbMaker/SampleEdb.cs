@@ -3,7 +3,7 @@
 // B bool, L long, N binary, Q 8-byte id, S string, T time, D double) as the column lists of Util.Edb.cs ask for;
 // every column is tagged and the columns of a table are ordered by name (ESENT lists them by name).
 //
-// Ex2007 (8 KiB pages) and Ex2003 (the same with 4 KiB pages; ClsData.8/.10/.11, ClsMain.FillDataToEsobleZoTable):
+// Ex2007 (8 KiB pages) and Ex2003 (the same with 4 KiB pages; ClsData.Export/.RecordSeek/.Body20032007, ClsMain.FillDataToEsobleZoTable):
 //   Mailbox   Q6748 root folder id (8 bytes, hex is the MailboxNames key), S3001 name       (GetMailboxColumn)
 //   Folders   L3600 0, L3601 level (0 root), Q6748 id, Q6749 parent id (zeros for a root), Q674a empty,
 //             S3001 name (empty for a root), S3613 class (IPF.Note...)                           (GetFoldersColumn)
@@ -18,14 +18,14 @@
 //             S3a06 S3a11 S8010 S8012 S3a16 S3a17 S3a08 S3a09, S8208 location, T60/T61 start/end,
 //             T8032 task reminder, T8205/T8206 task start/due, D8121 fraction complete
 //   1-23      attachments (DecideAttachmentTable): N67b0 key, N3701 data, S3707 name; index MsgFolderIndex6
-// Ex2010 (32 KiB pages): Mailbox as above; per mailbox, <n> = its 3-digit number (frmMainEDB.6 takes it from
+// Ex2010 (32 KiB pages): Mailbox as above; per mailbox, <n> = its 3-digit number (frmMainEDB.Helpers takes it from
 // the tree ids, which Folder-<n> prefixes with it):
 //   Folder-<n>      the Folders columns above
 //   MsgHeader-<n>   the 15 list columns (the 14 above + Q6748 folder id); index "MsgHeader FIDMID Index"
 //                   (Q6748, N67b0)
 //   Body-<n>        the Msg columns above by N67b0 (index BodyIndex1), and one row per attachment (N67b0 its
 //                   key as listed in the item's N67b3, N3701 data, S3001 name)
-// Ex2013 (32 KiB pages; ClsData.7/.13, ClsMain.FromToSubjectFormatting2013), per mailbox <n> = MailboxNumber:
+// Ex2013 (32 KiB pages; ClsData.Edb2013/.BodyAndAttachments, ClsMain.FromToSubjectFormatting2013), per mailbox <n> = MailboxNumber:
 //   Mailbox         DisplayName, MailboxNumber                                          (GetMailboxColumn2013)
 //   Folder_<n>      ContainerClass, DisplayName (empty for a root), FolderId (22 bytes), ParentFolderId (none
 //                   for a root); index FolderPK (FolderId)                               (GetFoldersColumn2013)

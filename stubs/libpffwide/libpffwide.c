@@ -1,7 +1,7 @@
-/* Stand-in for the two Windows-only entry points of libread.dll (the Windows build of libpff) that Debian's
+/* Stand-in for the two Windows-only entry points of libpff.dll (the Windows build of libpff) that Debian's
  * libpff.so.1 lacks: libpff_check_file_signature_wide and libpff_file_open_wide take UTF-16 paths (as Mono
  * marshals CharSet.Unicode strings); they turn the path into UTF-8 and call the narrow libpff calls. Built as
- * libread.so against libpff.so.1; ObleZo.exe.config maps libread.dll to it, and every other libpff_* entry point
+ * libpffwide.so against libpff.so.1; ObleZo.exe.config maps libpff.dll to it, and every other libpff_* entry point
  * resolves through its dependency libpff.so.1. */
 #include <stdint.h>
 #include <stdlib.h>
