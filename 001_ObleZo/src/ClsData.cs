@@ -53,14 +53,13 @@ namespace ObleZo {
                     {
                         try
                         {
-                            string[] strs1 = new string[6];
                             // Lazy sequence: the formatters run inside ToCommaDelimitedJoinString,
                             // so a read failure is swallowed there and leaves srow empty.
-                            IEnumerable<string> strs1s = columnFormatters_mails.Select(formatter => QuoteForCsv(formatter(session, table)));
+                            IEnumerable<string> columnValues = columnFormatters_mails.Select(formatter => QuoteForCsv(formatter(session, table)));
                             string srow = string.Empty;
                             try
                             {
-                                srow = Util.ToCommaDelimitedJoinString(strs1s, sBackSpace);
+                                srow = Util.ToCommaDelimitedJoinString(columnValues, sBackSpace);
                             }
                             catch { }
                             // A row whose formatters all failed or produced nothing is skipped;
@@ -70,28 +69,28 @@ namespace ObleZo {
                             // The backspace character (char 8) is the join separator, so splitting
                             // on it recovers one field per formatter; a field containing a
                             // backspace would shift every later index.
-                            strs1 = srow.Split((char)8);
+                            string[] sFields = srow.Split((char)8);
                             string s = "";
                             // The column order flips with the layout: under 2013 the display name
                             // is field 0 and the key is field 1, otherwise the key is field 0 and
                             // the name is field 1.
                             if (nexchangeversion == 2013)
                             {
-                                s = strs1[0].ToString();
+                                s = sFields[0].ToString();
                                 // Embedded NUL characters are stripped from the display name
                                 // before it is stored.
                                 s = s.Replace("\0", "");
                                 // Indexer assignment, so a repeated key overwrites the earlier
                                 // name instead of throwing; fewer than two fields throws here and
                                 // the outer catch skips the row.
-                                MailboxNames[strs1[1].ToString()] = s;
+                                MailboxNames[sFields[1].ToString()] = s;
                             }
                             else
                             {
                                 try { 
-                                s = strs1[1].ToString();
+                                s = sFields[1].ToString();
                                 s = s.Replace("\0", "");
-                                MailboxNames[strs1[0].ToString()] = s;
+                                MailboxNames[sFields[0].ToString()] = s;
                                 }
                                 catch (Exception EX)
                                 {
@@ -213,23 +212,23 @@ namespace ObleZo {
                                         {
                                             // With a single formatter the join yields only that
                                             // row's Name value.
-                                            string tt = Util.ToCommaDelimitedJoinString(columnFormatters_mSysObjects.Select(formatter => QuoteForCsv(formatter(session, table))), ",");
+                                            string sTableName = Util.ToCommaDelimitedJoinString(columnFormatters_mSysObjects.Select(formatter => QuoteForCsv(formatter(session, table))), ",");
                                             try
                                             {
-                                                if (!string.IsNullOrEmpty(tt))
+                                                if (!string.IsNullOrEmpty(sTableName))
                                                 {
                                                     string sMName = string.Empty;
-                                                    int intIndex = tt.IndexOf("_");
+                                                    int intIndex = sTableName.IndexOf("_");
                                                     if (intIndex > 0)
                                                     {
-                                                        sMName = tt.Substring(0, intIndex + 1);
+                                                        sMName = sTableName.Substring(0, intIndex + 1);
                                                     }
                                                     if (!string.IsNullOrEmpty(sMName) && sMName.ToLower() == "message_" && !bMessage)
                                                     {
                                                         bMessage = true;
                                                         LstOnlyTables.Add("2013");
                                                     }
-                                                    LstOnlyTables.Add(tt);
+                                                    LstOnlyTables.Add(sTableName);
                                                    
                                                 }
                                             }
