@@ -66,7 +66,7 @@ namespace ObleZo
                                     case JET_coltyp.LongText:
                                         // Code page 1200 is UTF-16 little-endian. Every other code
                                         // page is decoded as Windows-1252.
-                                        Encoding encoding = (int)columnInfo.Cp == 1200 ? Encoding.Unicode : Encoding.GetEncoding(1252);
+                                        Encoding encoding = columnInfo.Cp == JET_CP.Unicode ? Encoding.Unicode : Encoding.GetEncoding(1252);
                                         // In tables whose name holds msg or body, text columns are
                                         // passed on as raw bytes through FormatBytes9 and the
                                         // encoding chosen above is not used.
