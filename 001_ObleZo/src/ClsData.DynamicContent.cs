@@ -49,41 +49,40 @@ namespace ObleZo
 
                     List<System.Func<JET_SESID, JET_TABLEID, string>> columnFormatters_mails = new List<System.Func<JET_SESID, JET_TABLEID, string>>();
                     JET_SESID sessid = objClsdb.dbSessid;
-                    object tableid_mails = null;
-                    Hashtable htDynamic_Reply_Forward_Levels = new Hashtable();
+                    object objColumn = null;
+                    Hashtable HashColumnIndex = new Hashtable();
                     // This fills columnFormatters_mails and the column-position map. If no
                     // attachment column is found, the formatter list stays empty and the method
                     // returns null.
-                    SetColumnNames(sessid, objClsdb.dbDbid, sBodyTableName, sSearchInBodyTable, ref columnFormatters_mails, ref tableid_mails, ref htDynamic_Reply_Forward_Levels, false);
+                    SetColumnNames(sessid, objClsdb.dbDbid, sBodyTableName, sSearchInBodyTable, ref columnFormatters_mails, ref objColumn, ref HashColumnIndex, false);
 
                     try
                     {
                         if (columnFormatters_mails.Count > 0)
                         {
                             // The row comes back as one string with each column value joined by
-                            // "^STRSEP^". The column map in htDynamic_Reply_Forward_Levels holds
+                            // "^STRSEP^". The column map in HashColumnIndex holds
                             // each column's position in that joined list, so the split below must
                             // keep empty entries for those positions to stay aligned.
                             sBodyContent = GetDynamicBodyIds201020032007(sessid, objClsdb.dbDbid, sBodyTableName, columnFormatters_mails, refidBytes);
-                            string iAtt100s = "";
+                            string iAttachByBinary = "";
                             string iAttachByContent = "";
                             string iAttachNames = "";
                             bool flgembedded=false;
                             
-                            List<string> lstEmails = new List<string>();
-                            lstEmails = Util.LowMemSplit(sBodyContent, "^STRSEP^", false);
+                            List<string> lstColumnValues = Util.LowMemSplit(sBodyContent, "^STRSEP^", false);
 
-                            if (htDynamic_Reply_Forward_Levels["f3701"] != null)
+                            if (HashColumnIndex["f3701"] != null)
                             {
-                                iAtt100s = htDynamic_Reply_Forward_Levels["f3701"].ToString();
+                                iAttachByBinary = HashColumnIndex["f3701"].ToString();
                             }
-                            if (htDynamic_Reply_Forward_Levels["n3701"] != null)
+                            if (HashColumnIndex["n3701"] != null)
                             {
-                                iAttachByContent = htDynamic_Reply_Forward_Levels["n3701"].ToString();
+                                iAttachByContent = HashColumnIndex["n3701"].ToString();
                             }
-                            if (htDynamic_Reply_Forward_Levels["s3707"] != null)
+                            if (HashColumnIndex["s3707"] != null)
                             {
-                                iAttachNames = htDynamic_Reply_Forward_Levels["s3707"].ToString();
+                                iAttachNames = HashColumnIndex["s3707"].ToString();
                             }
 
                             // Takes the attachment-by-binary column only when its index from the
@@ -91,25 +90,25 @@ namespace ObleZo
                             // characters. Shorter values fall through to the attachment-by-content
                             // column. The repeated null-or-empty test on the index is harmless but
                             // redundant.
-                            if (!string.IsNullOrEmpty(iAtt100s) && lstEmails.Count > Convert.ToInt32(iAtt100s) && (!string.IsNullOrEmpty(iAtt100s)) && (!string.IsNullOrEmpty(lstEmails[Convert.ToInt32(iAtt100s)])) && lstEmails[Convert.ToInt32(iAtt100s)].Length >= 16)
+                            if (!string.IsNullOrEmpty(iAttachByBinary) && lstColumnValues.Count > Convert.ToInt32(iAttachByBinary) && (!string.IsNullOrEmpty(iAttachByBinary)) && (!string.IsNullOrEmpty(lstColumnValues[Convert.ToInt32(iAttachByBinary)])) && lstColumnValues[Convert.ToInt32(iAttachByBinary)].Length >= 16)
                             {
                                 //attachbybinary exists and no embedded files in body
                                 flgembedded = true; 
-                                sBodyContent = lstEmails[Convert.ToInt32(iAtt100s)].ToString();
+                                sBodyContent = lstColumnValues[Convert.ToInt32(iAttachByBinary)].ToString();
                             }
-                            else if (!string.IsNullOrEmpty(iAttachByContent) && lstEmails.Count > Convert.ToInt32(iAttachByContent) && (!string.IsNullOrEmpty(iAttachByContent)) && (!string.IsNullOrEmpty(lstEmails[Convert.ToInt32(iAttachByContent)])))
+                            else if (!string.IsNullOrEmpty(iAttachByContent) && lstColumnValues.Count > Convert.ToInt32(iAttachByContent) && (!string.IsNullOrEmpty(iAttachByContent)) && (!string.IsNullOrEmpty(lstColumnValues[Convert.ToInt32(iAttachByContent)])))
                             {
                                 //attachByContent exists and no embedded files in body
-                                sBodyContent = lstEmails[Convert.ToInt32(iAttachByContent)].ToString();
+                                sBodyContent = lstColumnValues[Convert.ToInt32(iAttachByContent)].ToString();
                             }
                             else
                             {
                                 sBodyContent = "";
                             }
 
-                            if (!string.IsNullOrEmpty(iAttachNames) && lstEmails.Count > Convert.ToInt32(iAttachNames) && (!string.IsNullOrEmpty(iAttachNames)) && (!string.IsNullOrEmpty(lstEmails[Convert.ToInt32(iAttachNames)])))
+                            if (!string.IsNullOrEmpty(iAttachNames) && lstColumnValues.Count > Convert.ToInt32(iAttachNames) && (!string.IsNullOrEmpty(iAttachNames)) && (!string.IsNullOrEmpty(lstColumnValues[Convert.ToInt32(iAttachNames)])))
                             {
-                                sAttFileName = lstEmails[Convert.ToInt32(iAttachNames)].ToString();
+                                sAttFileName = lstColumnValues[Convert.ToInt32(iAttachNames)].ToString();
                             }
                             if (!string.IsNullOrEmpty(sBodyContent))
                             {
@@ -121,7 +120,7 @@ namespace ObleZo
                                 // ReadEmbeddedDataFromOffset replaces decodeBytes and fills
                                 // sEmbeddedAttachments, so that field is cleared first to avoid
                                 // keeping names from an earlier call.
-                                if (flgembedded && (!string.IsNullOrEmpty(lstEmails[Convert.ToInt32(iAtt100s)])))
+                                if (flgembedded && (!string.IsNullOrEmpty(lstColumnValues[Convert.ToInt32(iAttachByBinary)])))
                                 {
                                     sEmbeddedAttachments = "";
 
@@ -176,7 +175,7 @@ namespace ObleZo
                             }
 
 
-                            lstEmails.Clear();
+                            lstColumnValues.Clear();
                         }
 
 
@@ -321,8 +320,7 @@ namespace ObleZo
                         // relies on them.
                         if (sType.ToLower() == "MailBody".ToLower())
                         {
-                            List<string> lstTMail = new List<string>();
-                            lstTMail = Util.LowMemSplit(values_mails, sSep, false);
+                            List<string> lstTMail = Util.LowMemSplit(values_mails, sSep, false);
 
                             // lstTMail[0] is indexed before the count check. An empty list throws
                             // here, and the catch below returns "".
