@@ -50,8 +50,7 @@ namespace ObleZo
                     // this table, so that all values can be inspected.
                     if (DEBUG_APPLICATION)
                     {
-                        List<string> lstTableColumn = new List<string>();
-                        lstTableColumn = tblDictionary[sBodyTableName.ToLower()];
+                        List<string> lstTableColumn = tblDictionary[sBodyTableName.ToLower()];
                         Columns = lstTableColumn.ToArray();
                     }
 
@@ -84,26 +83,25 @@ namespace ObleZo
                     // text is returned as it stands.
                     if (sPrefix != "attkey")
                     {
-                        List<string> dateTimeTempArray = new List<string>();
                         // Column values come back joined by the ^STRSEP^ marker. After the split,
                         // each value sits at the index recorded in ColumnDicTags for its column
                         // tag.
-                        dateTimeTempArray = Util.LowMemSplit(sBodyText, "^STRSEP^", false);
+                        List<string> lstColumnValues = Util.LowMemSplit(sBodyText, "^STRSEP^", false);
 
                         if (DEBUG_APPLICATION)
                         {
-                            GetContactCalendarDataFromAllColumns(ColumnDicTags, dateTimeTempArray);
+                            GetContactCalendarDataFromAllColumns(ColumnDicTags, lstColumnValues);
 
                         }
                         if (sDataType.ToLower() == "MailBody".ToLower())
                         {
 
-                            if (dateTimeTempArray.Count >= 1)
+                            if (lstColumnValues.Count >= 1)
                             {
 
                                 // This must run before any body decoding, because it sets
                                 // CodePageValue for this record.
-                                GetCodePageFromBody(ColumnDicTags, dateTimeTempArray);
+                                GetCodePageFromBody(ColumnDicTags, lstColumnValues);
 
                                 // The joined row text is cleared, so that only a value found in a
                                 // body column is returned for mail bodies.
@@ -129,10 +127,10 @@ namespace ObleZo
                                         // throws, and the outer catches absorb the exception,
                                         // leaving an empty body.
                                         int iSepId = Convert.ToInt32(sSepId);
-                                        if (dateTimeTempArray.Count > iSepId)
+                                        if (lstColumnValues.Count > iSepId)
                                         {
 
-                                            sBodyText = dateTimeTempArray[iSepId].ToString();
+                                            sBodyText = lstColumnValues[iSepId].ToString();
                                         }
                                     }
 
@@ -150,10 +148,10 @@ namespace ObleZo
                                         if (!string.IsNullOrEmpty(sSepIdA1013))
                                         {
                                             int iSepId = Convert.ToInt32(sSepIdA1013);
-                                            if (dateTimeTempArray.Count > iSepId)
+                                            if (lstColumnValues.Count > iSepId)
                                             {
 
-                                                sBodyText = dateTimeTempArray[iSepId].ToString();
+                                                sBodyText = lstColumnValues[iSepId].ToString();
                                             }
                                         }
 
@@ -174,10 +172,10 @@ namespace ObleZo
                                         if (!string.IsNullOrEmpty(sSepId683C))
                                         {
                                             int iSepId = Convert.ToInt32(sSepId683C);
-                                            if (dateTimeTempArray.Count > iSepId)
+                                            if (lstColumnValues.Count > iSepId)
                                             {
 
-                                                sBodyText = dateTimeTempArray[iSepId].ToString();
+                                                sBodyText = lstColumnValues[iSepId].ToString();
                                             }
                                         }
 
@@ -192,10 +190,10 @@ namespace ObleZo
                                         if (!string.IsNullOrEmpty(sSepId81E9))
                                         {
                                             int iSepId = Convert.ToInt32(sSepId81E9);
-                                            if (dateTimeTempArray.Count > iSepId)
+                                            if (lstColumnValues.Count > iSepId)
                                             {
 
-                                                sBodyText = dateTimeTempArray[iSepId].ToString();
+                                                sBodyText = lstColumnValues[iSepId].ToString();
                                             }
                                         }
 
@@ -212,10 +210,10 @@ namespace ObleZo
                                         if (!string.IsNullOrEmpty(sSepId826f))
                                         {
                                             int iSepId = Convert.ToInt32(sSepId826f);
-                                            if (dateTimeTempArray.Count > iSepId)
+                                            if (lstColumnValues.Count > iSepId)
                                             {
 
-                                                sBodyText = dateTimeTempArray[iSepId].ToString();
+                                                sBodyText = lstColumnValues[iSepId].ToString();
                                             }
                                         }
 
@@ -231,10 +229,10 @@ namespace ObleZo
                                         if (!string.IsNullOrEmpty(sTextFsepId))
                                         {
                                             int iSepId = Convert.ToInt32(sTextFsepId);
-                                            if (dateTimeTempArray.Count > iSepId)
+                                            if (lstColumnValues.Count > iSepId)
                                             {
 
-                                                sBodyText = dateTimeTempArray[iSepId].ToString();
+                                                sBodyText = lstColumnValues[iSepId].ToString();
                                             }
                                         }
 
@@ -253,10 +251,10 @@ namespace ObleZo
                                         if (!string.IsNullOrEmpty(sBodyUnicodeId))
                                         {
                                             int iSepId = Convert.ToInt32(sBodyUnicodeId);
-                                            if (dateTimeTempArray.Count > iSepId)
+                                            if (lstColumnValues.Count > iSepId)
                                             {
 
-                                                sBodyText = dateTimeTempArray[iSepId].ToString();
+                                                sBodyText = lstColumnValues[iSepId].ToString();
 
 
                                                 if (!string.IsNullOrEmpty(sBodyText))
@@ -415,107 +413,107 @@ namespace ObleZo
                                
 
                             }
-                            dateTimeTempArray.Clear();
+                            lstColumnValues.Clear();
 
                         }
                         else if (sDataType.ToLower() == "Contacts".ToLower())
                         {
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a06", ref HashConCalTask, "FNAME", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a11", ref HashConCalTask, "LNAME", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a06", ref HashConCalTask, "FNAME", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a11", ref HashConCalTask, "LNAME", false,false);
 
                          
                           
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8016", ref HashConCalTask, "NAME", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a44", ref HashConCalTask, "MIDNAME", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a45", ref HashConCalTask, "TITLE", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a05", ref HashConCalTask, "SUFFIX", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a1c", ref HashConCalTask, "HOMEPHONE", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8016", ref HashConCalTask, "NAME", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a44", ref HashConCalTask, "MIDNAME", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a45", ref HashConCalTask, "TITLE", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a05", ref HashConCalTask, "SUFFIX", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a1c", ref HashConCalTask, "HOMEPHONE", false,false);
                         
                             // Every tag listed for EMAIL is passed with the last flag set, so
                             // values from several columns can add to one entry. They are cleaned
                             // together further down.
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8010", ref HashConCalTask, "EMAIL", false, true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8013", ref HashConCalTask, "EMAIL", false, true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s801f", ref HashConCalTask, "EMAIL", false, true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81b0", ref HashConCalTask, "EMAIL", false, true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81ae", ref HashConCalTask, "EMAIL", false, true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81af", ref HashConCalTask, "EMAIL", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8010", ref HashConCalTask, "EMAIL", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8013", ref HashConCalTask, "EMAIL", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s801f", ref HashConCalTask, "EMAIL", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81b0", ref HashConCalTask, "EMAIL", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81ae", ref HashConCalTask, "EMAIL", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81af", ref HashConCalTask, "EMAIL", false, true);
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8014", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8011", ref HashConCalTask, "EMAIL", false, true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8010", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8013", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s800b", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3003", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s818b", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s818c", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "n818d", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s802c", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8014", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8011", ref HashConCalTask, "EMAIL", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8010", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8013", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s800b", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3003", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s818b", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s818c", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "n818d", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s802c", ref HashConCalTask, "EMAIL", false,true);
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s803b", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s818e", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s818f", ref HashConCalTask, "EMAIL", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8237", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s803b", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s818e", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s818f", ref HashConCalTask, "EMAIL", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8237", ref HashConCalTask, "EMAIL", false,true);
                             // Member-group addresses go to a separate key, so they are never mixed
                             // into the contact's own EMAIL value.
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "mn80f4", ref HashConCalTask, "EMAILMEMBERGRP", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "mn80f4", ref HashConCalTask, "EMAILMEMBERGRP", false, true);
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "mn810a", ref HashConCalTask, "EMAILMEMBERGRP", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "mn810b", ref HashConCalTask, "EMAILMEMBERGRP", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "mn811c", ref HashConCalTask, "EMAILMEMBERGRP", false,true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "mn81a9", ref HashConCalTask, "EMAILMEMBERGRP", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "mn810a", ref HashConCalTask, "EMAILMEMBERGRP", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "mn810b", ref HashConCalTask, "EMAILMEMBERGRP", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "mn811c", ref HashConCalTask, "EMAILMEMBERGRP", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "mn81a9", ref HashConCalTask, "EMAILMEMBERGRP", false,true);
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a09", ref HashConCalTask, "MOBILEPHONE", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a08", ref HashConCalTask, "BUSINESSPHONE", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a24", ref HashConCalTask, "FAX", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a09", ref HashConCalTask, "MOBILEPHONE", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a08", ref HashConCalTask, "BUSINESSPHONE", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a24", ref HashConCalTask, "FAX", false,false); 
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a15", ref HashConCalTask, "ADDRESS", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a15", ref HashConCalTask, "ADDRESS", false,false);
                           
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s80af", ref HashConCalTask, "ADDRESS", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s800d", ref HashConCalTask, "ADDRESS", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a29", ref HashConCalTask, "ADDRESS", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8008", ref HashConCalTask, "ADDRESS", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s80ae", ref HashConCalTask, "ADDRESS", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s80af", ref HashConCalTask, "ADDRESS", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s800d", ref HashConCalTask, "ADDRESS", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a29", ref HashConCalTask, "ADDRESS", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8008", ref HashConCalTask, "ADDRESS", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s80ae", ref HashConCalTask, "ADDRESS", false,false);
 
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s800f", ref HashConCalTask, "ADDRESSH", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s800a", ref HashConCalTask, "ADDRESSH", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s800f", ref HashConCalTask, "ADDRESSH", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s800a", ref HashConCalTask, "ADDRESSH", false,false);
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8012", ref HashConCalTask, "FILEAS", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8012", ref HashConCalTask, "FILEAS", false,false); 
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a29", ref HashConCalTask, "BSTREET", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8008", ref HashConCalTask, "BSTREET", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s80ae", ref HashConCalTask, "BSTREET", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a15", ref HashConCalTask, "BSTREET", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a29", ref HashConCalTask, "BSTREET", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8008", ref HashConCalTask, "BSTREET", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s80ae", ref HashConCalTask, "BSTREET", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a15", ref HashConCalTask, "BSTREET", false,false);
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a27", ref HashConCalTask, "BCITY", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a28", ref HashConCalTask, "BSTATE", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a2a", ref HashConCalTask, "BPOSTCODE", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a26", ref HashConCalTask, "BCOUNTRY", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a17", ref HashConCalTask, "JOBTITLE", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s818d", ref HashConCalTask, "EMAILTYPE", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8144", ref HashConCalTask, "USER1", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a0a", ref HashConCalTask, "INITIALS", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a27", ref HashConCalTask, "BCITY", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a28", ref HashConCalTask, "BSTATE", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a2a", ref HashConCalTask, "BPOSTCODE", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a26", ref HashConCalTask, "BCOUNTRY", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a17", ref HashConCalTask, "JOBTITLE", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s818d", ref HashConCalTask, "EMAILTYPE", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8144", ref HashConCalTask, "USER1", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a0a", ref HashConCalTask, "INITIALS", false,false); 
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a5d", ref HashConCalTask, "HSTREET", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s800a", ref HashConCalTask, "HSTREET", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a59", ref HashConCalTask, "HCITY", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a5c", ref HashConCalTask, "HSTATE", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a5b", ref HashConCalTask, "HPOSTCODE", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a5a", ref HashConCalTask, "HCOUNTRY", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8296", ref HashConCalTask, "SENSITIVITY", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "ms8003", ref HashConCalTask, "CATEGORIES", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "ms8025", ref HashConCalTask, "CATEGORIES", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "ms80e0", ref HashConCalTask, "CATEGORIES", false,false);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t3a41", ref HashConCalTask, "ANNIVERSARY", false,false); 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s818f", ref HashConCalTask, "EMAIL2", false, true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8190", ref HashConCalTask, "EMAIL2", false, true);
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a21", ref HashConCalTask, "PAGER", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a5d", ref HashConCalTask, "HSTREET", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s800a", ref HashConCalTask, "HSTREET", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a59", ref HashConCalTask, "HCITY", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a5c", ref HashConCalTask, "HSTATE", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a5b", ref HashConCalTask, "HPOSTCODE", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a5a", ref HashConCalTask, "HCOUNTRY", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8296", ref HashConCalTask, "SENSITIVITY", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "ms8003", ref HashConCalTask, "CATEGORIES", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "ms8025", ref HashConCalTask, "CATEGORIES", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "ms80e0", ref HashConCalTask, "CATEGORIES", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t3a41", ref HashConCalTask, "ANNIVERSARY", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s818f", ref HashConCalTask, "EMAIL2", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8190", ref HashConCalTask, "EMAIL2", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a21", ref HashConCalTask, "PAGER", false, true);
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t3a42", ref HashConCalTask, "BIRTHDAY", false, true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t3a42", ref HashConCalTask, "BIRTHDAY", false, true);
 
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t3a42", ref HashConCalTask, "BIRTHDAY", false,true);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t3a42", ref HashConCalTask, "BIRTHDAY", false,true);
                             // The home-address columns are copied into ADDRESS only when neither
                             // ADDRESS nor ADDRESSH received any text.
                             bool bPrimaryOrWorkAddress = false;
@@ -538,18 +536,18 @@ namespace ObleZo
 
                             if (!bPrimaryOrWorkAddress)
                             {
-                                Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a5a", ref HashConCalTask, "ADDRESS", true,false);
-                                Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a5b", ref HashConCalTask, "ADDRESS", true,false);
-                                Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a5c", ref HashConCalTask, "ADDRESS", true,false);
-                                Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a5f", ref HashConCalTask, "ADDRESS", true,false);
-                                Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a59", ref HashConCalTask, "ADDRESS", true,false);
+                                Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a5a", ref HashConCalTask, "ADDRESS", true,false);
+                                Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a5b", ref HashConCalTask, "ADDRESS", true,false);
+                                Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a5c", ref HashConCalTask, "ADDRESS", true,false);
+                                Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a5f", ref HashConCalTask, "ADDRESS", true,false);
+                                Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a59", ref HashConCalTask, "ADDRESS", true,false);
                             }
 
 
 
 
 
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s3a16", ref HashConCalTask, "COMPANY", false,false); 
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s3a16", ref HashConCalTask, "COMPANY", false,false); 
 
 
                             // Name fields are filled from the subject after the column values have
@@ -683,50 +681,50 @@ namespace ObleZo
 
                             // Each fallback column is tried only while the previous ones produced
                             // nothing. Order matters, because the first column with a value wins.
-                            sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s89bd", ref HashConCalTask, "CALLOCATION", false,false);
+                            sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s89bd", ref HashConCalTask, "CALLOCATION", false,false);
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8004", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8004", ref HashConCalTask, "CALLOCATION", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8009", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8009", ref HashConCalTask, "CALLOCATION", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8019", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8019", ref HashConCalTask, "CALLOCATION", false,false);
                         
                             }
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8048", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8048", ref HashConCalTask, "CALLOCATION", false,false);
                             
                             }
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8049", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8049", ref HashConCalTask, "CALLOCATION", false,false);
                             
                             }
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s810c", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s810c", ref HashConCalTask, "CALLOCATION", false,false);
                               
                             }
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s812c", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s812c", ref HashConCalTask, "CALLOCATION", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81e1", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81e1", ref HashConCalTask, "CALLOCATION", false,false);
                             
                             }
                             if (string.IsNullOrEmpty(sTime))
                             {
-                                sTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8208", ref HashConCalTask, "CALLOCATION", false,false);
+                                sTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8208", ref HashConCalTask, "CALLOCATION", false,false);
 
                             }
 
@@ -742,160 +740,160 @@ namespace ObleZo
                             // The start-date candidates are tried in this order, and the first
                             // non-empty one is kept. Reordering the list changes which stored
                             // column supplies the start time.
-                            sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t60", ref HashConCalTask, "CALSTDATE", false,false);
+                            sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t60", ref HashConCalTask, "CALSTDATE", false,false);
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t10c3", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t10c3", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8005", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8005", ref HashConCalTask, "CALSTDATE", false,false);
 
                            
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t800b", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t800b", ref HashConCalTask, "CALSTDATE", false,false);
                           
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8032", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8032", ref HashConCalTask, "CALSTDATE", false,false);
 
                          
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t803b", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t803b", ref HashConCalTask, "CALSTDATE", false,false);
 
                          
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t803d", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t803d", ref HashConCalTask, "CALSTDATE", false,false);
 
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t803f", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t803f", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t808e", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t808e", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t80c5", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t80c5", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t80c6", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t80c6", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t80ca", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t80ca", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t80cc", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t80cc", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8100", ref HashConCalTask, "CALSTDATE", false,false);
-
-                            }
-
-
-
-
-
-                            if (string.IsNullOrEmpty(sStartTime))
-                            {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8134", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8100", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
 
 
 
 
+
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t814e", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8134", ref HashConCalTask, "CALSTDATE", false,false);
+
+                            }
+
+
+
+
+                            if (string.IsNullOrEmpty(sStartTime))
+                            {
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t814e", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8170", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8170", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8178", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8178", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t817a", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t817a", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t818f", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t818f", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8197", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8197", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8199", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8199", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81ad", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81ad", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81b2", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81b2", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81b3", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81b3", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81b4", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81b4", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81ba", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81ba", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81bb", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81bb", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81bc", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81bc", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81bd", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81bd", ref HashConCalTask, "CALSTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81be", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81be", ref HashConCalTask, "CALSTDATE", false,false);
 
                           
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81c8", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81c8", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
 
@@ -905,12 +903,12 @@ namespace ObleZo
 
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81ef", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81ef", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartTime))
                             {
-                                sStartTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t820d", ref HashConCalTask, "CALSTDATE", false,false);
+                                sStartTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t820d", ref HashConCalTask, "CALSTDATE", false,false);
 
                             }
 
@@ -921,140 +919,140 @@ namespace ObleZo
                             // End-date candidates follow the same first-non-empty rule as the
                             // start dates. Some column tags appear in both lists, so the same
                             // stored value can end up as both start and end.
-                            sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t61", ref HashConCalTask, "CALENDDATE", false,false);
+                            sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t61", ref HashConCalTask, "CALENDDATE", false,false);
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t10c4", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t10c4", ref HashConCalTask, "CALENDDATE", false,false);
                             }
 
 
 
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t803c", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t803c", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t803e", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t803e", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8040", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8040", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t808f", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t808f", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8097", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8097", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8102", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8102", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t814d", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t814d", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t816b", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t816b", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8173", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8173", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8177", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8177", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8179", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8179", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t818a", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t818a", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8196", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8196", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8198", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8198", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81ab", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81ab", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81ac", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81ac", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81ad", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81ad", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81b4", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81b4", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81ba", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81ba", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81bb", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81bb", ref HashConCalTask, "CALENDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81bc", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81bc", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81bd", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81bd", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81c2", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81c2", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81c3", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81c3", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81c9", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81c9", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81cb", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81cb", ref HashConCalTask, "CALENDDATE", false,false);
 
                             }
 
                             if (string.IsNullOrEmpty(sEndTime))
                             {
-                                sEndTime = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t820e", ref HashConCalTask, "CALENDDATE", false,false);
+                                sEndTime = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t820e", ref HashConCalTask, "CALENDDATE", false,false);
                             }
 
 
 
                             // NOENDDATE is added only when it is missing, so a value placed by the
                             // caller is kept.
-                            bool bNOEND = DecideCalNoEndDate(ColumnDicTags, dateTimeTempArray);
+                            bool bNOEND = DecideCalNoEndDate(ColumnDicTags, lstColumnValues);
 
                             if (!HashConCalTask.ContainsKey("NOENDDATE"))
                             {
@@ -1063,7 +1061,7 @@ namespace ObleZo
 
 
                           
-                            Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "ms80e0", ref HashConCalTask, "CATEGORY", false,false);
+                            Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "ms80e0", ref HashConCalTask, "CATEGORY", false,false);
                             Util.ConvertAndReAssignHashValues(ref HashConCalTask, "CATEGORY");
                            
 
@@ -1074,34 +1072,34 @@ namespace ObleZo
                             {
                                 // Recurrence data is taken from the first column that yields a
                                 // value.
-                                sCalRecurrenceID = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "b8004", ref HashConCalTask, "RECURRENCE", false, false);
+                                sCalRecurrenceID = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "b8004", ref HashConCalTask, "RECURRENCE", false, false);
                             }
 
                             if (string.IsNullOrEmpty(sCalRecurrenceID))
                             {
-                                sCalRecurrenceID = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "b8045", ref HashConCalTask, "RECURRENCE", false, false);
+                                sCalRecurrenceID = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "b8045", ref HashConCalTask, "RECURRENCE", false, false);
 
                             }
 
 
                             if (string.IsNullOrEmpty(sCalRecurrenceID))
                             {
-                                sCalRecurrenceID = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "b80fa", ref HashConCalTask, "RECURRENCE", false, false);
+                                sCalRecurrenceID = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "b80fa", ref HashConCalTask, "RECURRENCE", false, false);
 
                             }
                             if (string.IsNullOrEmpty(sCalRecurrenceID))
                             {
-                                sCalRecurrenceID = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "b8121", ref HashConCalTask, "RECURRENCE", false, false);
+                                sCalRecurrenceID = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "b8121", ref HashConCalTask, "RECURRENCE", false, false);
 
                             }
                             if (string.IsNullOrEmpty(sCalRecurrenceID))
                             {
-                                sCalRecurrenceID = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "b81fe", ref HashConCalTask, "RECURRENCE", false, false);
+                                sCalRecurrenceID = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "b81fe", ref HashConCalTask, "RECURRENCE", false, false);
 
                             }
                             if (string.IsNullOrEmpty(sCalRecurrenceID))
                             {
-                                sCalRecurrenceID = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "b8223", ref HashConCalTask, "RECURRENCE", false, false);
+                                sCalRecurrenceID = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "b8223", ref HashConCalTask, "RECURRENCE", false, false);
 
                             }
                             Util.ConvertAndReAssignHashValues(ref HashConCalTask, "RECURRENCE");
@@ -1115,32 +1113,32 @@ namespace ObleZo
                      
                             if (string.IsNullOrEmpty(sCalRecurrenceVALUESTART))
                             {
-                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81bf", ref HashConCalTask, "RECURRENCEVAL", false, false);
+                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81bf", ref HashConCalTask, "RECURRENCEVAL", false, false);
 
                             }
                             if (string.IsNullOrEmpty(sCalRecurrenceVALUESTART))
                             {
-                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81e6", ref HashConCalTask, "RECURRENCEVAL", false, false);
+                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81e6", ref HashConCalTask, "RECURRENCEVAL", false, false);
 
                             }
                             if (string.IsNullOrEmpty(sCalRecurrenceVALUESTART))
                             {
-                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81fd", ref HashConCalTask, "RECURRENCEVAL", false, false);
+                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81fd", ref HashConCalTask, "RECURRENCEVAL", false, false);
 
                             }
                             if (string.IsNullOrEmpty(sCalRecurrenceVALUESTART))
                             {
-                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81fe", ref HashConCalTask, "RECURRENCEVAL", false, false);
+                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81fe", ref HashConCalTask, "RECURRENCEVAL", false, false);
 
                             }
                             if (string.IsNullOrEmpty(sCalRecurrenceVALUESTART))
                             {
-                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8042", ref HashConCalTask, "RECURRENCEVAL", false, false);
+                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8042", ref HashConCalTask, "RECURRENCEVAL", false, false);
 
                             }
                             if (string.IsNullOrEmpty(sCalRecurrenceVALUESTART))
                             {
-                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8223", ref HashConCalTask, "RECURRENCEVAL", false, false);
+                                sCalRecurrenceVALUESTART = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8223", ref HashConCalTask, "RECURRENCEVAL", false, false);
 
                             }
                             Util.ConvertAndReAssignHashValues(ref HashConCalTask, "RECURRENCEVAL");
@@ -1149,34 +1147,34 @@ namespace ObleZo
                             // Candidates are tried in order until one of them yields a time zone.
                             if (string.IsNullOrEmpty(sTimeZone))
                             {
-                                sTimeZone = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8051", ref HashConCalTask, "TIMEZONE", false,false);
+                                sTimeZone = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8051", ref HashConCalTask, "TIMEZONE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sTimeZone))
                             {
 
-                                sTimeZone = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s81da", ref HashConCalTask, "TIMEZONE", false, false);
+                                sTimeZone = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s81da", ref HashConCalTask, "TIMEZONE", false, false);
                             }
                             if (string.IsNullOrEmpty(sTimeZone))
                             {
-                                sTimeZone = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8201", ref HashConCalTask, "TIMEZONE", false, false);
+                                sTimeZone = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8201", ref HashConCalTask, "TIMEZONE", false, false);
                             }
 
                             if (string.IsNullOrEmpty(sTimeZone))
                             {
 
-                                    sTimeZone = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8214", ref HashConCalTask, "TIMEZONE", false,false);
+                                    sTimeZone = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8214", ref HashConCalTask, "TIMEZONE", false,false);
                             }
                             if (string.IsNullOrEmpty(sTimeZone))
                             {
 
-                                sTimeZone = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8215", ref HashConCalTask, "TIMEZONE", false,false);
+                                sTimeZone = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8215", ref HashConCalTask, "TIMEZONE", false,false);
                             }
 
                              // AssignRecurrenceFrequency may set or change TIMEZONE. For that
                              // reason, the time zone is read back from the table afterwards, not
                              // from the local fallbacks above.
-                             AssignRecurrenceFrequency(ref HashConCalTask, ref ColumnDicTags, ref dateTimeTempArray,ref sRecursFreq);
+                             AssignRecurrenceFrequency(ref HashConCalTask, ref ColumnDicTags, ref lstColumnValues,ref sRecursFreq);
 
                             // The table value wins over the fallback chain. When the key is
                             // absent, the time zone is empty.
@@ -1402,80 +1400,80 @@ namespace ObleZo
                           
                  
 
-                            sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8205", ref HashConCalTask, "STARTDATE", false,false); 
+                            sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8205", ref HashConCalTask, "STARTDATE", false,false); 
                             if (string.IsNullOrEmpty(sStartDate))
                             {
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t811e", ref HashConCalTask, "STARTDATE", false,false); 
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t811e", ref HashConCalTask, "STARTDATE", false,false); 
 
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8095", ref HashConCalTask, "STARTDATE", false,false); 
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8095", ref HashConCalTask, "STARTDATE", false,false); 
 
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8096", ref HashConCalTask, "STARTDATE", false,false); 
-
-                            }
-
-                            if (string.IsNullOrEmpty(sStartDate))
-                            {
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t1091", ref HashConCalTask, "STARTDATE", false,false); 
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8096", ref HashConCalTask, "STARTDATE", false,false); 
 
                             }
 
                             if (string.IsNullOrEmpty(sStartDate))
                             {
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t1091", ref HashConCalTask, "STARTDATE", false,false); 
 
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8151", ref HashConCalTask, "STARTDATE", false,false);
+                            }
+
+                            if (string.IsNullOrEmpty(sStartDate))
+                            {
+
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8151", ref HashConCalTask, "STARTDATE", false,false);
 
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
 
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81b7", ref HashConCalTask, "STARTDATE", false,false);
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81b7", ref HashConCalTask, "STARTDATE", false,false);
                             }
 
 
                             if (string.IsNullOrEmpty(sStartDate))
                             {
 
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8144", ref HashConCalTask, "STARTDATE", false,false); 
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8144", ref HashConCalTask, "STARTDATE", false,false); 
 
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
 
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t814a", ref HashConCalTask, "STARTDATE", false,false); 
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t814a", ref HashConCalTask, "STARTDATE", false,false); 
 
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
 
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81bc", ref HashConCalTask, "STARTDATE", false,false); 
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81bc", ref HashConCalTask, "STARTDATE", false,false); 
 
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
 
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8198", ref HashConCalTask, "STARTDATE", false,false); 
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8198", ref HashConCalTask, "STARTDATE", false,false); 
 
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
 
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t80e9", ref HashConCalTask, "STARTDATE", false,false); 
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t80e9", ref HashConCalTask, "STARTDATE", false,false); 
 
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
 
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8110", ref HashConCalTask, "STARTDATE", false,false);
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8110", ref HashConCalTask, "STARTDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sStartDate))
                             {
-                                sStartDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8111", ref HashConCalTask, "STARTDATE", false,false);
+                                sStartDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8111", ref HashConCalTask, "STARTDATE", false,false);
                             }
 
 
@@ -1484,81 +1482,49 @@ namespace ObleZo
 
 
 
-                            sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8206", ref HashConCalTask, "DUEDATE", false,false);
+                            sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8206", ref HashConCalTask, "DUEDATE", false,false);
                             if (string.IsNullOrEmpty(sDueDate))
                             {
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t811f", ref HashConCalTask, "DUEDATE", false,false); 
-                            }
-
-                            if (string.IsNullOrEmpty(sDueDate))
-                            {
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8032", ref HashConCalTask, "DUEDATE", false,false);  
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t811f", ref HashConCalTask, "DUEDATE", false,false); 
                             }
 
                             if (string.IsNullOrEmpty(sDueDate))
                             {
-
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8033", ref HashConCalTask, "DUEDATE", false,false); 
-
-                            }
-                            if (string.IsNullOrEmpty(sDueDate))
-                            {
-
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8094", ref HashConCalTask, "DUEDATE", false,false);
-                            }
-                            if (string.IsNullOrEmpty(sDueDate))
-                            {
-
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8097", ref HashConCalTask, "DUEDATE", false,false);
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8032", ref HashConCalTask, "DUEDATE", false,false);  
                             }
 
                             if (string.IsNullOrEmpty(sDueDate))
                             {
 
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8150", ref HashConCalTask, "DUEDATE", false,false);
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8033", ref HashConCalTask, "DUEDATE", false,false); 
+
+                            }
+                            if (string.IsNullOrEmpty(sDueDate))
+                            {
+
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8094", ref HashConCalTask, "DUEDATE", false,false);
+                            }
+                            if (string.IsNullOrEmpty(sDueDate))
+                            {
+
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8097", ref HashConCalTask, "DUEDATE", false,false);
                             }
 
                             if (string.IsNullOrEmpty(sDueDate))
                             {
 
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81b8", ref HashConCalTask, "DUEDATE", false,false);
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8150", ref HashConCalTask, "DUEDATE", false,false);
                             }
-                            if (string.IsNullOrEmpty(sDueDate))
-                            {
-
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8145", ref HashConCalTask, "DUEDATE", false,false); 
-                            }
-
-
 
                             if (string.IsNullOrEmpty(sDueDate))
                             {
 
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81bd", ref HashConCalTask, "DUEDATE", false,false);
-                            }
-
-
-
-
-
-                            if (string.IsNullOrEmpty(sDueDate))
-                            {
-
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8199", ref HashConCalTask, "DUEDATE", false,false);
-                            }
-
-
-
-
-                            if (string.IsNullOrEmpty(sDueDate))
-                            {
-
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t80ea", ref HashConCalTask, "DUEDATE", false,false);
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81b8", ref HashConCalTask, "DUEDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sDueDate))
                             {
 
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8111", ref HashConCalTask, "DUEDATE", false,false);
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8145", ref HashConCalTask, "DUEDATE", false,false); 
                             }
 
 
@@ -1566,7 +1532,39 @@ namespace ObleZo
                             if (string.IsNullOrEmpty(sDueDate))
                             {
 
-                                sDueDate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8112", ref HashConCalTask, "DUEDATE", false,false);
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81bd", ref HashConCalTask, "DUEDATE", false,false);
+                            }
+
+
+
+
+
+                            if (string.IsNullOrEmpty(sDueDate))
+                            {
+
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8199", ref HashConCalTask, "DUEDATE", false,false);
+                            }
+
+
+
+
+                            if (string.IsNullOrEmpty(sDueDate))
+                            {
+
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t80ea", ref HashConCalTask, "DUEDATE", false,false);
+                            }
+                            if (string.IsNullOrEmpty(sDueDate))
+                            {
+
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8111", ref HashConCalTask, "DUEDATE", false,false);
+                            }
+
+
+
+                            if (string.IsNullOrEmpty(sDueDate))
+                            {
+
+                                sDueDate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8112", ref HashConCalTask, "DUEDATE", false,false);
                             }
 
 
@@ -1577,23 +1575,23 @@ namespace ObleZo
 
                             if (string.IsNullOrEmpty(sOwner))
                             {
-                                sOwner = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s822b", ref HashConCalTask, "OWNER", false,false); 
+                                sOwner = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s822b", ref HashConCalTask, "OWNER", false,false); 
                             }
                             if (string.IsNullOrEmpty(sOwner))
                             {
-                                sOwner = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8122", ref HashConCalTask, "OWNER", false,false); 
+                                sOwner = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8122", ref HashConCalTask, "OWNER", false,false); 
                             }
                             if (string.IsNullOrEmpty(sOwner))
                             {
-                                sOwner = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8016", ref HashConCalTask, "OWNER", false,false); 
+                                sOwner = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8016", ref HashConCalTask, "OWNER", false,false); 
                             }
                             if (string.IsNullOrEmpty(sOwner))
                             {
-                                 sOwner = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s822e", ref HashConCalTask, "OWNER", false,false); 
+                                 sOwner = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s822e", ref HashConCalTask, "OWNER", false,false); 
                             }
                             if (string.IsNullOrEmpty(sOwner))
                             {
-                                sOwner = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s8296", ref HashConCalTask, "OWNER", false,false); 
+                                sOwner = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s8296", ref HashConCalTask, "OWNER", false,false); 
                             }
                             Util.ConvertAndReAssignHashValues(ref HashConCalTask, "OWNER");
 
@@ -1604,12 +1602,12 @@ namespace ObleZo
                             sSubject = string.Empty;
                             if (string.IsNullOrEmpty(sSubject))
                             {
-                                sSubject = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s70", ref HashConCalTask, "SUBJECT", false,false); 
+                                sSubject = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s70", ref HashConCalTask, "SUBJECT", false,false); 
                                 // Subject
                             }
                             if (string.IsNullOrEmpty(sSubject))
                             {
-                                sSubject = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s10f3", ref HashConCalTask, "SUBJECT", false,false); 
+                                sSubject = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s10f3", ref HashConCalTask, "SUBJECT", false,false); 
                                 // Subject
                             }
  
@@ -1628,115 +1626,115 @@ namespace ObleZo
 
                             if (string.IsNullOrEmpty(taskReminder))
                             {
-                                taskReminder = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "s82c0", ref HashConCalTask, "REMINDER", false,false); 
+                                taskReminder = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "s82c0", ref HashConCalTask, "REMINDER", false,false); 
  
                             }
                             Util.ConvertAndReAssignHashValues(ref HashConCalTask, "REMINDER");
 
                             if (string.IsNullOrEmpty(sTaskEnddate))
                             {
-                                sTaskEnddate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t809b", ref HashConCalTask, "COMPLETEDDATE", false,false); 
+                                sTaskEnddate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t809b", ref HashConCalTask, "COMPLETEDDATE", false,false); 
                             }
                             if (string.IsNullOrEmpty(sTaskEnddate))
                             {
-                                sTaskEnddate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t81b9", ref HashConCalTask, "COMPLETEDDATE", false,false); 
+                                sTaskEnddate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t81b9", ref HashConCalTask, "COMPLETEDDATE", false,false); 
                             }
                             if (string.IsNullOrEmpty(sTaskEnddate))
                             {
-                                sTaskEnddate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t814a", ref HashConCalTask, "COMPLETEDDATE", false,false); 
-                            }
-
-                            if (string.IsNullOrEmpty(sTaskEnddate))
-                            {
-                                sTaskEnddate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t83ca", ref HashConCalTask, "COMPLETEDDATE", false,false); 
+                                sTaskEnddate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t814a", ref HashConCalTask, "COMPLETEDDATE", false,false); 
                             }
 
                             if (string.IsNullOrEmpty(sTaskEnddate))
                             {
-                                sTaskEnddate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8286", ref HashConCalTask, "COMPLETEDDATE", false,false);
+                                sTaskEnddate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t83ca", ref HashConCalTask, "COMPLETEDDATE", false,false); 
+                            }
+
+                            if (string.IsNullOrEmpty(sTaskEnddate))
+                            {
+                                sTaskEnddate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8286", ref HashConCalTask, "COMPLETEDDATE", false,false);
                             }
                             if (string.IsNullOrEmpty(sReminderdate))
                             {
-                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8032", ref HashConCalTask, "REMINDERDATE", false,false); 
+                                sReminderdate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8032", ref HashConCalTask, "REMINDERDATE", false,false); 
                                 // reminder date
                             }
                             if (string.IsNullOrEmpty(sReminderdate))
                             {
-                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8033", ref HashConCalTask, "REMINDERDATE", false,false); 
+                                sReminderdate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8033", ref HashConCalTask, "REMINDERDATE", false,false); 
                                 // reminder date
                             }
 
                             if (string.IsNullOrEmpty(sReminderdate))
                             {
-                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8005", ref HashConCalTask, "REMINDERDATE", false,false); 
+                                sReminderdate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8005", ref HashConCalTask, "REMINDERDATE", false,false); 
                                 // reminder date
                             }
                             if (string.IsNullOrEmpty(sReminderdate))
                             {
 
-                                sReminderdate = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "t8006", ref HashConCalTask, "REMINDERDATE", false,false); 
+                                sReminderdate = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "t8006", ref HashConCalTask, "REMINDERDATE", false,false); 
                                 // reminder date
                             }
 
                             if (string.IsNullOrEmpty(CategoryTmp))
                             {
-                                CategoryTmp = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "ms80db", ref HashConCalTask, "CATEGORY", false,false); 
+                                CategoryTmp = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "ms80db", ref HashConCalTask, "CATEGORY", false,false); 
                             }
                             if (string.IsNullOrEmpty(CategoryTmp))
                             {
-                                CategoryTmp = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "ms8003", ref HashConCalTask, "CATEGORY", false,false); 
+                                CategoryTmp = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "ms8003", ref HashConCalTask, "CATEGORY", false,false); 
                             }
                             if (string.IsNullOrEmpty(CategoryTmp))
                             {
-                                CategoryTmp = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "ms80e0", ref HashConCalTask, "CATEGORY", false,false); 
+                                CategoryTmp = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "ms80e0", ref HashConCalTask, "CATEGORY", false,false); 
                             }
 
                             if (string.IsNullOrEmpty(CategoryTmp))
                             {
-                                CategoryTmp = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "ms8008", ref HashConCalTask, "CATEGORY", false,false); 
+                                CategoryTmp = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "ms8008", ref HashConCalTask, "CATEGORY", false,false); 
                             }
                             Util.ConvertAndReAssignHashValues(ref HashConCalTask, "CATEGORY");
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "d8121", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "d8121", ref HashConCalTask, "PERVALUE", false,false);
                             }
 
 
 
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "d8213", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "d8213", ref HashConCalTask, "PERVALUE", false,false);
                             }
 
 
 
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "d809a", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "d809a", ref HashConCalTask, "PERVALUE", false,false);
                             }
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "l80cb", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "l80cb", ref HashConCalTask, "PERVALUE", false,false);
                             }
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "l8098", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "l8098", ref HashConCalTask, "PERVALUE", false,false);
                             }
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "l8146", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "l8146", ref HashConCalTask, "PERVALUE", false,false);
                             }
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "l8120", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "l8120", ref HashConCalTask, "PERVALUE", false,false);
                             }
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "le79", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "le79", ref HashConCalTask, "PERVALUE", false,false);
                             }
                             if (string.IsNullOrEmpty(sValue))
                             {
-                                sValue = Util.AssignArrayValue(ref dateTimeTempArray, ref ColumnDicTags, "l67b1", ref HashConCalTask, "PERVALUE", false,false);
+                                sValue = Util.AssignArrayValue(ref lstColumnValues, ref ColumnDicTags, "l67b1", ref HashConCalTask, "PERVALUE", false,false);
                             }
                             // The Add calls in this block throw if STATUS or PERCOMPLETE is
                             // already present. If that happens, the outer catch ends task
