@@ -368,21 +368,21 @@ namespace ObleZo
                                         // Only the first ten characters are checked for the lzfu
                                         // marker. Any text shorter than ten characters is checked
                                         // whole.
-                                        string sFourChars = "";
+                                        string sFirstTenchar = "";
                                         if (sBodyText.Length >= 10)
                                         {
-                                            sFourChars = sBodyText.Substring(0, 10);
+                                            sFirstTenchar = sBodyText.Substring(0, 10);
                                         }
                                         else
                                         {
-                                            sFourChars = sBodyText;
+                                            sFirstTenchar = sBodyText;
                                         }
 
                                         // When the marker is present, the original bytes are
                                         // decoded again through GetLzfuData, replacing the text
                                         // decoded above. Nulls are then stripped a second time
                                         // from the new result.
-                                        if (sFourChars.ToLower().Contains("lzfu"))
+                                        if (sFirstTenchar.ToLower().Contains("lzfu"))
                                         {
                                             sBodyText = Util.GetLzfuData(sBytesBodyText, ApplicationStartupPath, sAppData);
                                             sBodyText = Util.StringBuilderReplaceOne(new StringBuilder(sBodyText, sBodyText.Length * 2), "\0", ""); 
@@ -651,16 +651,16 @@ namespace ObleZo
 
                             Util.ConvertAndReAssignHashValues(ref HashConCalTask, "FILEAS");
 
-                            string sF_IL_EAS = string.Empty;
+                            string sFileAs = string.Empty;
                             if (HashConCalTask.ContainsKey("FILEAS"))
                             {
-                                sF_IL_EAS = HashConCalTask["FILEAS"].ToString();
-                                if (!string.IsNullOrEmpty(sF_IL_EAS))
+                                sFileAs = HashConCalTask["FILEAS"].ToString();
+                                if (!string.IsNullOrEmpty(sFileAs))
                                 {
 
                                     // A FILEAS value containing any of the three listed characters
                                     // is dropped entirely, not partly cleaned.
-                                    foreach (char c in sF_IL_EAS)
+                                    foreach (char c in sFileAs)
                                     {
                                         if (((int)c == 11855) || ((int)c == 11842) || ((int)c == 11843))
                                         {
@@ -1197,8 +1197,8 @@ namespace ObleZo
                             // A missing, empty or non-numeric date string becomes 0. A value of 0
                             // is treated below as "no date", and ConvertCalendarDate is skipped
                             // for it.
-                            long lCalstrDate = 0L;
-                            long lCaleDate = 0L;
+                            long lCalstrDate = 0;
+                            long lCaleDate = 0;
 
 
                             if (HashConCalTask.ContainsKey("CALENDDATE"))
