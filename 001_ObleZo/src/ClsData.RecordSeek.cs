@@ -195,16 +195,14 @@ namespace ObleZo
                         // objlzfu must hold a boxed JET_COLUMNID. Any other type makes the cast
                         // throw, and the 32 zero bytes are returned.
                         var columnidlzfuText = (JET_COLUMNID)objlzfu;
-                        var retrievedBytes = Api.RetrieveColumn(session, table, columnidlzfuText);
-                        return retrievedBytes;
+                        return Api.RetrieveColumn(session, table, columnidlzfuText);
                     }
                     catch
                     {
                         // Every failure returns 32 zero bytes and never null, so callers can
                         // always index the result but cannot tell it apart from real data by its
                         // length.
-                        byte[] retBytesx = new byte[32];
-                        return retBytesx;
+                        return new byte[32];
                     }
 
 
@@ -212,14 +210,12 @@ namespace ObleZo
             }
             catch
             {
-                byte[] retBytes = new byte[32];
-                return retBytes;
+                return new byte[32];
             }
         }
 
         public static void TableListing2010(string Dbname)
         {
-            string sourcePath = Dbname;
             var tableName = "MSysObjects";
             var delimiter = "#";
             string sCOLUMNNAME = "Name";
@@ -240,9 +236,9 @@ namespace ObleZo
 
                     // The database is attached and opened read-only, so the scan never writes to
                     // the source file.
-                    Api.JetAttachDatabase(session, sourcePath, AttachDatabaseGrbit.ReadOnly);
+                    Api.JetAttachDatabase(session, Dbname, AttachDatabaseGrbit.ReadOnly);
                     JET_DBID dbid;
-                    Api.JetOpenDatabase(session, sourcePath, null, out dbid, OpenDatabaseGrbit.ReadOnly);
+                    Api.JetOpenDatabase(session, Dbname, null, out dbid, OpenDatabaseGrbit.ReadOnly);
 
                     var columnFormatters = new List<Func<JET_SESID, JET_TABLEID, string>>();
                     List<string> result = new List<string>();
