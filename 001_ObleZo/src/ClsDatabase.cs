@@ -13,7 +13,7 @@ namespace ObleZo
         public JET_DBID dbDbid;
         public string sAppData;
 
-        public bool dbConnect(string sEbdPath, int dbBitFormat3264, long nFileSize)
+        public bool dbConnect(string sEbdPath, int nPageSize, long nFileSize)
         {
             bool result;
             try
@@ -29,7 +29,7 @@ namespace ObleZo
                 {
                     MessageBox.Show("dbConnect : " + Util.FormatFolderPath(sAppData) + Util.FormatFolderPath("Log"), "ObleZo");
                 }
-                SystemParameters.DatabasePageSize = dbBitFormat3264;
+                SystemParameters.DatabasePageSize = nPageSize;
                 Instance instance = new Instance(Guid.NewGuid().ToString());
                 instance.Parameters.Recovery = false;
                 string sFolder = sEbdPath;
@@ -91,8 +91,7 @@ namespace ObleZo
             bool result;
             try
             {
-                JET_SESID dbSessid = this.dbSessid;
-                Api.JetCloseDatabase(dbSessid, this.dbDbid, CloseDatabaseGrbit.None);
+                Api.JetCloseDatabase(this.dbSessid, this.dbDbid, CloseDatabaseGrbit.None);
                 Api.JetTerm((Instance) this.dbInstance);
                 return true;
             }
