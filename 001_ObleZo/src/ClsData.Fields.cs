@@ -37,7 +37,7 @@ namespace ObleZo
         public static long nLimitMailCntTrailVersion = 0L;
         public static bool DEMO_APP_EXPORT_STOP = false;
         public static bool bStopMailLoadingClicked = false;
-        public static int nExchange20032007 = 0x7d3;
+        public static int nExchange20032007 = 2003;
         public static int nexchangeversion = 0;
         public static bool DebugPrint = false;
         public static bool UnlockChilkat = false;
