@@ -238,7 +238,7 @@ namespace ObleZo
 
             while (pos < buf.Length)
             {
-                byte b = (byte)buf[pos];
+                byte b = buf[pos];
 
                 char[] bytToChar = new char[2];
 
