@@ -60,8 +60,7 @@ namespace ObleZo
                 // outer catch ends the whole item.
                 if (ClsData.DEBUG_APPLICATION)
                 {
-                    List<string> strColumns = new List<string>();
-                    strColumns = ClsData.tblDictionary[sTableName.ToLower()];
+                    List<string> strColumns = ClsData.tblDictionary[sTableName.ToLower()];
                     strContactPropArray = strColumns.ToArray();
                 }
                 // SetColumnNames fills hashColAndName with column name to position in the column
@@ -88,11 +87,10 @@ namespace ObleZo
                 {
                     strExchservTextBody = "";
                 }
-                List<string> strallcolValuesFromBody = new List<string>();
                 // MailBody returns all column values joined by "^STRSEP^". Splitting gives one
                 // entry per column, in the same order as the indexes stored in hashColAndName. For
                 // example, "a^STRSEP^^STRSEP^c" gives three entries, the middle one empty.
-                strallcolValuesFromBody = Util.LowMemSplit(strExchservTextBody, "^STRSEP^", false);
+                List<string> strallcolValuesFromBody = Util.LowMemSplit(strExchservTextBody, "^STRSEP^", false);
 
                 if (ClsData.DEBUG_APPLICATION)
                 {
@@ -1019,28 +1017,28 @@ namespace ObleZo
                     if (HashConCalTask.ContainsKey("DUEDATE"))
                     {
                         strDueDate = HashConCalTask["DUEDATE"].ToString();
-                        if (Util.IsDigitsOnly((string)strDueDate))
+                        if (Util.IsDigitsOnly(strDueDate))
                             strDueDate = Util.ConvertCalendarDate(strDueDate);
                         HashConCalTask["DUEDATE"] = strDueDate;
                     }
                     if (HashConCalTask.ContainsKey("STARTDATE"))
                     {
                         strInvDate = HashConCalTask["STARTDATE"].ToString();
-                        if (Util.IsDigitsOnly((string)strInvDate))
+                        if (Util.IsDigitsOnly(strInvDate))
                             strInvDate = Util.ConvertCalendarDate(strInvDate);
                         HashConCalTask["STARTDATE"] = strInvDate;
                     }
                     if (HashConCalTask.ContainsKey("COMPLETEDDATE"))
                     {
                         strCDate = HashConCalTask["COMPLETEDDATE"].ToString();
-                        if (Util.IsDigitsOnly((string)strCDate))
+                        if (Util.IsDigitsOnly(strCDate))
                             strCDate = Util.ConvertCalendarDate(strCDate);
                         HashConCalTask["COMPLETEDDATE"] = strCDate;
                     }                
                     if (HashConCalTask.ContainsKey("REMINDERDATE"))
                     {
                         strRDate = HashConCalTask["REMINDERDATE"].ToString();
-                        if (Util.IsDigitsOnly((string)strRDate))
+                        if (Util.IsDigitsOnly(strRDate))
                             strRDate = Util.ConvertCalendarDate(strRDate);
                         HashConCalTask["REMINDERDATE"] = strRDate;
                     }
