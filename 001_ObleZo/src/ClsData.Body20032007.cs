@@ -344,17 +344,17 @@ namespace ObleZo
                     // The home address parts are used as ADDRESS only when both ADDRESS and
                     // ADDRESSH are missing or empty. This is the only place the fifth argument is
                     // true.
-                    bool bAssignHomeAddress = false;
+                    bool bAddressFound = false;
 
                     // Only keys already present are inspected. A contact with neither key also
                     // falls through to the home address fallback.
                     if (HashConCalTask.ContainsKey("ADDRESS") && !string.IsNullOrEmpty(HashConCalTask["ADDRESS"].ToString()))
-                        bAssignHomeAddress = true;
+                        bAddressFound = true;
 
                     if (HashConCalTask.ContainsKey("ADDRESSH") && !string.IsNullOrEmpty(HashConCalTask["ADDRESSH"].ToString()))
-                        bAssignHomeAddress = true;
+                        bAddressFound = true;
 
-                    if (!bAssignHomeAddress)
+                    if (!bAddressFound)
                     {                    
                         Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "s3a5a", ref HashConCalTask, "ADDRESS", true);
                         Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "s3a5b", ref HashConCalTask, "ADDRESS", true);
@@ -788,26 +788,26 @@ namespace ObleZo
                         string sStTemp = lstDate, sSendTemp = lendDate;
                         if (!string.IsNullOrEmpty(sRecVal))
                         {
-                            string sCalUID = "", strinterval = "";
+                            string sRecurType = "", strinterval = "";
                             // The first value returned is stored in SENSITIVITY only when it
                             // converts to a number from 1 to 6. Zero, larger values and parse
                             // failures leave SENSITIVITY unchanged. INTERVAL is added only when it
                             // is absent.
-                            sCalUID = Util.GetRecurrencePatternFromRecurrenceData(sRecVal, ref strinterval);
+                            sRecurType = Util.GetRecurrencePatternFromRecurrenceData(sRecVal, ref strinterval);
                             if (!string.IsNullOrEmpty(strinterval) && !HashConCalTask.ContainsKey("INTERVAL"))
                                 HashConCalTask.Add("INTERVAL", strinterval);
 
-                            if (!string.IsNullOrEmpty(sCalUID))
+                            if (!string.IsNullOrEmpty(sRecurType))
                             {
                                 try
                                 {
-                                    if (int.Parse(Util.ConvertToType("Int32", sCalUID)) <= 6 &&
-                                       int.Parse(Util.ConvertToType("Int32", sCalUID)) != 0)
+                                    if (int.Parse(Util.ConvertToType("Int32", sRecurType)) <= 6 &&
+                                       int.Parse(Util.ConvertToType("Int32", sRecurType)) != 0)
                                     {
                                         if (HashConCalTask.ContainsKey("SENSITIVITY"))
-                                            HashConCalTask["SENSITIVITY"] = sCalUID;
+                                            HashConCalTask["SENSITIVITY"] = sRecurType;
                                         else
-                                            HashConCalTask.Add("SENSITIVITY", sCalUID);
+                                            HashConCalTask.Add("SENSITIVITY", sRecurType);
                                     }
                                 }
                                 catch { }
