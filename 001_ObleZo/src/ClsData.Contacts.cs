@@ -44,8 +44,7 @@ namespace ObleZo
             string sCompany = string.Empty;
             try
             {
-                List<string> lstParts = new List<string>();
-                lstParts = Util.LowMemSplit(sInData, "^split^", false);
+                List<string> lstParts = Util.LowMemSplit(sInData, "^split^", false);
                 // When the raw record has a "^split^" marker, only the second part is parsed.
                 // Otherwise the whole single part is used.
                 if (lstParts.Count >= 2)
@@ -190,8 +189,7 @@ namespace ObleZo
 
             try
             {
-                List<string> lstParts = new List<string>();
-                lstParts = Util.LowMemSplit(sInData, "^split^", false);
+                List<string> lstParts = Util.LowMemSplit(sInData, "^split^", false);
                 if (lstParts.Count >= 2)
                 {
                     sData = lstParts[1];
@@ -209,16 +207,14 @@ namespace ObleZo
                 foreach (string s in lstSegments.ToArray())
                 {
                     chkI++;
-                    string sReplaceString = string.Empty;
                     string sCompany = string.Empty;
-                    sReplaceString = s;
                     // Segments holding "/cn", "fax" or "smtp" (any case) are treated as
                     // address-book or e-mail data and skipped. Segments holding both "<" and ">"
                     // are skipped too.
-                    if (!sReplaceString.ToLower().Contains("/cn") && !sReplaceString.ToLower().Contains("fax") &&
-                            !sReplaceString.ToLower().Contains("smtp"))
+                    if (!s.ToLower().Contains("/cn") && !s.ToLower().Contains("fax") &&
+                            !s.ToLower().Contains("smtp"))
                     {
-                        if (!sReplaceString.ToLower().Contains("<") || !sReplaceString.ToLower().Contains(">"))
+                        if (!s.ToLower().Contains("<") || !s.ToLower().Contains(">"))
                         {
                             if (chkI != 1)
                             {
