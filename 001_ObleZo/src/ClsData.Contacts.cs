@@ -485,22 +485,22 @@ namespace ObleZo
                         sSubject = sSubject.Replace("]", " ");
                     }
                     string[] strArr = sSubject.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                    string str1 = "";
-                    string str2 = "";
-                    string str3 = "";
+                    string sFirstName = "";
+                    string sLastName = "";
+                    string sMiddleName = "";
                     // One word goes to FNAME.
                     if (strArr.Length == 1)
                     {
-                        str1 = strArr[0];
-                        if (!string.IsNullOrEmpty(str1))
+                        sFirstName = strArr[0];
+                        if (!string.IsNullOrEmpty(sFirstName))
                         {
                             if (!HashConCalTask.ContainsKey("FNAME"))
                             {
-                                HashConCalTask.Add("FNAME", str1);
+                                HashConCalTask.Add("FNAME", sFirstName);
                             }
                             else
                             {
-                                HashConCalTask["FNAME"] = str1;
+                                HashConCalTask["FNAME"] = sFirstName;
                             }
                         }
 
@@ -520,29 +520,29 @@ namespace ObleZo
                     // Two words go to FNAME and LNAME.
                     if (strArr.Length == 2)
                     {
-                        str1 = strArr[0];
-                        str2 = strArr[1];
-                        if (!string.IsNullOrEmpty(str1))
+                        sFirstName = strArr[0];
+                        sLastName = strArr[1];
+                        if (!string.IsNullOrEmpty(sFirstName))
                         {
                             if (!HashConCalTask.ContainsKey("FNAME"))
                             {
-                                HashConCalTask.Add("FNAME", str1);
+                                HashConCalTask.Add("FNAME", sFirstName);
                             }
                             else
                             {
-                                HashConCalTask["FNAME"] = str1;
+                                HashConCalTask["FNAME"] = sFirstName;
                             }
                         }
 
-                        if (!string.IsNullOrEmpty(str2))
+                        if (!string.IsNullOrEmpty(sLastName))
                         {
                             if (!HashConCalTask.ContainsKey("LNAME"))
                             {
-                                HashConCalTask.Add("LNAME", str2);
+                                HashConCalTask.Add("LNAME", sLastName);
                             }
                             else
                             {
-                                HashConCalTask["LNAME"] = str2;
+                                HashConCalTask["LNAME"] = sLastName;
                             }
                         }
 
@@ -561,41 +561,41 @@ namespace ObleZo
                     // Three words go to FNAME, MIDNAME and LNAME, in that order.
                     if (strArr.Length == 3)
                     {
-                        str1 = strArr[0];
-                        str3 = strArr[1];
-                        str2 = strArr[2];
-                        if (!string.IsNullOrEmpty(str3))
+                        sFirstName = strArr[0];
+                        sMiddleName = strArr[1];
+                        sLastName = strArr[2];
+                        if (!string.IsNullOrEmpty(sMiddleName))
                         {
                             if (!HashConCalTask.ContainsKey("MIDNAME"))
                             {
-                                HashConCalTask.Add("MIDNAME", str3);
+                                HashConCalTask.Add("MIDNAME", sMiddleName);
                             }
                             else
                             {
-                                HashConCalTask["MIDNAME"] = str3;
+                                HashConCalTask["MIDNAME"] = sMiddleName;
                             }
                         }
 
-                        if (!string.IsNullOrEmpty(str1))
+                        if (!string.IsNullOrEmpty(sFirstName))
                         {
                             if (!HashConCalTask.ContainsKey("FNAME"))
                             {
-                                HashConCalTask.Add("FNAME", str1);
+                                HashConCalTask.Add("FNAME", sFirstName);
                             }
                             else
                             {
-                                HashConCalTask["FNAME"] = str1;
+                                HashConCalTask["FNAME"] = sFirstName;
                             }
                         }
-                        if (!string.IsNullOrEmpty(str2))
+                        if (!string.IsNullOrEmpty(sLastName))
                         {
                             if (!HashConCalTask.ContainsKey("LNAME"))
                             {
-                                HashConCalTask.Add("LNAME", str2);
+                                HashConCalTask.Add("LNAME", sLastName);
                             }
                             else
                             {
-                                HashConCalTask["LNAME"] = str2;
+                                HashConCalTask["LNAME"] = sLastName;
                             }
                         }
 
@@ -616,41 +616,41 @@ namespace ObleZo
                     // last two form LNAME.
                     if (strArr.Length == 4)
                     {
-                        str1 = strArr[0] + " " + strArr[1];
-                        str3 = strArr[2];
-                        str2 = strArr[3];
-                        if (!string.IsNullOrEmpty(str3))
+                        sFirstName = strArr[0] + " " + strArr[1];
+                        sMiddleName = strArr[2];
+                        sLastName = strArr[3];
+                        if (!string.IsNullOrEmpty(sMiddleName))
                         {
                             if (!HashConCalTask.ContainsKey("MIDNAME"))
                             {
-                                HashConCalTask.Add("MIDNAME", str3);
+                                HashConCalTask.Add("MIDNAME", sMiddleName);
                             }
                             else
                             {
-                                HashConCalTask["MIDNAME"] = str3;
+                                HashConCalTask["MIDNAME"] = sMiddleName;
                             }
                         }
 
-                        if (!string.IsNullOrEmpty(str1))
+                        if (!string.IsNullOrEmpty(sFirstName))
                         {
                             if (!HashConCalTask.ContainsKey("FNAME"))
                             {
-                                HashConCalTask.Add("FNAME", str1);
+                                HashConCalTask.Add("FNAME", sFirstName);
                             }
                             else
                             {
-                                HashConCalTask["FNAME"] = str1;
+                                HashConCalTask["FNAME"] = sFirstName;
                             }
                         }
-                        if (!string.IsNullOrEmpty(str2))
+                        if (!string.IsNullOrEmpty(sLastName))
                         {
                             if (!HashConCalTask.ContainsKey("LNAME"))
                             {
-                                HashConCalTask.Add("LNAME", str2);
+                                HashConCalTask.Add("LNAME", sLastName);
                             }
                             else
                             {
-                                HashConCalTask["LNAME"] = str2;
+                                HashConCalTask["LNAME"] = sLastName;
                             }
                         }
 
@@ -668,41 +668,41 @@ namespace ObleZo
                     }
                     if (strArr.Length == 5)
                     {
-                        str1 = strArr[0] + " " + strArr[1];
-                        str3 = strArr[2] + " " + strArr[3];
-                        str2 = strArr[4];
-                        if (!string.IsNullOrEmpty(str3))
+                        sFirstName = strArr[0] + " " + strArr[1];
+                        sMiddleName = strArr[2] + " " + strArr[3];
+                        sLastName = strArr[4];
+                        if (!string.IsNullOrEmpty(sMiddleName))
                         {
                             if (!HashConCalTask.ContainsKey("MIDNAME"))
                             {
-                                HashConCalTask.Add("MIDNAME", str3);
+                                HashConCalTask.Add("MIDNAME", sMiddleName);
                             }
                             else
                             {
-                                HashConCalTask["MIDNAME"] = str3;
+                                HashConCalTask["MIDNAME"] = sMiddleName;
                             }
                         }
 
-                        if (!string.IsNullOrEmpty(str1))
+                        if (!string.IsNullOrEmpty(sFirstName))
                         {
                             if (!HashConCalTask.ContainsKey("FNAME"))
                             {
-                                HashConCalTask.Add("FNAME", str1);
+                                HashConCalTask.Add("FNAME", sFirstName);
                             }
                             else
                             {
-                                HashConCalTask["FNAME"] = str1;
+                                HashConCalTask["FNAME"] = sFirstName;
                             }
                         }
-                        if (!string.IsNullOrEmpty(str2))
+                        if (!string.IsNullOrEmpty(sLastName))
                         {
                             if (!HashConCalTask.ContainsKey("LNAME"))
                             {
-                                HashConCalTask.Add("LNAME", str2);
+                                HashConCalTask.Add("LNAME", sLastName);
                             }
                             else
                             {
-                                HashConCalTask["LNAME"] = str2;
+                                HashConCalTask["LNAME"] = sLastName;
                             }
                         }
 
@@ -722,41 +722,41 @@ namespace ObleZo
                     // stay empty, and so does NAME.
                     if (strArr.Length == 6)
                     {
-                        str1 = strArr[0] + " " + strArr[1];
-                        str3 = strArr[2] + " " + strArr[3];
-                        str2 = strArr[4] + " " + strArr[5];
-                        if (!string.IsNullOrEmpty(str3))
+                        sFirstName = strArr[0] + " " + strArr[1];
+                        sMiddleName = strArr[2] + " " + strArr[3];
+                        sLastName = strArr[4] + " " + strArr[5];
+                        if (!string.IsNullOrEmpty(sMiddleName))
                         {
                             if (!HashConCalTask.ContainsKey("MIDNAME"))
                             {
-                                HashConCalTask.Add("MIDNAME", str3);
+                                HashConCalTask.Add("MIDNAME", sMiddleName);
                             }
                             else
                             {
-                                HashConCalTask["MIDNAME"] = str3;
+                                HashConCalTask["MIDNAME"] = sMiddleName;
                             }
                         }
 
-                        if (!string.IsNullOrEmpty(str1))
+                        if (!string.IsNullOrEmpty(sFirstName))
                         {
                             if (!HashConCalTask.ContainsKey("FNAME"))
                             {
-                                HashConCalTask.Add("FNAME", str1);
+                                HashConCalTask.Add("FNAME", sFirstName);
                             }
                             else
                             {
-                                HashConCalTask["FNAME"] = str1;
+                                HashConCalTask["FNAME"] = sFirstName;
                             }
                         }
-                        if (!string.IsNullOrEmpty(str2))
+                        if (!string.IsNullOrEmpty(sLastName))
                         {
                             if (!HashConCalTask.ContainsKey("LNAME"))
                             {
-                                HashConCalTask.Add("LNAME", str2);
+                                HashConCalTask.Add("LNAME", sLastName);
                             }
                             else
                             {
-                                HashConCalTask["LNAME"] = str2;
+                                HashConCalTask["LNAME"] = sLastName;
                             }
                         }
 
