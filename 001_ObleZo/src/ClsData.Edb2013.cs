@@ -63,8 +63,8 @@ namespace ObleZo
                     nAdrsCnt++;
                 }
                 int nSubPos = 0;
-                // The body runs exactly once, since itemp123 only takes the value 0.
-                for (int itemp123 = 0; itemp123 <= 0; itemp123++)
+                // The body runs exactly once, since nPass only takes the value 0.
+                for (int nPass = 0; nPass <= 0; nPass++)
                 {
                     string[] s = sSubject.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                     // When the first word has no hyphen, the subject is cut at its first hyphen.
