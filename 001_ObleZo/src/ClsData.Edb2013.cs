@@ -307,7 +307,7 @@ namespace ObleZo
                                 }
                             }
                         }
-                        string sbusstore = string.Empty, shomestore=string.Empty, smobstore=string.Empty;
+                        string sbusstore = string.Empty, smobstore=string.Empty, shomestore=string.Empty;
                         foreach (string ln in ContactListData)
                         {
                             // Only entries of 7 to 24 characters are tested as phone numbers. A
@@ -325,7 +325,7 @@ namespace ObleZo
                                         // pass. The stored values keep a single entry from filling
                                         // more than one slot. Slots fill in the order business,
                                         // mobile, home, one per matching entry.
-                                        if (ln != shomestore && ln != smobstore)
+                                        if (ln != smobstore && ln != shomestore)
                                         {
                                             HashConCalTask.Add("BUSINESSPHONE", ln);
                                             sbusstore = ln;
@@ -336,10 +336,10 @@ namespace ObleZo
                                 {
                                     if (!string.IsNullOrEmpty(sPRes))
                                     {
-                                        if (ln != sbusstore && ln != smobstore)
+                                        if (ln != sbusstore && ln != shomestore)
                                         {
                                             HashConCalTask.Add("MOBILEPHONE", ln);
-                                            shomestore = ln;
+                                            smobstore = ln;
                                         }
                                     }
                                 }
@@ -347,10 +347,10 @@ namespace ObleZo
                                 {
                                     if (!string.IsNullOrEmpty(sPRes))
                                     {
-                                        if (ln != sbusstore && ln != shomestore)
+                                        if (ln != sbusstore && ln != smobstore)
                                         {
                                             HashConCalTask.Add("HOMEPHONE", ln);
-                                            smobstore = ln;
+                                            shomestore = ln;
                                         }
                                     }
                                 }
