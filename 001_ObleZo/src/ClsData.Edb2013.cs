@@ -522,8 +522,7 @@ namespace ObleZo
                         }
                     }
                 }
-                string sSubject = string.Empty;
-                sSubject = sFinalSubject;
+                string sSubject = sFinalSubject;
                 if (DEBUG_APPLICATION)
                 {
 
@@ -764,13 +763,12 @@ namespace ObleZo
                 string sattachments = string.Empty;
 
                 sHtmlBody = GetDynamicBodyContent2013(ref objClsdb, sBodyTableName, sSeekID, sType);
-                if (!string.IsNullOrEmpty(sAttStat) && sAttStat.ToLower().ToString() != "false")
+                if (!string.IsNullOrEmpty(sAttStat) && sAttStat.ToLower() != "false")
                 {
-                    List<string> sAttchmentIDList = new List<string>();
                     // sAttStat holds the attachment count first, then one ID per attachment,
                     // joined by "^split^". A count larger than the number of IDs lists the IDs
                     // there are; an error returns the body alone.
-                    sAttchmentIDList = Util.LowMemSplit(sAttStat, "^split^", true);
+                    List<string> sAttchmentIDList = Util.LowMemSplit(sAttStat, "^split^", true);
                     int nAttachments = 0;
                     try
                     {
