@@ -60,8 +60,7 @@ namespace ObleZo
                 // outer catch ends the whole item.
                 if (ClsData.DEBUG_APPLICATION)
                 {
-                    List<string> strColumns = new List<string>();
-                    strColumns = ClsData.tblDictionary[sTableName.ToLower()];
+                    List<string> strColumns = ClsData.tblDictionary[sTableName.ToLower()];
                     strContactPropArray = strColumns.ToArray();
                 }
                 // SetColumnNames fills hashColAndName with column name to position in the column
@@ -88,11 +87,10 @@ namespace ObleZo
                 {
                     strExchservTextBody = "";
                 }
-                List<string> strallcolValuesFromBody = new List<string>();
                 // MailBody returns all column values joined by "^STRSEP^". Splitting gives one
                 // entry per column, in the same order as the indexes stored in hashColAndName. For
                 // example, "a^STRSEP^^STRSEP^c" gives three entries, the middle one empty.
-                strallcolValuesFromBody = Util.LowMemSplit(strExchservTextBody, "^STRSEP^", false);
+                List<string> strallcolValuesFromBody = Util.LowMemSplit(strExchservTextBody, "^STRSEP^", false);
 
                 if (ClsData.DEBUG_APPLICATION)
                 {
@@ -346,17 +344,17 @@ namespace ObleZo
                     // The home address parts are used as ADDRESS only when both ADDRESS and
                     // ADDRESSH are missing or empty. This is the only place the fifth argument is
                     // true.
-                    bool bAssignHomeAddress = false;
+                    bool bAddressFound = false;
 
                     // Only keys already present are inspected. A contact with neither key also
                     // falls through to the home address fallback.
                     if (HashConCalTask.ContainsKey("ADDRESS") && !string.IsNullOrEmpty(HashConCalTask["ADDRESS"].ToString()))
-                        bAssignHomeAddress = true;
+                        bAddressFound = true;
 
                     if (HashConCalTask.ContainsKey("ADDRESSH") && !string.IsNullOrEmpty(HashConCalTask["ADDRESSH"].ToString()))
-                        bAssignHomeAddress = true;
+                        bAddressFound = true;
 
-                    if (!bAssignHomeAddress)
+                    if (!bAddressFound)
                     {                    
                         Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "s3a5a", ref HashConCalTask, "ADDRESS", true);
                         Util.AssignArrayValue(ref strallcolValuesFromBody, ref hashColAndName, "s3a5b", ref HashConCalTask, "ADDRESS", true);
@@ -790,26 +788,26 @@ namespace ObleZo
                         string sStTemp = lstDate, sSendTemp = lendDate;
                         if (!string.IsNullOrEmpty(sRecVal))
                         {
-                            string sCalUID = "", strinterval = "";
+                            string sRecurType = "", strinterval = "";
                             // The first value returned is stored in SENSITIVITY only when it
                             // converts to a number from 1 to 6. Zero, larger values and parse
                             // failures leave SENSITIVITY unchanged. INTERVAL is added only when it
                             // is absent.
-                            sCalUID = Util.GetRecurrencePatternFromRecurrenceData(sRecVal, ref strinterval);
+                            sRecurType = Util.GetRecurrencePatternFromRecurrenceData(sRecVal, ref strinterval);
                             if (!string.IsNullOrEmpty(strinterval) && !HashConCalTask.ContainsKey("INTERVAL"))
                                 HashConCalTask.Add("INTERVAL", strinterval);
 
-                            if (!string.IsNullOrEmpty(sCalUID))
+                            if (!string.IsNullOrEmpty(sRecurType))
                             {
                                 try
                                 {
-                                    if (int.Parse(Util.ConvertToType("Int32", sCalUID)) <= 6 &&
-                                       int.Parse(Util.ConvertToType("Int32", sCalUID)) != 0)
+                                    if (int.Parse(Util.ConvertToType("Int32", sRecurType)) <= 6 &&
+                                       int.Parse(Util.ConvertToType("Int32", sRecurType)) != 0)
                                     {
                                         if (HashConCalTask.ContainsKey("SENSITIVITY"))
-                                            HashConCalTask["SENSITIVITY"] = sCalUID;
+                                            HashConCalTask["SENSITIVITY"] = sRecurType;
                                         else
-                                            HashConCalTask.Add("SENSITIVITY", sCalUID);
+                                            HashConCalTask.Add("SENSITIVITY", sRecurType);
                                     }
                                 }
                                 catch { }
@@ -1019,28 +1017,28 @@ namespace ObleZo
                     if (HashConCalTask.ContainsKey("DUEDATE"))
                     {
                         strDueDate = HashConCalTask["DUEDATE"].ToString();
-                        if (Util.IsDigitsOnly((string)strDueDate))
+                        if (Util.IsDigitsOnly(strDueDate))
                             strDueDate = Util.ConvertCalendarDate(strDueDate);
                         HashConCalTask["DUEDATE"] = strDueDate;
                     }
                     if (HashConCalTask.ContainsKey("STARTDATE"))
                     {
                         strInvDate = HashConCalTask["STARTDATE"].ToString();
-                        if (Util.IsDigitsOnly((string)strInvDate))
+                        if (Util.IsDigitsOnly(strInvDate))
                             strInvDate = Util.ConvertCalendarDate(strInvDate);
                         HashConCalTask["STARTDATE"] = strInvDate;
                     }
                     if (HashConCalTask.ContainsKey("COMPLETEDDATE"))
                     {
                         strCDate = HashConCalTask["COMPLETEDDATE"].ToString();
-                        if (Util.IsDigitsOnly((string)strCDate))
+                        if (Util.IsDigitsOnly(strCDate))
                             strCDate = Util.ConvertCalendarDate(strCDate);
                         HashConCalTask["COMPLETEDDATE"] = strCDate;
                     }                
                     if (HashConCalTask.ContainsKey("REMINDERDATE"))
                     {
                         strRDate = HashConCalTask["REMINDERDATE"].ToString();
-                        if (Util.IsDigitsOnly((string)strRDate))
+                        if (Util.IsDigitsOnly(strRDate))
                             strRDate = Util.ConvertCalendarDate(strRDate);
                         HashConCalTask["REMINDERDATE"] = strRDate;
                     }

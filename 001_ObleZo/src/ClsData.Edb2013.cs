@@ -63,8 +63,8 @@ namespace ObleZo
                     nAdrsCnt++;
                 }
                 int nSubPos = 0;
-                // The body runs exactly once, since itemp123 only takes the value 0.
-                for (int itemp123 = 0; itemp123 <= 0; itemp123++)
+                // The body runs exactly once, since nPass only takes the value 0.
+                for (int nPass = 0; nPass <= 0; nPass++)
                 {
                     string[] s = sSubject.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                     // When the first word has no hyphen, the subject is cut at its first hyphen.
@@ -307,7 +307,7 @@ namespace ObleZo
                                 }
                             }
                         }
-                        string sbusstore = string.Empty, shomestore=string.Empty, smobstore=string.Empty;
+                        string sbusstore = string.Empty, smobstore=string.Empty, shomestore=string.Empty;
                         foreach (string ln in ContactListData)
                         {
                             // Only entries of 7 to 24 characters are tested as phone numbers. A
@@ -325,7 +325,7 @@ namespace ObleZo
                                         // pass. The stored values keep a single entry from filling
                                         // more than one slot. Slots fill in the order business,
                                         // mobile, home, one per matching entry.
-                                        if (ln != shomestore && ln != smobstore)
+                                        if (ln != smobstore && ln != shomestore)
                                         {
                                             HashConCalTask.Add("BUSINESSPHONE", ln);
                                             sbusstore = ln;
@@ -336,10 +336,10 @@ namespace ObleZo
                                 {
                                     if (!string.IsNullOrEmpty(sPRes))
                                     {
-                                        if (ln != sbusstore && ln != smobstore)
+                                        if (ln != sbusstore && ln != shomestore)
                                         {
                                             HashConCalTask.Add("MOBILEPHONE", ln);
-                                            shomestore = ln;
+                                            smobstore = ln;
                                         }
                                     }
                                 }
@@ -347,10 +347,10 @@ namespace ObleZo
                                 {
                                     if (!string.IsNullOrEmpty(sPRes))
                                     {
-                                        if (ln != sbusstore && ln != shomestore)
+                                        if (ln != sbusstore && ln != smobstore)
                                         {
                                             HashConCalTask.Add("HOMEPHONE", ln);
-                                            smobstore = ln;
+                                            shomestore = ln;
                                         }
                                     }
                                 }
@@ -522,8 +522,7 @@ namespace ObleZo
                         }
                     }
                 }
-                string sSubject = string.Empty;
-                sSubject = sFinalSubject;
+                string sSubject = sFinalSubject;
                 if (DEBUG_APPLICATION)
                 {
 
@@ -764,13 +763,12 @@ namespace ObleZo
                 string sattachments = string.Empty;
 
                 sHtmlBody = GetDynamicBodyContent2013(ref objClsdb, sBodyTableName, sSeekID, sType);
-                if (!string.IsNullOrEmpty(sAttStat) && sAttStat.ToLower().ToString() != "false")
+                if (!string.IsNullOrEmpty(sAttStat) && sAttStat.ToLower() != "false")
                 {
-                    List<string> sAttchmentIDList = new List<string>();
                     // sAttStat holds the attachment count first, then one ID per attachment,
                     // joined by "^split^". A count larger than the number of IDs lists the IDs
                     // there are; an error returns the body alone.
-                    sAttchmentIDList = Util.LowMemSplit(sAttStat, "^split^", true);
+                    List<string> sAttchmentIDList = Util.LowMemSplit(sAttStat, "^split^", true);
                     int nAttachments = 0;
                     try
                     {
