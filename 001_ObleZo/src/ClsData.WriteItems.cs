@@ -36,14 +36,14 @@ namespace ObleZo
                     // A column value of "0" or "false" (any case) is stored as UNREAD "true", and
                     // every other non-empty value as "false".
                     if (sReadUnread == "0" || sReadUnread.ToLower() == "false")
-                        Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"UNREAD", (string)"true");
+                        Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "UNREAD", "true");
                     else
-                        Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"UNREAD", (string)"false");
+                        Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "UNREAD", "false");
                 }
                 else
                 {
                     // An empty or null UNREAD column is also stored as "true".
-                    Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"UNREAD", (string)"true");
+                    Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "UNREAD", "true");
                 }
 
                 string sPriority = dr["PRIORITY"].ToString();
@@ -55,7 +55,7 @@ namespace ObleZo
                         // Only values 0 to 9 are kept. Out-of-range or non-numeric text leaves
                         // PRIORITY unset rather than failing the item.
                         if (nPri >= 0 && nPri < 10)
-                            Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"PRIORITY", nPri.ToString());
+                            Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "PRIORITY", nPri.ToString());
                     }
                     catch { }
                 }
@@ -68,7 +68,7 @@ namespace ObleZo
                 else
                     sSubject = sSubject + " " + dr["SUBJECT"].ToString();
                 
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"SUBJECT", sSubject);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "SUBJECT", sSubject);
 
                 string sAutoNo = dr["AUTONO"].ToString();
                 sAttStat = dr["ATTSTAT"].ToString();
@@ -82,14 +82,14 @@ namespace ObleZo
                 if (!string.IsNullOrEmpty(sDateRecvd))
                     sDateSent = sDateRecvd;
 
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"DATESENT", sDateSent);
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"DATERECEIVED", sDateRecvd);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "DATESENT", sDateSent);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "DATERECEIVED", sDateRecvd);
 
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"FROM", dr["FROM"].ToString());
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"TO", dr["To"].ToString());
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "FROM", dr["FROM"].ToString());
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "TO", dr["To"].ToString());
 
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"MAILSIZE", dr["MAILSIZE"].ToString());
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"ATTSTAT", dr["ATTSTAT"].ToString());
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "MAILSIZE", dr["MAILSIZE"].ToString());
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "ATTSTAT", dr["ATTSTAT"].ToString());
                                 
                 // SENT depends only on the folder name, so it is set after all row values.
                 SetMailEditPropertyNoRedmp(sFldName);
@@ -112,9 +112,9 @@ namespace ObleZo
                 // "\Drafts\" and "drafts" both match.
                 sFldName = sFldName.Trim('\\', '/');
                 if (!string.IsNullOrEmpty(sFldName) && sFldName.ToLower() == ("drafts"))
-                    Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"SENT", (string)"false");
+                    Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "SENT", "false");
                 else
-                    Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"SENT", (string)"true");
+                    Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "SENT", "true");
             }
             catch { }
         }
@@ -127,9 +127,9 @@ namespace ObleZo
         {
             try
             {
-                if (HashWriteDetails != null && HashWriteDetails[(object)"ATTACH"] != null)
+                if (HashWriteDetails != null && HashWriteDetails["ATTACH"] != null)
                 {
-                    string sAttach = HashWriteDetails[(object)"ATTACH"].ToString();
+                    string sAttach = HashWriteDetails["ATTACH"].ToString();
                     if (!string.IsNullOrEmpty(sAttach))
                     {
                         List<string> arrAttach = new List<string>();
@@ -233,26 +233,26 @@ namespace ObleZo
                     }
                 }
 
-                if (HashWriteDetails != null && HashWriteDetails[(object)"Subject"] != null)
-                    email.Subject = HashWriteDetails[(object)"Subject"].ToString();
+                if (HashWriteDetails != null && HashWriteDetails["Subject"] != null)
+                    email.Subject = HashWriteDetails["Subject"].ToString();
                 
-                if (HashWriteDetails != null && HashWriteDetails[(object)"From"] != null)
+                if (HashWriteDetails != null && HashWriteDetails["From"] != null)
                 {
-                    string sFrom = HashWriteDetails[(object)"From"].ToString();
+                    string sFrom = HashWriteDetails["From"].ToString();
                     if (!string.IsNullOrEmpty(sFrom))
                     {
                         // A sender without "@" gets "<@>" appended so the header still has an
                         // address part, e.g. "Alice" becomes "Alice<@>".
                         if (sFrom.IndexOf("@") == -1)
-                            email.From = HashWriteDetails[(object)"From"].ToString() + "<@>";
+                            email.From = HashWriteDetails["From"].ToString() + "<@>";
                         else
-                            email.From = HashWriteDetails[(object)"From"].ToString();
+                            email.From = HashWriteDetails["From"].ToString();
                     }
                 }
 
-                if (HashWriteDetails != null && HashWriteDetails[(object)"To"] != null)
+                if (HashWriteDetails != null && HashWriteDetails["To"] != null)
                 {
-                    string sTo = HashWriteDetails[(object)"To"].ToString();
+                    string sTo = HashWriteDetails["To"].ToString();
                     if (!string.IsNullOrEmpty(sTo))
                     {
                         sTo = sTo.Replace(";", ",");
@@ -273,15 +273,15 @@ namespace ObleZo
                     }
                 }
 
-                if (HashWriteDetails != null && HashWriteDetails[(object)"DateSent"] != null)
+                if (HashWriteDetails != null && HashWriteDetails["DateSent"] != null)
                 {
-                    if (!string.IsNullOrEmpty(HashWriteDetails[(object)"DateSent"].ToString()))
+                    if (!string.IsNullOrEmpty(HashWriteDetails["DateSent"].ToString()))
                     {
                         try
                         {
                             // An unparsable date is skipped and the email keeps whatever date the
                             // MIME already had.
-                            DateTime dateSent = Convert.ToDateTime(HashWriteDetails[(object)"DateSent"].ToString());
+                            DateTime dateSent = Convert.ToDateTime(HashWriteDetails["DateSent"].ToString());
                             Chilkat.CkDateTime sendDate = new Chilkat.CkDateTime();
                             sendDate.SetFromDateTime(true, dateSent);
                             email.SetDt(sendDate);
@@ -293,9 +293,9 @@ namespace ObleZo
                 // becomes true on the first file that exists.
                 if (Util.ReturnBoolean(nSaveAsEmlMhtMsgHtmlTxtRtf))
                 {
-                    if (HashWriteDetails != null && HashWriteDetails[(object)"ATTACH"] != null)
+                    if (HashWriteDetails != null && HashWriteDetails["ATTACH"] != null)
                     {
-                        string sAttach = HashWriteDetails[(object)"ATTACH"].ToString();
+                        string sAttach = HashWriteDetails["ATTACH"].ToString();
                         if (!string.IsNullOrEmpty(sAttach))
                         {
                             List<string> arrAttach1 = new List<string>();
@@ -433,24 +433,24 @@ namespace ObleZo
                     }
                 }
 
-                if (HashWriteDetails != null && HashWriteDetails[(object)"Subject"] != null)
-                    email.Subject = HashWriteDetails[(object)"Subject"].ToString();
+                if (HashWriteDetails != null && HashWriteDetails["Subject"] != null)
+                    email.Subject = HashWriteDetails["Subject"].ToString();
 
-                if (HashWriteDetails != null && HashWriteDetails[(object)"From"] != null)
+                if (HashWriteDetails != null && HashWriteDetails["From"] != null)
                 {
-                    string sFrom = HashWriteDetails[(object)"From"].ToString();
+                    string sFrom = HashWriteDetails["From"].ToString();
                     if (!string.IsNullOrEmpty(sFrom))
                     {
                         if (sFrom.IndexOf("@") == -1)
-                            email.From = HashWriteDetails[(object)"From"].ToString() + "<@>";
+                            email.From = HashWriteDetails["From"].ToString() + "<@>";
                         else
-                            email.From = HashWriteDetails[(object)"From"].ToString();
+                            email.From = HashWriteDetails["From"].ToString();
                     }
                 }
 
-                if (HashWriteDetails != null && HashWriteDetails[(object)"To"] != null)
+                if (HashWriteDetails != null && HashWriteDetails["To"] != null)
                 {
-                    string sTo = HashWriteDetails[(object)"To"].ToString();
+                    string sTo = HashWriteDetails["To"].ToString();
                     if (!string.IsNullOrEmpty(sTo))
                     {
                         sTo = sTo.Replace(";", ",");
@@ -471,13 +471,13 @@ namespace ObleZo
                     }
                 }
 
-                if (HashWriteDetails != null && HashWriteDetails[(object)"DateSent"] != null)
+                if (HashWriteDetails != null && HashWriteDetails["DateSent"] != null)
                 {
-                    if (!string.IsNullOrEmpty(HashWriteDetails[(object)"DateSent"].ToString()))
+                    if (!string.IsNullOrEmpty(HashWriteDetails["DateSent"].ToString()))
                     {
                         try
                         {
-                            DateTime dateSent = Convert.ToDateTime(HashWriteDetails[(object)"DateSent"].ToString());
+                            DateTime dateSent = Convert.ToDateTime(HashWriteDetails["DateSent"].ToString());
                             Chilkat.CkDateTime sendDate = new Chilkat.CkDateTime();
                             sendDate.SetFromDateTime(true, dateSent);
                             email.SetDt(sendDate);
@@ -490,9 +490,9 @@ namespace ObleZo
                 //-------------------------------------------------------
                 if (Util.ReturnBoolean(nSaveAsEmlMhtMsgHtmlTxtRtf))
                 {
-                    if (HashWriteDetails != null && HashWriteDetails[(object)"ATTACH"] != null)
+                    if (HashWriteDetails != null && HashWriteDetails["ATTACH"] != null)
                     {
-                        string sAttach = HashWriteDetails[(object)"ATTACH"].ToString();
+                        string sAttach = HashWriteDetails["ATTACH"].ToString();
                         if (!string.IsNullOrEmpty(sAttach))
                         {
                             List<string> arrAttach1 = new List<string>();
@@ -683,7 +683,7 @@ namespace ObleZo
                 if (sMailType == "calendardata" && sBody.Contains("BEGIN:"))
                     sBody = "";
 
-                string sRedmObject = Util.AddItemsReadItemsfromHashTable(false, ref REDEMPTION_OBJPARAM, true, (string)"REDMOBJTYPE", (string)"");
+                string sRedmObject = Util.AddItemsReadItemsfromHashTable(false, ref REDEMPTION_OBJPARAM, true, "REDMOBJTYPE", "");
                 // The extension follows the object type. Any type not listed keeps ".bim".
                 string sAppend = ".bim";
                 if (sRedmObject == "CALENDAR")
@@ -703,18 +703,18 @@ namespace ObleZo
                     && !sBody.ToLower().Contains(@"\rtf1\") && !sBody.ToLower().Contains(@"\rtf\"))
                     sBody = "<meta charset=" + HTMLCharSet + ">" + sBody;
 
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"CHARSET1", sCharSet);
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"CHARSET2", sCharSet2);
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"HTMLCHARSET", sCharSetHTML);
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"CODEPAGE1", CodePageValue);
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"CODEPAGE2", CodePageValue2);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "CHARSET1", sCharSet);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "CHARSET2", sCharSet2);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "HTMLCHARSET", sCharSetHTML);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "CODEPAGE1", CodePageValue);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "CODEPAGE2", CodePageValue2);
 
                 if (!Directory.Exists(sdatFilePath + "DAT"))
                     Directory.CreateDirectory(sdatFilePath + "DAT");
 
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"REDEMPFILE", Util.FormatFolderPath(sdatFilePath + "2defbd4a818b221") + sFileName);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "REDEMPFILE", Util.FormatFolderPath(sdatFilePath + "2defbd4a818b221") + sFileName);
                 
-                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, (string)"REDEMPGUID", sFileName);
+                Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, "REDEMPGUID", sFileName);
 
                 // Every known parameter key is first ensured with an empty value. Values from
                 // HashConCalTask then fill only keys that are still empty, so values already read
@@ -723,14 +723,14 @@ namespace ObleZo
                 foreach (string sCalContTaskParam in arrMailContactCalParam)
                 {
                     if (!string.IsNullOrEmpty(sCalContTaskParam))                    
-                        Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, sCalContTaskParam, (string)"");
+                        Util.AddItemsReadItemsfromHashTable(true, ref REDEMPTION_OBJPARAM, true, sCalContTaskParam, "");
                 }
 
                 foreach (string key in HashConCalTask.Keys)
                 {
-                    if (REDEMPTION_OBJPARAM.ContainsKey((object)key) && string.IsNullOrEmpty(REDEMPTION_OBJPARAM[(object)key].ToString()))
+                    if (REDEMPTION_OBJPARAM.ContainsKey(key) && string.IsNullOrEmpty(REDEMPTION_OBJPARAM[key].ToString()))
                     {
-                        REDEMPTION_OBJPARAM[(object)key] = HashConCalTask[(object)key];
+                        REDEMPTION_OBJPARAM[key] = HashConCalTask[key];
                     }
                 }
 
@@ -795,13 +795,13 @@ namespace ObleZo
         /// </summary>
         private static DateTime GetDateReceived(Hashtable HashWriteDetails, DateTime dtRecvd)
         {
-            if (HashWriteDetails != null && HashWriteDetails[(object)"DateRecvd"] != null)
+            if (HashWriteDetails != null && HashWriteDetails["DateRecvd"] != null)
             {
-                if (!string.IsNullOrEmpty(HashWriteDetails[(object)"DateRecvd"].ToString()))
+                if (!string.IsNullOrEmpty(HashWriteDetails["DateRecvd"].ToString()))
                 {
                     try
                     {
-                        dtRecvd = Convert.ToDateTime(HashWriteDetails[(object)"DateRecvd"].ToString());
+                        dtRecvd = Convert.ToDateTime(HashWriteDetails["DateRecvd"].ToString());
                     }
                     catch { }
                 }
@@ -847,7 +847,7 @@ namespace ObleZo
                 AttachFilelist = ""; sEmbeddedAttachments = "";
                 string sRedemp = string.Empty;
                 Hashtable htEmailBody = new Hashtable();
-                string sType1 = Util.AddItemsReadItemsfromHashTable(false, ref REDEMPTION_OBJPARAM, true, (string)"REDMOBJTYPE", (string)"");
+                string sType1 = Util.AddItemsReadItemsfromHashTable(false, ref REDEMPTION_OBJPARAM, true, "REDMOBJTYPE", "");
                 if (sType1 == "CALENDAR")
                     sType1 = "calendardata";
                 else if (sType1.ToUpper() == "CONTACT")
@@ -924,9 +924,9 @@ namespace ObleZo
                 if (IncludeExcludeAttachCheck)
                 {
                     string strSelectedColl = "";
-                    if (REDEMPTION_OBJPARAM != null && REDEMPTION_OBJPARAM.ContainsKey((object)"ATTACH_INCLUDE"))
+                    if (REDEMPTION_OBJPARAM != null && REDEMPTION_OBJPARAM.ContainsKey("ATTACH_INCLUDE"))
                     {
-                        strSelectedColl = REDEMPTION_OBJPARAM[(object)"ATTACH_INCLUDE"].ToString();
+                        strSelectedColl = REDEMPTION_OBJPARAM["ATTACH_INCLUDE"].ToString();
                         IncludeExcludeMailsAttachments(strSelectedColl, ref bIncludeExcludeMailsAttachmentSelection);
                         if (bIncludeExcludeMailsAttachmentSelection)
                         {
