@@ -132,8 +132,7 @@ namespace ObleZo
                     string sAttach = HashWriteDetails["ATTACH"].ToString();
                     if (!string.IsNullOrEmpty(sAttach))
                     {
-                        List<string> arrAttach = new List<string>();
-                        arrAttach = Util.LowMemSplit(sAttach, ";", true);
+                        List<string> arrAttach = Util.LowMemSplit(sAttach, ";", true);
                         foreach (string my in arrAttach)
                         {
                             if (!string.IsNullOrEmpty(sAttach) && File.Exists(my))
@@ -298,8 +297,7 @@ namespace ObleZo
                         string sAttach = HashWriteDetails["ATTACH"].ToString();
                         if (!string.IsNullOrEmpty(sAttach))
                         {
-                            List<string> arrAttach1 = new List<string>();
-                            arrAttach1 = Util.LowMemSplit(sAttach, ";", true);
+                            List<string> arrAttach1 = Util.LowMemSplit(sAttach, ";", true);
                             foreach (string my in arrAttach1)
                             {
                                 if (!string.IsNullOrEmpty(sAttach) && File.Exists(my))
@@ -315,8 +313,7 @@ namespace ObleZo
                 
                 if (bFromClient)
                 {
-                    string sfx = email.Body;
-                    email.Body = Util.WebBrowserIECharIssue(sfx);
+                    email.Body = Util.WebBrowserIECharIssue(email.Body);
                 }
                 // The attachments from the hash are added again only when the call does not come
                 // from the client.
@@ -495,8 +492,7 @@ namespace ObleZo
                         string sAttach = HashWriteDetails["ATTACH"].ToString();
                         if (!string.IsNullOrEmpty(sAttach))
                         {
-                            List<string> arrAttach1 = new List<string>();
-                            arrAttach1 = Util.LowMemSplit(sAttach, ";", true);
+                            List<string> arrAttach1 = Util.LowMemSplit(sAttach, ";", true);
                             foreach (string my in arrAttach1)
                             {
                                 if (!string.IsNullOrEmpty(sAttach) && File.Exists(my))
@@ -512,8 +508,7 @@ namespace ObleZo
 
                 if (bFromClient)
                 {
-                    string sfx = email.Body;
-                    email.Body = Util.WebBrowserIECharIssue(sfx);
+                    email.Body = Util.WebBrowserIECharIssue(email.Body);
                 }
                 // The attachments from the hash are added again only when the call does not come
                 // from the client.
@@ -824,7 +819,6 @@ namespace ObleZo
                 //=========================
                 //BYTES STORED WITHIN MSG
                 //=========================
-                valueBytes = new byte[8];
                 // A "bytes#N" key becomes the 8 bytes of N as a long, e.g. "bytes#258" gives 02 01
                 // 00 00 00 00 00 00 on little-endian. A non-numeric N gives all zeros. Any other
                 // key is used as its UTF-16 bytes.
