@@ -133,16 +133,16 @@ namespace ObleZo
                     if (!string.IsNullOrEmpty(sAttach))
                     {
                         List<string> arrAttach = Util.LowMemSplit(sAttach, ";", true);
-                        foreach (string my in arrAttach)
+                        foreach (string sAttachPath in arrAttach)
                         {
-                            if (!string.IsNullOrEmpty(sAttach) && File.Exists(my))
+                            if (!string.IsNullOrEmpty(sAttach) && File.Exists(sAttachPath))
                             {
                                 string sAttName = string.Empty;
                                 // Only the text after the last backslash is passed on. A path with
                                 // no backslash, or one at index 0, gives an empty name.
-                                int lastIndex = my.LastIndexOf(@"\");
+                                int lastIndex = sAttachPath.LastIndexOf(@"\");
                                 if (lastIndex > 0)
-                                    sAttName = my.Substring(lastIndex + 1);
+                                    sAttName = sAttachPath.Substring(lastIndex + 1);
     
                                 if(email != null)
                                     email.AddFileAttachment(sAttName);
@@ -298,12 +298,12 @@ namespace ObleZo
                         if (!string.IsNullOrEmpty(sAttach))
                         {
                             List<string> arrAttach1 = Util.LowMemSplit(sAttach, ";", true);
-                            foreach (string my in arrAttach1)
+                            foreach (string sAttachPath in arrAttach1)
                             {
-                                if (!string.IsNullOrEmpty(sAttach) && File.Exists(my))
+                                if (!string.IsNullOrEmpty(sAttach) && File.Exists(sAttachPath))
                                 {
                                     bAttAdded = true;
-                                    email.AddFileAttachment(my);
+                                    email.AddFileAttachment(sAttachPath);
                                 }
                             }
                             arrAttach1.Clear();
@@ -493,12 +493,12 @@ namespace ObleZo
                         if (!string.IsNullOrEmpty(sAttach))
                         {
                             List<string> arrAttach1 = Util.LowMemSplit(sAttach, ";", true);
-                            foreach (string my in arrAttach1)
+                            foreach (string sAttachPath in arrAttach1)
                             {
-                                if (!string.IsNullOrEmpty(sAttach) && File.Exists(my))
+                                if (!string.IsNullOrEmpty(sAttach) && File.Exists(sAttachPath))
                                 {
                                     bAttAdded = true;
-                                    email.AddFileAttachment(my);
+                                    email.AddFileAttachment(sAttachPath);
                                 }
                             }
                             arrAttach1.Clear();
