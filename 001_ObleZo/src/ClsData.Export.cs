@@ -647,11 +647,11 @@ namespace ObleZo
                                                         Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "SPLITSIZE",
                                                                                             ClsData.nPstSplitSize.ToString());
 
-                                                        string sSelFolderIDItem = string.Empty;
+                                                        string sSeekKey = string.Empty;
                                                         string sBodyType = string.Empty;
-                                                        string sMdbGUID = string.Empty;
+                                                        string sAttStat = string.Empty;
                                                         AssignMailContactCalPropertiesNoRedmp(dr, ref sDtRecvd, ref sDtSent, sPstFoldName,
-                                                                                              out sSelFolderIDItem, out sAddlSubject, out sMdbGUID);
+                                                                                              out sSeekKey, out sAddlSubject, out sAttStat);
 
                                                       
 
@@ -674,8 +674,8 @@ namespace ObleZo
                                                             }
                                                         }
 
-                                                        string sWriteDataStatus = GetWriteDataNoRedmp(bVersion, sSelFolderIDItem, sBodyTableName,
-                                                                                                      sAttachmentTable, sMdbGUID, ref objClsDb,
+                                                        string sWriteDataStatus = GetWriteDataNoRedmp(bVersion, sSeekKey, sBodyTableName,
+                                                                                                      sAttachmentTable, sAttStat, ref objClsDb,
                                                                                                       ref ClsData.REDEMPTION_OBJPARAM, sMbNum, sType,
                                                                                                       sAddlSubject, sDtSent, sDtRecvd, sPstFoldName);
 
