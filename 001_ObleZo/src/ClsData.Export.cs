@@ -36,10 +36,8 @@ namespace ObleZo
         {
             // A backspace character separates the column values of each row, so the record can be
             // split back into fields after joining.
-            string strRowDelimiter  = string.Empty;
-            char[] cRowDelimiter    = null;
-            cRowDelimiter           = new char[] { '\b' };
-            strRowDelimiter         = new string(cRowDelimiter);
+            char[] cRowDelimiter    = new char[] { '\b' };
+            string strRowDelimiter  = new string(cRowDelimiter);
             ClsMain objMain         = new ClsMain();
             try
             {
