@@ -290,8 +290,7 @@ namespace ObleZo
                             // ID, so only the one selected mailbox is walked.
                             if (ClsData.TREE_DICTIONARY.ContainsKey(sDesc.ToLower() + "####" + sSearchParentID) && sAutoNo == sSearchParentID)
                             {
-                                Hashtable htTableValues = new Hashtable();
-                                htTableValues = ClsData.TREE_DICTIONARY[sDesc.ToLower() + "####" + sSearchParentID];
+                                Hashtable htTableValues = ClsData.TREE_DICTIONARY[sDesc.ToLower() + "####" + sSearchParentID];
                                 TreeTableRecurssiveEnumerationForPSTExport(dr, sInAutoNo, sSelectItemPathName, sDesc, "", ref progressDialog, ref htTableValues);
                             }
                         }
@@ -1371,8 +1370,7 @@ namespace ObleZo
                                                 sTmpStore = sTmpStore.Trim(new char[] { '\0' });
                                                 sTmpStore = sTmpStore.Trim(new char[] { '\u0005' });
                                                 sTmpStore = sTmpStore.Trim();
-                                                string matchPattern = null;
-                                                matchPattern = FromSubjectPatternMatch(sTmpStore, true);
+                                                string matchPattern = FromSubjectPatternMatch(sTmpStore, true);
                                                 if (string.IsNullOrEmpty(matchPattern))
                                                 {
                                                     matchPattern = FromSubjectPatternMatch(sTmpStore, false);
@@ -1480,8 +1478,7 @@ namespace ObleZo
                         {
                             break;
                         }
-                        string sConvert = string.Empty;
-                        sConvert = s;
+                        string sConvert = s;
                         if (!sConvert.Contains("ProP"))
                         {
                             string[] sSplitArray = sConvert.Split(ClsData.SpecialCahr2013Subj, StringSplitOptions.RemoveEmptyEntries);
@@ -1570,8 +1567,7 @@ namespace ObleZo
                                                 string sBreakLoopData = sFromParseData;
                                                 while (true)
                                                 {
-                                                    string matchPattern = null;
-                                                    matchPattern = FromSubjectPatternMatch(sBreakLoopData, true);
+                                                    string matchPattern = FromSubjectPatternMatch(sBreakLoopData, true);
                                                     if (string.IsNullOrEmpty(matchPattern))
                                                     {
                                                         matchPattern = FromSubjectPatternMatch(sBreakLoopData, false);
@@ -2156,7 +2152,6 @@ namespace ObleZo
                     byte[] SeekKeyBytes = new byte[8];
 
                     List<Func<JET_SESID, JET_TABLEID, string>> Colval = new List<Func<JET_SESID, JET_TABLEID, string>>();
-                    var csr = session;
                     object prefix = null;
                     Hashtable HshLoc1 = new Hashtable();
                     if (bVersion == "2003")     //OutLook2003
@@ -2182,7 +2177,7 @@ namespace ObleZo
                         {
                             HshLoc1.Clear();
                         }
-                        ClsData.SetColumnNames(csr, dbid, sTableName, fromColumns, ref Colval, ref prefix, ref HshLoc1, false);
+                        ClsData.SetColumnNames(session, dbid, sTableName, fromColumns, ref Colval, ref prefix, ref HshLoc1, false);
 
                         sExtractedEmail = ClsData.FromToMailAddress(session, dbid, sTableName, Colval, SeekKeyBytes, bVersion);
                         if (ClsData.DEBUG_APPLICATION)
@@ -2203,7 +2198,7 @@ namespace ObleZo
                         {
                             HshLoc1.Clear();
                         }
-                        ClsData.SetColumnNames(csr, dbid, sTableName, fromColumns, ref Colval, ref prefix, ref HshLoc1, false);
+                        ClsData.SetColumnNames(session, dbid, sTableName, fromColumns, ref Colval, ref prefix, ref HshLoc1, false);
 
                         byte[] arrSeekKeyBytes = Util.StringToByteArray(sFromData);
 
