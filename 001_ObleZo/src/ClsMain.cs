@@ -233,10 +233,10 @@ namespace ObleZo
                     // folders are still found under folders that were not in the name table.
                     TreeTableRecurssiveEnumerationForPSTExport(dr1, sInAutoNo, sSelectItemPathName, sSatrtPath, sTmpSelPath, ref progressDialog, ref HshTreeValues);
                     // After each child that added a path segment, that segment is dropped again.
-                    int iIdxComma = sTmpSelPath.LastIndexOf("\\");
-                    if (iIdxComma > 0 && HshTreeValues.ContainsValue(sDesc.ToLower()))
+                    int iIdxBackslash = sTmpSelPath.LastIndexOf("\\");
+                    if (iIdxBackslash > 0 && HshTreeValues.ContainsValue(sDesc.ToLower()))
                     {
-                        sTmpSelPath = sTmpSelPath.Substring(0, iIdxComma);
+                        sTmpSelPath = sTmpSelPath.Substring(0, iIdxBackslash);
                     }
                 }
             }
