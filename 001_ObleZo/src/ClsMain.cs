@@ -2122,22 +2122,22 @@ namespace ObleZo
 
 
 
-                int iAttachStat = 0;
+                int iMailSize = 0;
 
                 if (!string.IsNullOrEmpty(sDataArray[IUnread].ToString()))
                 {
-                    iAttachStat = Convert.ToInt32(sDataArray[IUnread].ToString());
+                    iMailSize = Convert.ToInt32(sDataArray[IUnread].ToString());
 
                     // The value from the IUnread slot ends up in the MAILSIZE column. Anything
                     // from 1 to 1023 becomes 1, otherwise it is integer-divided by 1024. For
                     // example, 0 stays 0, 500 becomes 1 and 5000 becomes 4.
-                    if (iAttachStat < 1024 && iAttachStat != 0)
+                    if (iMailSize < 1024 && iMailSize != 0)
                     {
-                        iAttachStat = 1;
+                        iMailSize = 1;
                     }
                     else
                     {
-                        iAttachStat = iAttachStat / 1024;
+                        iMailSize = iMailSize / 1024;
                     }
                 }
 
@@ -2366,13 +2366,13 @@ namespace ObleZo
                         // for both tables.
                         if (!bWritePst)
                         {
-                            ClsData.dtEsobleZo.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iAttachStat.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]), Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
+                            ClsData.dtEsobleZo.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iMailSize.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]), Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
                                                         Util.ConvertToTime(sDataArray[ISentDate], bHexDateTime), Util.ConvertToTime(sDataArray[IRecDate], bHexDateTime), Util.ConvertToTime(sDataArray[ICreationTime], bHexDateTime), Util.RemoveUnwantedChars(sToAddFromFrmData), ClsData.sCharSet, sMBNum, sSelFldID, sNodeName, sDataArray[IAttachStatus], sDataArray[IPriority]);
                             ClsData.MAILSAUTONO++;
                         }
                         else
                         {
-                            ClsData.dtEsobleZoPST.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iAttachStat.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]),Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
+                            ClsData.dtEsobleZoPST.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iMailSize.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]),Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
                                                        Util.ConvertToTime(sDataArray[ISentDate], bHexDateTime), Util.ConvertToTime(sDataArray[IRecDate], bHexDateTime),Util.ConvertToTime(sDataArray[ICreationTime], bHexDateTime), Util.RemoveUnwantedChars(sToAddFromFrmData), ClsData.sCharSet, sMBNum, sSelFldID, sNodeName, sDataArray[IAttachStatus], sDataArray[IPriority]);
                             ClsData.MAILSPSTAUTONO++;
                         }
