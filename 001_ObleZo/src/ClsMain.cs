@@ -167,12 +167,12 @@ namespace ObleZo
                         }
 
                         progressDialog.SetlblFileFolderName("Verifying: " + sTmpSelPath);
-                        string sdts = sTmpSelPath + "\\";
-                        string sSsip = sSelectItemPathName + "\\";
+                        string sTmpSelPathSlash = sTmpSelPath + "\\";
+                        string sSelectItemPathSlash = sSelectItemPathName + "\\";
                         // A trailing "\" is added to both sides so a selected "Inbox" does not
                         // match "Inbox2". For example, "\\mb\Inbox2\" does not contain
                         // "\\mb\Inbox\".
-                        if (sdts.ToLower().Contains(sSsip.ToLower()))
+                        if (sTmpSelPathSlash.ToLower().Contains(sSelectItemPathSlash.ToLower()))
                         {
                             string sFinalPath = string.Empty;
                             string[] strResult = sTmpSelPath.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
