@@ -167,12 +167,12 @@ namespace ObleZo
                         }
 
                         progressDialog.SetlblFileFolderName("Verifying: " + sTmpSelPath);
-                        string sdts = sTmpSelPath + "\\";
-                        string sSsip = sSelectItemPathName + "\\";
+                        string sTmpSelPathSlash = sTmpSelPath + "\\";
+                        string sSelectItemPathSlash = sSelectItemPathName + "\\";
                         // A trailing "\" is added to both sides so a selected "Inbox" does not
                         // match "Inbox2". For example, "\\mb\Inbox2\" does not contain
                         // "\\mb\Inbox\".
-                        if (sdts.ToLower().Contains(sSsip.ToLower()))
+                        if (sTmpSelPathSlash.ToLower().Contains(sSelectItemPathSlash.ToLower()))
                         {
                             string sFinalPath = string.Empty;
                             string[] strResult = sTmpSelPath.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
@@ -233,10 +233,10 @@ namespace ObleZo
                     // folders are still found under folders that were not in the name table.
                     TreeTableRecurssiveEnumerationForPSTExport(dr1, sInAutoNo, sSelectItemPathName, sSatrtPath, sTmpSelPath, ref progressDialog, ref HshTreeValues);
                     // After each child that added a path segment, that segment is dropped again.
-                    int iIdxComma = sTmpSelPath.LastIndexOf("\\");
-                    if (iIdxComma > 0 && HshTreeValues.ContainsValue(sDesc.ToLower()))
+                    int iIdxBackslash = sTmpSelPath.LastIndexOf("\\");
+                    if (iIdxBackslash > 0 && HshTreeValues.ContainsValue(sDesc.ToLower()))
                     {
-                        sTmpSelPath = sTmpSelPath.Substring(0, iIdxComma);
+                        sTmpSelPath = sTmpSelPath.Substring(0, iIdxBackslash);
                     }
                 }
             }
@@ -290,8 +290,7 @@ namespace ObleZo
                             // ID, so only the one selected mailbox is walked.
                             if (ClsData.TREE_DICTIONARY.ContainsKey(sDesc.ToLower() + "####" + sSearchParentID) && sAutoNo == sSearchParentID)
                             {
-                                Hashtable htTableValues = new Hashtable();
-                                htTableValues = ClsData.TREE_DICTIONARY[sDesc.ToLower() + "####" + sSearchParentID];
+                                Hashtable htTableValues = ClsData.TREE_DICTIONARY[sDesc.ToLower() + "####" + sSearchParentID];
                                 TreeTableRecurssiveEnumerationForPSTExport(dr, sInAutoNo, sSelectItemPathName, sDesc, "", ref progressDialog, ref htTableValues);
                             }
                         }
@@ -1371,8 +1370,7 @@ namespace ObleZo
                                                 sTmpStore = sTmpStore.Trim(new char[] { '\0' });
                                                 sTmpStore = sTmpStore.Trim(new char[] { '\u0005' });
                                                 sTmpStore = sTmpStore.Trim();
-                                                string matchPattern = null;
-                                                matchPattern = FromSubjectPatternMatch(sTmpStore, true);
+                                                string matchPattern = FromSubjectPatternMatch(sTmpStore, true);
                                                 if (string.IsNullOrEmpty(matchPattern))
                                                 {
                                                     matchPattern = FromSubjectPatternMatch(sTmpStore, false);
@@ -1480,8 +1478,7 @@ namespace ObleZo
                         {
                             break;
                         }
-                        string sConvert = string.Empty;
-                        sConvert = s;
+                        string sConvert = s;
                         if (!sConvert.Contains("ProP"))
                         {
                             string[] sSplitArray = sConvert.Split(ClsData.SpecialCahr2013Subj, StringSplitOptions.RemoveEmptyEntries);
@@ -1570,8 +1567,7 @@ namespace ObleZo
                                                 string sBreakLoopData = sFromParseData;
                                                 while (true)
                                                 {
-                                                    string matchPattern = null;
-                                                    matchPattern = FromSubjectPatternMatch(sBreakLoopData, true);
+                                                    string matchPattern = FromSubjectPatternMatch(sBreakLoopData, true);
                                                     if (string.IsNullOrEmpty(matchPattern))
                                                     {
                                                         matchPattern = FromSubjectPatternMatch(sBreakLoopData, false);
@@ -2126,22 +2122,22 @@ namespace ObleZo
 
 
 
-                int iAttachStat = 0;
+                int iMailSize = 0;
 
                 if (!string.IsNullOrEmpty(sDataArray[IUnread].ToString()))
                 {
-                    iAttachStat = Convert.ToInt32(sDataArray[IUnread].ToString());
+                    iMailSize = Convert.ToInt32(sDataArray[IUnread].ToString());
 
                     // The value from the IUnread slot ends up in the MAILSIZE column. Anything
                     // from 1 to 1023 becomes 1, otherwise it is integer-divided by 1024. For
                     // example, 0 stays 0, 500 becomes 1 and 5000 becomes 4.
-                    if (iAttachStat < 1024 && iAttachStat != 0)
+                    if (iMailSize < 1024 && iMailSize != 0)
                     {
-                        iAttachStat = 1;
+                        iMailSize = 1;
                     }
                     else
                     {
-                        iAttachStat = iAttachStat / 1024;
+                        iMailSize = iMailSize / 1024;
                     }
                 }
 
@@ -2156,7 +2152,6 @@ namespace ObleZo
                     byte[] SeekKeyBytes = new byte[8];
 
                     List<Func<JET_SESID, JET_TABLEID, string>> Colval = new List<Func<JET_SESID, JET_TABLEID, string>>();
-                    var csr = session;
                     object prefix = null;
                     Hashtable HshLoc1 = new Hashtable();
                     if (bVersion == "2003")     //OutLook2003
@@ -2182,7 +2177,7 @@ namespace ObleZo
                         {
                             HshLoc1.Clear();
                         }
-                        ClsData.SetColumnNames(csr, dbid, sTableName, fromColumns, ref Colval, ref prefix, ref HshLoc1, false);
+                        ClsData.SetColumnNames(session, dbid, sTableName, fromColumns, ref Colval, ref prefix, ref HshLoc1, false);
 
                         sExtractedEmail = ClsData.FromToMailAddress(session, dbid, sTableName, Colval, SeekKeyBytes, bVersion);
                         if (ClsData.DEBUG_APPLICATION)
@@ -2203,7 +2198,7 @@ namespace ObleZo
                         {
                             HshLoc1.Clear();
                         }
-                        ClsData.SetColumnNames(csr, dbid, sTableName, fromColumns, ref Colval, ref prefix, ref HshLoc1, false);
+                        ClsData.SetColumnNames(session, dbid, sTableName, fromColumns, ref Colval, ref prefix, ref HshLoc1, false);
 
                         byte[] arrSeekKeyBytes = Util.StringToByteArray(sFromData);
 
@@ -2371,13 +2366,13 @@ namespace ObleZo
                         // for both tables.
                         if (!bWritePst)
                         {
-                            ClsData.dtEsobleZo.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iAttachStat.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]), Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
+                            ClsData.dtEsobleZo.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iMailSize.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]), Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
                                                         Util.ConvertToTime(sDataArray[ISentDate], bHexDateTime), Util.ConvertToTime(sDataArray[IRecDate], bHexDateTime), Util.ConvertToTime(sDataArray[ICreationTime], bHexDateTime), Util.RemoveUnwantedChars(sToAddFromFrmData), ClsData.sCharSet, sMBNum, sSelFldID, sNodeName, sDataArray[IAttachStatus], sDataArray[IPriority]);
                             ClsData.MAILSAUTONO++;
                         }
                         else
                         {
-                            ClsData.dtEsobleZoPST.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iAttachStat.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]),Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
+                            ClsData.dtEsobleZoPST.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iMailSize.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]),Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
                                                        Util.ConvertToTime(sDataArray[ISentDate], bHexDateTime), Util.ConvertToTime(sDataArray[IRecDate], bHexDateTime),Util.ConvertToTime(sDataArray[ICreationTime], bHexDateTime), Util.RemoveUnwantedChars(sToAddFromFrmData), ClsData.sCharSet, sMBNum, sSelFldID, sNodeName, sDataArray[IAttachStatus], sDataArray[IPriority]);
                             ClsData.MAILSPSTAUTONO++;
                         }
