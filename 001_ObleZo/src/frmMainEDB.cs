@@ -64,7 +64,7 @@ namespace ObleZo
                 Util.AvoidEmailWithMoreThan5MBBodyContent(dRow);
 
                 string sLocalMessageId = dRow["SEEKKEY"].ToString();
-                string sMsgClass = dRow["MBNUM"].ToString();
+                string sBodyType = dRow["MBNUM"].ToString();
 
                 // Without a seek key there is no message to open, so nothing on the panels is
                 // changed.
@@ -77,7 +77,7 @@ namespace ObleZo
                 // then ends the whole display silently.
                 IntPtr ptrMessage = new IntPtr(Convert.ToInt64(sLocalMessageId));
 
-                sBody = OstToPst.GetBodyForAnyMessage(ptrMessage, sMsgClass, false);
+                sBody = OstToPst.GetBodyForAnyMessage(ptrMessage, sBodyType, false);
                 sAttch = OstToPst.GetAttachmentForAnyMessage(ptrMessage, false);
 
                 // Cleared only after the body and attachments are read, so the panel fields below
@@ -361,7 +361,7 @@ namespace ObleZo
                 string sTableName = string.Empty;
                 string sPrefixTableName = string.Empty;
                 string sMsgClass = string.Empty;
-                string sColumnName = string.Empty;
+                string sAttStat = string.Empty;
                 this.HashConCalTask.Clear();
                 ClsData.HTMLCODEPAGE = "";
                 ClsData.CalDataSubject = string.Empty;
@@ -453,8 +453,8 @@ namespace ObleZo
                             {
                                 // The normal path reads attachments from the table chosen for key
                                 // "1-23".
-                                string sAttachbCol = Util.DecideAttachmentTable("1-23", false, ref bFound);
-                                sAttch = ClsData.WriteAttachmentDataInTmpLocFor20032007(ref objClsdb, sRawBody, sAttachbCol, bCompressed);
+                                string sAttachmentTable = Util.DecideAttachmentTable("1-23", false, ref bFound);
+                                sAttch = ClsData.WriteAttachmentDataInTmpLocFor20032007(ref objClsdb, sRawBody, sAttachmentTable, bCompressed);
                             }
                         }
                     }
@@ -501,7 +501,7 @@ namespace ObleZo
                 {
                     sPrefixTableName = Util.GetTableNamePrefix(2013, "body");
                     sMsgClass = dRow["MBNUM"].ToString().ToLower();
-                    sColumnName = dRow["ATTSTAT"].ToString().ToLower();
+                    sAttStat = dRow["ATTSTAT"].ToString().ToLower();
                     sTableName = this.GetTableName(sMsgClass, 2013, sPrefixTableName);
 
                     if (bAvoid == false)
@@ -521,11 +521,11 @@ namespace ObleZo
                     // "2^split^ab^split^full1" gives count 2, name "ab" and name "full1". Entries
                     // containing "full" are skipped. Names are right-padded with '0' to 16
                     // characters, so "ab" becomes "ab00000000000000".
-                    string[] strAttachName = sColumnName.Split(new string[] { "^split^" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strAttachName = sAttStat.Split(new string[] { "^split^" }, StringSplitOptions.RemoveEmptyEntries);
 
                     // An ATTSTAT with no entries lists no attachments. A count larger than the
                     // number of names lists the names there are.
-                    if (sColumnName.ToLower().ToString() != "false" && strAttachName.Length > 0)
+                    if (sAttStat.ToLower().ToString() != "false" && strAttachName.Length > 0)
                     {
                         int iCount = 0;
                         try
