@@ -58,7 +58,7 @@ namespace ObleZo
             System.Drawing.Point startpoint;
             int x;
             System.Drawing.Point checkboxpoint;
-            int someval;
+            int checkboxOffsetX;
             // Header cells have RowIndex -1. Both header handlers centre the image horizontally: a
             // 40-pixel cell with a 16-pixel image gives an offset of (40 - 16) / 2 = 12.
             if ((e.ColumnIndex == 0) && (e.RowIndex == -1))
@@ -84,8 +84,8 @@ namespace ObleZo
                 e.PaintBackground(e.ClipBounds, false);
                 //Draw the checkbox image at the center of the header cell       
                 checkboxpoint = e.CellBounds.Location;
-                someval = (e.CellBounds.Width - this.imageList1.ImageSize.Width) / 2;
-                checkboxpoint.X += someval;
+                checkboxOffsetX = (e.CellBounds.Width - this.imageList1.ImageSize.Width) / 2;
+                checkboxpoint.X += checkboxOffsetX;
                 checkboxpoint.Y += 8;
                 imageList1.Draw(e.Graphics, checkboxpoint, 23);
                 //Mark the event as handled, so no further events for Paint occur.       
@@ -263,18 +263,18 @@ namespace ObleZo
                 }
                 else if (e.Column.Name == "clSize")
                 {
-                    Int64 dt1 = 0;
-                    Int64 dt2 = 0;
+                    Int64 nSize1 = 0;
+                    Int64 nSize2 = 0;
                     try
                     {
-                        Int64.TryParse(Convert.ToString(listMailView.Rows[e.RowIndex1].Cells["clSize"].Value), out dt1);
-                        Int64.TryParse(Convert.ToString(listMailView.Rows[e.RowIndex2].Cells["clSize"].Value), out dt2);
+                        Int64.TryParse(Convert.ToString(listMailView.Rows[e.RowIndex1].Cells["clSize"].Value), out nSize1);
+                        Int64.TryParse(Convert.ToString(listMailView.Rows[e.RowIndex2].Cells["clSize"].Value), out nSize2);
                     }
                     catch
                     {
 
                     }
-                    e.SortResult = dt1.CompareTo(dt2);
+                    e.SortResult = nSize1.CompareTo(nSize2);
                 }
                 else
                 {
