@@ -573,8 +573,8 @@ namespace ObleZo
                     else
                     {
                         textPSTLocation.Text = folderBrowserDialog1.SelectedPath.ToString();
-                        FileInfo PCMReflectionFile = new FileInfo(textPSTLocation.Text + "\\tempfile");
-                        PCMReflectionFile.Delete();
+                        FileInfo fiProbeFile = new FileInfo(textPSTLocation.Text + "\\tempfile");
+                        fiProbeFile.Delete();
                     }
                 }
             }
