@@ -81,8 +81,7 @@ namespace ObleZo
                 numPSTSize.Enabled = false;
             }
 
-            int nPstsz = 20;
-            nPstsz = Util.ReadSplitPSTSize(ClsData.sAppData);
+            int nPstsz = Util.ReadSplitPSTSize(ClsData.sAppData);
             // When the value differs from the designer's 100, setting it fires
             // numPSTSize_ValueChanged, which rewrites pstsznew.dat and sets bPstSplit. The saved
             // size must lie between 1 (Minimum) and 100 (default Maximum), or the setter throws
