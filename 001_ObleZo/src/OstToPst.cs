@@ -524,15 +524,15 @@ namespace ObleZo
                 uint dwBytesToRead = 1024;
                 uint dwTotalBytesToRead = GetSizeOST(ItemHandler);
 
-                long totalReadlong = 0;
+                long seekResult = 0;
 
 
                 // The read position is rewound to offset 0 before reading, so a handle that was
                 // read earlier still saves from the start. A result of -1 skips the read loop
                 // entirely.
-                totalReadlong = OstToPst.Seek(ItemHandler, 0, OstToPst.SeekStyle.SetOffset);
+                seekResult = OstToPst.Seek(ItemHandler, 0, OstToPst.SeekStyle.SetOffset);
 
-                if (totalReadlong != -1)
+                if (seekResult != -1)
                 {
                     while (dwTotalBytesRead < dwTotalBytesToRead)
                     {
@@ -554,9 +554,9 @@ namespace ObleZo
 
                         fixed (byte* _ChunkBuffer = ChunkBuffer)
                         {
-                            IntPtr pStringValue = (IntPtr)_ChunkBuffer;
+                            IntPtr pChunkBuffer = (IntPtr)_ChunkBuffer;
 
-                            intdwBytesRead = (OstToPst.GetAttachmentData(ItemHandler, pStringValue, dwToRead, out ErrorMessage)).ToInt32();
+                            intdwBytesRead = (OstToPst.GetAttachmentData(ItemHandler, pChunkBuffer, dwToRead, out ErrorMessage)).ToInt32();
 
                             if (intdwBytesRead != -1 && fs != null)
                             {
@@ -595,9 +595,9 @@ namespace ObleZo
 
                     else if (ClsData.REDEMPTION_OBJPARAM != null && ClsData.REDEMPTION_OBJPARAM["ATTACH"] != null)
                     {
-                        string tempss = ClsData.REDEMPTION_OBJPARAM["ATTACH"].ToString();
-                        tempss = tempss + ";" + Util.FormatFolderPath(ClsData.sAppData) + sFileName;
-                        ClsData.REDEMPTION_OBJPARAM["ATTACH"] = tempss;
+                        string sAttachPaths = ClsData.REDEMPTION_OBJPARAM["ATTACH"].ToString();
+                        sAttachPaths = sAttachPaths + ";" + Util.FormatFolderPath(ClsData.sAppData) + sFileName;
+                        ClsData.REDEMPTION_OBJPARAM["ATTACH"] = sAttachPaths;
                     }
                 }
 
