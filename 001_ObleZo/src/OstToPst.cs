@@ -1016,9 +1016,9 @@ namespace ObleZo
                     
                             string sFilename = GetMapiStringValueOST(AttachmentPtr, Mapi.EntryTypes.AttachmentFilenameLong);
                             
-                            int iAttachSize = 0;
+                            int iAttachType = 0;
                             
-                            ret = OstToPst.GetAttachmentType(AttachmentPtr, out iAttachSize, out ErrorMessage1);
+                            ret = OstToPst.GetAttachmentType(AttachmentPtr, out iAttachType, out ErrorMessage1);
 
                             sAttachBuilder.Append(sFilename);
                             sAttachBuilder.Append(",");
