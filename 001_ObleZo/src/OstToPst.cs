@@ -1273,15 +1273,14 @@ namespace ObleZo
                 int cnt = 0;
                 IntPtr ErrorMessage = new IntPtr();
                 int ret = 0;
-                string cv = "";
-                cv = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageHeaders);
+                string sHeaderText = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageHeaders);
                 // The charset is cleared and then taken from the first Content-Type or charset
                 // header only. The break stops later headers from replacing it.
                 ClsData.HTMLCharSet = "";
                 ClsData.sCharSet = "";
-                if (!string.IsNullOrEmpty(cv))
+                if (!string.IsNullOrEmpty(sHeaderText))
                 {
-                    List<KeyValuePair<string, string>> headers = GetHeaders(cv);
+                    List<KeyValuePair<string, string>> headers = GetHeaders(sHeaderText);
                     foreach (KeyValuePair<string, string> headerLine in headers)
                     {
                         if (headerLine.Key.ToLower().Equals("content-type") || headerLine.Key.ToLower().Equals("charset"))
@@ -1314,7 +1313,7 @@ namespace ObleZo
                     sFrom = sDispName;
                 string sSubject = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageSubject);
                 string sTo = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.LIBPFF_ENTRY_TYPE_MESSAGE_DISPLAY_TO);
-                cv = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageHeaders);
+                sHeaderText = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageHeaders);
 
                 ulong vdt1 = 0,vdt2 = 0,vdt3=0;
                 IntPtr ErrorMessage1 = new IntPtr();
@@ -1335,10 +1334,9 @@ namespace ObleZo
 
                 try
                 {
-                    string eHeader = cv;
-                    if (!string.IsNullOrEmpty(eHeader))
+                    if (!string.IsNullOrEmpty(sHeaderText))
                     {
-                        List<KeyValuePair<string, string>> headers = GetHeaders(eHeader);
+                        List<KeyValuePair<string, string>> headers = GetHeaders(sHeaderText);
                         foreach (KeyValuePair<string, string> headerLine in headers)
                         {
                             if (headerLine.Key.ToLower().Equals("from"))
