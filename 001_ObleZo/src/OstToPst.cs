@@ -1297,10 +1297,10 @@ namespace ObleZo
                 }
 
 
-                string sSatus = GetImportance(nMsgPtr).ToString();
+                string sImportance = GetImportance(nMsgPtr).ToString();
                 string sBodyCheck = GetBodyType(nMsgPtr).ToString();
                 string sDocAtt = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageBodyCodepage);
-                string sPriority = GetReadUnRead(nMsgPtr).ToString();
+                string sReadStatus = GetReadUnRead(nMsgPtr).ToString();
                 string sSize = GetMessageSize(nMsgPtr).ToString();
 
                 string sDispName = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageSenderName);
@@ -1445,7 +1445,7 @@ namespace ObleZo
                 if (bWritePst)
                     Util.ClearESOBLEZOPSTTable();
 
-                objClsMain.FillDataToEsobleZoTableOST(sAttachments, sSatus, sPriority, sSize, nMsgPtr.ToString(), "", sType, "", sFrom, sDispName, sSubject, vdtsent, vdtcre, vdtmodified, nMsgPtr.ToString(), sTo, sBodyCheck, "", sNodeName, bWritePst);
+                objClsMain.FillDataToEsobleZoTableOST(sAttachments, sImportance, sReadStatus, sSize, nMsgPtr.ToString(), "", sType, "", sFrom, sDispName, sSubject, vdtsent, vdtcre, vdtmodified, nMsgPtr.ToString(), sTo, sBodyCheck, "", sNodeName, bWritePst);
 
                 if (!bWritePst)
                 {
