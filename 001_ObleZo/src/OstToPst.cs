@@ -1475,20 +1475,20 @@ namespace ObleZo
                         if(Util.AvoidEmailWithMoreThan5MBBodyContent(dr2))
                             continue;
 
-                        string drSend = dr2["DTRECVD"].ToString();
-                        string drRecv = dr2["DTSENT"].ToString();
+                        string drDateRecvd = dr2["DTRECVD"].ToString();
+                        string drDateSent = dr2["DTSENT"].ToString();
                         string drModi = dr2["DTUNKNOWN"].ToString();
                         string drType = dr2["TYPE"].ToString().ToLower();
 
                         // When both the sent and received dates are empty, the modified date
                         // stands in for both. Rows still left without any date are not exported.
-                        if (string.IsNullOrEmpty(drSend) && string.IsNullOrEmpty(drRecv))
+                        if (string.IsNullOrEmpty(drDateRecvd) && string.IsNullOrEmpty(drDateSent))
                         {
-                            drSend = drModi;
-                            drRecv = drModi;
+                            drDateRecvd = drModi;
+                            drDateSent = drModi;
                         }
 
-                        if (!string.IsNullOrEmpty(drSend) || !string.IsNullOrEmpty(drRecv))
+                        if (!string.IsNullOrEmpty(drDateRecvd) || !string.IsNullOrEmpty(drDateSent))
                         {
                             string drSubj = "";
                             if (string.IsNullOrEmpty(drSubj))
@@ -1500,23 +1500,23 @@ namespace ObleZo
                                 drSubj = drSubj + " " + dr2["SUBJECT"].ToString();
                             }
 
-                            string sym = dr2["DOMAINMAIL"].ToString();
+                            string sDomainMail = dr2["DOMAINMAIL"].ToString();
 
                             // A missing message id gets a new GUID in angle brackets. An id with
                             // an opening '<' but no closing '>' is closed.
-                            if (string.IsNullOrEmpty(sym))
+                            if (string.IsNullOrEmpty(sDomainMail))
                             {
-                                sym = "<" + System.Guid.NewGuid().ToString() + ">";
+                                sDomainMail = "<" + System.Guid.NewGuid().ToString() + ">";
                             }
-                            else if (sym.StartsWith("<") && (!sym.EndsWith(">")))
+                            else if (sDomainMail.StartsWith("<") && (!sDomainMail.EndsWith(">")))
                             {
-                                sym = sym + ">";
+                                sDomainMail = sDomainMail + ">";
                             }
                             
 
                             bool bExclu = false;
 
-                            ClsData.IncludeExcludeMails(drRecv, drSubj, ref bExclu);
+                            ClsData.IncludeExcludeMails(drDateSent, drSubj, ref bExclu);
 
                             if (bExclu)
                             {
@@ -1534,7 +1534,7 @@ namespace ObleZo
                                 sFlPath = sFlPath.Trim(new char[] { '\\' });
 
 
-                                Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "DOMAINMAIL", sym);
+                                Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "DOMAINMAIL", sDomainMail);
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "FOLDPATH", sFlPath);
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "COMPLETEPATH", sFolderPath);
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "FOLDTYPE", sFldType);
@@ -1579,7 +1579,7 @@ namespace ObleZo
                                 drSubj = string.Empty;
 
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "SPLITSIZE", ClsData.nPstSplitSize.ToString());
-                                ClsData.AssignMailContactCalPropertiesNoRedmp(dr2,ref drSend,ref drRecv,sFlPath,out sFlPath,out drSubj,out drType);
+                                ClsData.AssignMailContactCalPropertiesNoRedmp(dr2,ref drDateRecvd,ref drDateSent,sFlPath,out sFlPath,out drSubj,out drType);
 
 
                                 // Once the trial counter reaches MAX_DEMO_MAIL_CNT, the export
@@ -1614,7 +1614,7 @@ namespace ObleZo
                                     break;
                                 }
 
-                                string sStatus1 = GetWriteDataNoRedmpOST(nMsgPtr, ref ClsData.REDEMPTION_OBJPARAM, sType, drSubj, drRecv, drSend, ref HSH_CONTACT_OST);
+                                string sStatus1 = GetWriteDataNoRedmpOST(nMsgPtr, ref ClsData.REDEMPTION_OBJPARAM, sType, drSubj, drDateSent, drDateRecvd, ref HSH_CONTACT_OST);
 
                                 // Only items that were not excluded by the attachment filter count
                                 // toward the exported total and the trial counter.
