@@ -1865,16 +1865,16 @@ namespace ObleZo
                         GetNumberOfSubfolders(subFoldersPtr, out subsubFolderCount, out ErrorMessage1);
                         uint ecnt1 = 0;
                         GetItemType(subFoldersPtr, out ecnt1, out ErrorMessage1);
-                        string Folluname1 = GetMapiStringValueOST(subFoldersPtr, Mapi.EntryTypes.ContainerClass);
+                        string sContainerClass = GetMapiStringValueOST(subFoldersPtr, Mapi.EntryTypes.ContainerClass);
 
                         if (subsubFolderCount > 0)
                         {
                             GetSubfoldersValuesOST(subFoldersPtr, sguid);
                         }
 
-                        if (Folluname1 == null)
+                        if (sContainerClass == null)
                         {
-                            Folluname1 = "IPF.Note";
+                            sContainerClass = "IPF.Note";
                         }
 
                         string[] sValues = new string[7];
@@ -1884,7 +1884,7 @@ namespace ObleZo
                         sValues[3] = PID;
                         sValues[4] = subFoldersPtr.ToString();
                         sValues[5] = subFolder;
-                        sValues[6] = Folluname1;
+                        sValues[6] = sContainerClass;
 
                         objClsMain.AddFoldersToTreeTable(ref sValues, "", "", "");
                     }
@@ -1910,7 +1910,7 @@ namespace ObleZo
         {
 
             ClsMain objClsMain = new ClsMain();
-            bool Status1 = false;
+            bool bRootNodeAdded = false;
             bool bSubFolderAdded = false;
             string strRootPID = Guid.NewGuid().ToString();
             string strRootPIDKey = "0000000000000000000000000000000000000000000000000000";
@@ -1918,7 +1918,7 @@ namespace ObleZo
             int Status = 0;
             try
             {
-                IntPtr unused1 = new IntPtr();
+                IntPtr ErrorMessage = new IntPtr();
                 String FilePath = filename;
                 string WorkFileName = Util.GetFileNameFolderPath(filename);
                 // The extension is removed from the file name for the root label. A leading dot at
@@ -1928,46 +1928,46 @@ namespace ObleZo
                 {
                     WorkFileName = WorkFileName.Substring(0, pos);
                 }
-                CheckFileSignature(FilePath, out unused1);
+                CheckFileSignature(FilePath, out ErrorMessage);
 
-                Initialize(out _PFFHandler, out unused1);
+                Initialize(out _PFFHandler, out ErrorMessage);
 
-                OpenFile(_PFFHandler, FilePath, 1, out unused1);
-                if (unused1.ToString() != "0")
+                OpenFile(_PFFHandler, FilePath, 1, out ErrorMessage);
+                if (ErrorMessage.ToString() != "0")
                     Status = 1;
-                IsCorrupted(_PFFHandler, out unused1);
+                IsCorrupted(_PFFHandler, out ErrorMessage);
 
                 IntPtr RootFolder = new IntPtr();
-                GetRootFolder(_PFFHandler, out RootFolder, out unused1);
+                GetRootFolder(_PFFHandler, out RootFolder, out ErrorMessage);
 
                 int ccnt = 0;
-                GetNumberOfSubfolders(RootFolder, out ccnt, out unused1);
+                GetNumberOfSubfolders(RootFolder, out ccnt, out ErrorMessage);
                 for (int i = 0; i < ccnt; i++)
                 {
                     String sGuid = System.Guid.NewGuid().ToString();
 
                     IntPtr sFolder = new IntPtr();
-                    GetSubfolder(RootFolder, i, out sFolder, out unused1);
+                    GetSubfolder(RootFolder, i, out sFolder, out ErrorMessage);
                     int ncount = 0;
-                    GetNumberOfSubfolders(sFolder, out ncount, out unused1);
+                    GetNumberOfSubfolders(sFolder, out ncount, out ErrorMessage);
                     _ItemHandler = sFolder;
-                    string sReadStatus1 = GetMapiStringValueOST(sFolder, Mapi.EntryTypes.DisplayName);
+                    string sDisplayName = GetMapiStringValueOST(sFolder, Mapi.EntryTypes.DisplayName);
                     if (ncount > 0)
                     {
                         GetSubfoldersValuesOST(sFolder, sGuid);
                     }
 
-                    string FolderName1 = GetMapiStringValueOST(sFolder, Mapi.EntryTypes.ContainerClass);
+                    string sContainerClass = GetMapiStringValueOST(sFolder, Mapi.EntryTypes.ContainerClass);
 
-                    if (FolderName1 == null)
+                    if (sContainerClass == null)
                     {
-                        FolderName1 = "IPF.Note";
+                        sContainerClass = "IPF.Note";
                     }
 
                     // The first top-level subfolder also adds the root node keyed by strRootPIDKey
                     // and named after the file. Every top-level subfolder is attached under
                     // strRootPID.
-                    if (!Status1)
+                    if (!bRootNodeAdded)
                     {
                         string[] sValues = new string[7];
                         sValues[0] = "";
@@ -1978,7 +1978,7 @@ namespace ObleZo
                         sValues[5] = "";
                         sValues[6] = "";
                         objClsMain.AddFoldersToTreeTable(ref sValues, "", "", WorkFileName);
-                        Status1 = true;
+                        bRootNodeAdded = true;
                     }
                     {
                         string[] sValues = new string[7];
@@ -1988,8 +1988,8 @@ namespace ObleZo
                         sValues[3] = strRootPID;
                         string sDeepValues = sFolder.ToString();
                         sValues[4] = sDeepValues;
-                        sValues[5] = sReadStatus1;
-                        sValues[6] = FolderName1;
+                        sValues[5] = sDisplayName;
+                        sValues[6] = sContainerClass;
                         objClsMain.AddFoldersToTreeTable(ref sValues, "", "", "");
                         bSubFolderAdded = true;
                     }
