@@ -465,8 +465,7 @@ namespace ObleZo
         {
             IntPtr ErrorMessage = new IntPtr();
 
-            Int64 returnValue = (Int64)AttachmentSeekOffset(ItemHandler, Offset, (Int32)Whence, out ErrorMessage);
-            return returnValue;
+            return (Int64)AttachmentSeekOffset(ItemHandler, Offset, (Int32)Whence, out ErrorMessage);
         }
 
         /// <summary>
@@ -1919,7 +1918,6 @@ namespace ObleZo
             try
             {
                 IntPtr ErrorMessage = new IntPtr();
-                String FilePath = filename;
                 string WorkFileName = Util.GetFileNameFolderPath(filename);
                 // The extension is removed from the file name for the root label. A leading dot at
                 // position 0 is kept.
@@ -1928,11 +1926,11 @@ namespace ObleZo
                 {
                     WorkFileName = WorkFileName.Substring(0, pos);
                 }
-                CheckFileSignature(FilePath, out ErrorMessage);
+                CheckFileSignature(filename, out ErrorMessage);
 
                 Initialize(out _PFFHandler, out ErrorMessage);
 
-                OpenFile(_PFFHandler, FilePath, 1, out ErrorMessage);
+                OpenFile(_PFFHandler, filename, 1, out ErrorMessage);
                 if (ErrorMessage.ToString() != "0")
                     Status = 1;
                 IsCorrupted(_PFFHandler, out ErrorMessage);
@@ -1986,8 +1984,7 @@ namespace ObleZo
                         sValues[1] = "";
                         sValues[2] = sGuid;
                         sValues[3] = strRootPID;
-                        string sDeepValues = sFolder.ToString();
-                        sValues[4] = sDeepValues;
+                        sValues[4] = sFolder.ToString();
                         sValues[5] = sDisplayName;
                         sValues[6] = sContainerClass;
                         objClsMain.AddFoldersToTreeTable(ref sValues, "", "", "");
