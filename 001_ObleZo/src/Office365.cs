@@ -665,10 +665,9 @@ namespace ObleZo
 
         static ExchangeVersion GetExchangeVersion(string sExchangeVersion)
         {
-            // Unknown, misspelled or null names fall back to Exchange2010_SP1, and the first
-            // assignment is always overwritten. Names must match exactly, case included.
-            ExchangeVersion exchVersion = ExchangeVersion.Exchange2007_SP1;
-            exchVersion = ExchangeVersion.Exchange2010_SP1;
+            // Unknown, misspelled or null names fall back to Exchange2010_SP1. Names must match
+            // exactly, case included.
+            ExchangeVersion exchVersion = ExchangeVersion.Exchange2010_SP1;
             switch (sExchangeVersion)
             {
                 case "Exchange2007_SP1":
@@ -730,10 +729,7 @@ namespace ObleZo
                 else if (ClsData.OFFICE365_LIVEEXCHANGE == "LIVE")
                 {
 
-                    // This initial value is always replaced by GetExchangeVersion.
-                    ExchangeVersion exchVersion = ExchangeVersion.Exchange2010_SP2;
-
-                    exchVersion = GetExchangeVersion(ClsData.OFFICE365_EXCH_VER);
+                    ExchangeVersion exchVersion = GetExchangeVersion(ClsData.OFFICE365_EXCH_VER);
 
                     service_local = new ExchangeService(exchVersion);
                     service_local.UseDefaultCredentials = false;
