@@ -698,20 +698,15 @@ namespace ObleZo
             // service.
             try
             {
-                String m_strAdminPerson;
-                String m_strsuppmailbox;
-
-                m_strAdminPerson = adminimpersonation;
-                m_strsuppmailbox = uploadmailbox;
                 Security();
 
                 if (ClsData.OFFICE365_LIVEEXCHANGE == "365")
                 {
                     // The parameterless constructor requests the library's default server version.
                     service_local = new ExchangeService();
-                    service_local.Credentials = new WebCredentials(m_strAdminPerson, password);
+                    service_local.Credentials = new WebCredentials(adminimpersonation, password);
                     service_local.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
-                    gpmailbox_local = new Mailbox(m_strsuppmailbox);
+                    gpmailbox_local = new Mailbox(uploadmailbox);
 
                     try
                     {
@@ -733,9 +728,9 @@ namespace ObleZo
 
                     service_local = new ExchangeService(exchVersion);
                     service_local.UseDefaultCredentials = false;
-                    service_local.Credentials = new WebCredentials(m_strAdminPerson, password);
+                    service_local.Credentials = new WebCredentials(adminimpersonation, password);
                     service_local.Url = new Uri("https://" + sDomain + "/EWS/Exchange.asmx");
-                    gpmailbox_local = new Mailbox(m_strsuppmailbox);
+                    gpmailbox_local = new Mailbox(uploadmailbox);
 
                     try
                     {
