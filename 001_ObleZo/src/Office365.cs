@@ -66,7 +66,7 @@ namespace ObleZo
                 }
                 // Set before Save so the property goes out with the create request. Every uploaded
                 // mail gets the value 1.
-                ExtendedPropertyDefinition PidTagMessageFlagsProp = new ExtendedPropertyDefinition(3591, MapiPropertyType.Integer);
+                ExtendedPropertyDefinition PidTagMessageFlagsProp = new ExtendedPropertyDefinition(0x0E07, MapiPropertyType.Integer);
 
                 // Set the property on the e-mail message.
                 emailMessage.SetExtendedProperty(PidTagMessageFlagsProp, 1);
