@@ -24,7 +24,6 @@ namespace ObleZo
         {
             try
             {
-                string sTableName = TableName;
                 Hashtable hashMsg = new Hashtable();
                 string[] sProps = Util.GetFoldersSummary(bVersion);
                 List<Func<Microsoft.Isam.Esent.Interop.JET_SESID, Microsoft.Isam.Esent.Interop.JET_TABLEID, string>> columnNames = new List<Func<Microsoft.Isam.Esent.Interop.JET_SESID, Microsoft.Isam.Esent.Interop.JET_TABLEID, string>>();
@@ -38,12 +37,12 @@ namespace ObleZo
                 Hashtable colnHash = new Hashtable();
                 // SetColumnNames fills columnNames, objInd and colnHash through ref, and colnHash
                 // is then handed on to the reader.
-                ClsData.SetColumnNames(sesid, objClsdb.dbDbid, sTableName, sProps, ref columnNames, ref objInd, ref colnHash, false);
+                ClsData.SetColumnNames(sesid, objClsdb.dbDbid, TableName, sProps, ref columnNames, ref objInd, ref colnHash, false);
                 // When none of the summary properties resolve to a column, nothing is read and the
                 // method returns without a message.
                 if (columnNames.Count > 0)
                 {
-                    ClsData.GetFoldersViewNoRedemption(ref objClsdb, sTableName, sSelectedFldID, columnNames, bVersion, bWritePst, ref objPstFolder, RecordCountVal, ref sPstFileName, sBodyTableName, sAttachmentTable, sMbNum, sFolderPath, ref colnHash, progressDialog, LoadProgressDialog, objLstViewMail, objImageList, sFldType, sCloseClientFile, sSocketFldData);
+                    ClsData.GetFoldersViewNoRedemption(ref objClsdb, TableName, sSelectedFldID, columnNames, bVersion, bWritePst, ref objPstFolder, RecordCountVal, ref sPstFileName, sBodyTableName, sAttachmentTable, sMbNum, sFolderPath, ref colnHash, progressDialog, LoadProgressDialog, objLstViewMail, objImageList, sFldType, sCloseClientFile, sSocketFldData);
                 }
             }
             catch (Exception ex)
