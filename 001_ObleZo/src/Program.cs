@@ -75,7 +75,7 @@ namespace ObleZo
         static void Main()
         {
             Application.SetCompatibleTextRenderingDefault(false);
-            bool Mismatch = false;
+            bool bMoved = false;
 
             String systemType = Convert.ToString(Util.getOSArchitecture()).Trim();
             String verEsentInPlace = Util.ReadTxtFile(Util.FormatFolderPath(Application.StartupPath) + "startesent.dat", Encoding.UTF8);
@@ -95,35 +95,35 @@ namespace ObleZo
                     // target name is free before the present file is moved onto it.
                     if (File.Exists(Util.FormatFolderPath(Application.StartupPath) + "esent32.dll"))
                     {
-                        Mismatch = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent.dll",
+                        bMoved = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent.dll",
                                                  Util.FormatFolderPath(Application.StartupPath) + "esent64.dll");
 
                         // The second move happens only if the first succeeded. If the second move
                         // fails, esent.dll is left missing and the flag still reads "RENAME", so
                         // the next start retries the swap.
-                        if (Mismatch)
+                        if (bMoved)
                         {
-                            Mismatch = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent32.dll",
+                            bMoved = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent32.dll",
                                                      Util.FormatFolderPath(Application.StartupPath) + "esent.dll");
                         }
 
-                        if (Mismatch)
+                        if (bMoved)
                         {
                             Util.WriteTxtFile(Util.FormatFolderPath(Application.StartupPath) + "startesent.dat", "RENDONE", Encoding.UTF8);
                         }
                     }
                     else if (File.Exists(Util.FormatFolderPath(Application.StartupPath) + "esent64.dll"))
                     {
-                        Mismatch = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent.dll",
+                        bMoved = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent.dll",
                                                  Util.FormatFolderPath(Application.StartupPath) + "esent32.dll");
 
-                        if (Mismatch)
+                        if (bMoved)
                         {
-                            Mismatch = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent64.dll",
+                            bMoved = Util.MoveFile(Util.FormatFolderPath(Application.StartupPath) + "esent64.dll",
                                                      Util.FormatFolderPath(Application.StartupPath) + "esent.dll");
                         }
 
-                        if (Mismatch)
+                        if (bMoved)
                         {
                             Util.WriteTxtFile(Util.FormatFolderPath(Application.StartupPath) + "startesent.dat", "RENDONE", Encoding.UTF8);
                         }
