@@ -66,7 +66,7 @@ namespace ObleZo
                 }
                 // Set before Save so the property goes out with the create request. Every uploaded
                 // mail gets the value 1.
-                ExtendedPropertyDefinition PidTagMessageFlagsProp = new ExtendedPropertyDefinition(3591, MapiPropertyType.Integer);
+                ExtendedPropertyDefinition PidTagMessageFlagsProp = new ExtendedPropertyDefinition(0x0E07, MapiPropertyType.Integer);
 
                 // Set the property on the e-mail message.
                 emailMessage.SetExtendedProperty(PidTagMessageFlagsProp, 1);
@@ -665,10 +665,9 @@ namespace ObleZo
 
         static ExchangeVersion GetExchangeVersion(string sExchangeVersion)
         {
-            // Unknown, misspelled or null names fall back to Exchange2010_SP1, and the first
-            // assignment is always overwritten. Names must match exactly, case included.
-            ExchangeVersion exchVersion = ExchangeVersion.Exchange2007_SP1;
-            exchVersion = ExchangeVersion.Exchange2010_SP1;
+            // Unknown, misspelled or null names fall back to Exchange2010_SP1. Names must match
+            // exactly, case included.
+            ExchangeVersion exchVersion = ExchangeVersion.Exchange2010_SP1;
             switch (sExchangeVersion)
             {
                 case "Exchange2007_SP1":
@@ -699,20 +698,15 @@ namespace ObleZo
             // service.
             try
             {
-                String m_strAdminPerson;
-                String m_strsuppmailbox;
-
-                m_strAdminPerson = adminimpersonation;
-                m_strsuppmailbox = uploadmailbox;
                 Security();
 
                 if (ClsData.OFFICE365_LIVEEXCHANGE == "365")
                 {
                     // The parameterless constructor requests the library's default server version.
                     service_local = new ExchangeService();
-                    service_local.Credentials = new WebCredentials(m_strAdminPerson, password);
+                    service_local.Credentials = new WebCredentials(adminimpersonation, password);
                     service_local.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
-                    gpmailbox_local = new Mailbox(m_strsuppmailbox);
+                    gpmailbox_local = new Mailbox(uploadmailbox);
 
                     try
                     {
@@ -730,16 +724,13 @@ namespace ObleZo
                 else if (ClsData.OFFICE365_LIVEEXCHANGE == "LIVE")
                 {
 
-                    // This initial value is always replaced by GetExchangeVersion.
-                    ExchangeVersion exchVersion = ExchangeVersion.Exchange2010_SP2;
-
-                    exchVersion = GetExchangeVersion(ClsData.OFFICE365_EXCH_VER);
+                    ExchangeVersion exchVersion = GetExchangeVersion(ClsData.OFFICE365_EXCH_VER);
 
                     service_local = new ExchangeService(exchVersion);
                     service_local.UseDefaultCredentials = false;
-                    service_local.Credentials = new WebCredentials(m_strAdminPerson, password);
+                    service_local.Credentials = new WebCredentials(adminimpersonation, password);
                     service_local.Url = new Uri("https://" + sDomain + "/EWS/Exchange.asmx");
-                    gpmailbox_local = new Mailbox(m_strsuppmailbox);
+                    gpmailbox_local = new Mailbox(uploadmailbox);
 
                     try
                     {

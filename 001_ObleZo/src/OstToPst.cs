@@ -465,8 +465,7 @@ namespace ObleZo
         {
             IntPtr ErrorMessage = new IntPtr();
 
-            Int64 returnValue = (Int64)AttachmentSeekOffset(ItemHandler, Offset, (Int32)Whence, out ErrorMessage);
-            return returnValue;
+            return (Int64)AttachmentSeekOffset(ItemHandler, Offset, (Int32)Whence, out ErrorMessage);
         }
 
         /// <summary>
@@ -524,15 +523,15 @@ namespace ObleZo
                 uint dwBytesToRead = 1024;
                 uint dwTotalBytesToRead = GetSizeOST(ItemHandler);
 
-                long totalReadlong = 0;
+                long seekResult = 0;
 
 
                 // The read position is rewound to offset 0 before reading, so a handle that was
                 // read earlier still saves from the start. A result of -1 skips the read loop
                 // entirely.
-                totalReadlong = OstToPst.Seek(ItemHandler, 0, OstToPst.SeekStyle.SetOffset);
+                seekResult = OstToPst.Seek(ItemHandler, 0, OstToPst.SeekStyle.SetOffset);
 
-                if (totalReadlong != -1)
+                if (seekResult != -1)
                 {
                     while (dwTotalBytesRead < dwTotalBytesToRead)
                     {
@@ -554,9 +553,9 @@ namespace ObleZo
 
                         fixed (byte* _ChunkBuffer = ChunkBuffer)
                         {
-                            IntPtr pStringValue = (IntPtr)_ChunkBuffer;
+                            IntPtr pChunkBuffer = (IntPtr)_ChunkBuffer;
 
-                            intdwBytesRead = (OstToPst.GetAttachmentData(ItemHandler, pStringValue, dwToRead, out ErrorMessage)).ToInt32();
+                            intdwBytesRead = (OstToPst.GetAttachmentData(ItemHandler, pChunkBuffer, dwToRead, out ErrorMessage)).ToInt32();
 
                             if (intdwBytesRead != -1 && fs != null)
                             {
@@ -595,9 +594,9 @@ namespace ObleZo
 
                     else if (ClsData.REDEMPTION_OBJPARAM != null && ClsData.REDEMPTION_OBJPARAM["ATTACH"] != null)
                     {
-                        string tempss = ClsData.REDEMPTION_OBJPARAM["ATTACH"].ToString();
-                        tempss = tempss + ";" + Util.FormatFolderPath(ClsData.sAppData) + sFileName;
-                        ClsData.REDEMPTION_OBJPARAM["ATTACH"] = tempss;
+                        string sAttachPaths = ClsData.REDEMPTION_OBJPARAM["ATTACH"].ToString();
+                        sAttachPaths = sAttachPaths + ";" + Util.FormatFolderPath(ClsData.sAppData) + sFileName;
+                        ClsData.REDEMPTION_OBJPARAM["ATTACH"] = sAttachPaths;
                     }
                 }
 
@@ -1016,9 +1015,9 @@ namespace ObleZo
                     
                             string sFilename = GetMapiStringValueOST(AttachmentPtr, Mapi.EntryTypes.AttachmentFilenameLong);
                             
-                            int iAttachSize = 0;
+                            int iAttachType = 0;
                             
-                            ret = OstToPst.GetAttachmentType(AttachmentPtr, out iAttachSize, out ErrorMessage1);
+                            ret = OstToPst.GetAttachmentType(AttachmentPtr, out iAttachType, out ErrorMessage1);
 
                             sAttachBuilder.Append(sFilename);
                             sAttachBuilder.Append(",");
@@ -1273,15 +1272,14 @@ namespace ObleZo
                 int cnt = 0;
                 IntPtr ErrorMessage = new IntPtr();
                 int ret = 0;
-                string cv = "";
-                cv = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageHeaders);
+                string sHeaderText = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageHeaders);
                 // The charset is cleared and then taken from the first Content-Type or charset
                 // header only. The break stops later headers from replacing it.
                 ClsData.HTMLCharSet = "";
                 ClsData.sCharSet = "";
-                if (!string.IsNullOrEmpty(cv))
+                if (!string.IsNullOrEmpty(sHeaderText))
                 {
-                    List<KeyValuePair<string, string>> headers = GetHeaders(cv);
+                    List<KeyValuePair<string, string>> headers = GetHeaders(sHeaderText);
                     foreach (KeyValuePair<string, string> headerLine in headers)
                     {
                         if (headerLine.Key.ToLower().Equals("content-type") || headerLine.Key.ToLower().Equals("charset"))
@@ -1298,10 +1296,10 @@ namespace ObleZo
                 }
 
 
-                string sSatus = GetImportance(nMsgPtr).ToString();
+                string sImportance = GetImportance(nMsgPtr).ToString();
                 string sBodyCheck = GetBodyType(nMsgPtr).ToString();
                 string sDocAtt = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageBodyCodepage);
-                string sPriority = GetReadUnRead(nMsgPtr).ToString();
+                string sReadStatus = GetReadUnRead(nMsgPtr).ToString();
                 string sSize = GetMessageSize(nMsgPtr).ToString();
 
                 string sDispName = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageSenderName);
@@ -1314,7 +1312,7 @@ namespace ObleZo
                     sFrom = sDispName;
                 string sSubject = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageSubject);
                 string sTo = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.LIBPFF_ENTRY_TYPE_MESSAGE_DISPLAY_TO);
-                cv = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageHeaders);
+                sHeaderText = GetMapiStringValueOST(nMsgPtr, Mapi.EntryTypes.MessageHeaders);
 
                 ulong vdt1 = 0,vdt2 = 0,vdt3=0;
                 IntPtr ErrorMessage1 = new IntPtr();
@@ -1335,10 +1333,9 @@ namespace ObleZo
 
                 try
                 {
-                    string eHeader = cv;
-                    if (!string.IsNullOrEmpty(eHeader))
+                    if (!string.IsNullOrEmpty(sHeaderText))
                     {
-                        List<KeyValuePair<string, string>> headers = GetHeaders(eHeader);
+                        List<KeyValuePair<string, string>> headers = GetHeaders(sHeaderText);
                         foreach (KeyValuePair<string, string> headerLine in headers)
                         {
                             if (headerLine.Key.ToLower().Equals("from"))
@@ -1447,7 +1444,7 @@ namespace ObleZo
                 if (bWritePst)
                     Util.ClearESOBLEZOPSTTable();
 
-                objClsMain.FillDataToEsobleZoTableOST(sAttachments, sSatus, sPriority, sSize, nMsgPtr.ToString(), "", sType, "", sFrom, sDispName, sSubject, vdtsent, vdtcre, vdtmodified, nMsgPtr.ToString(), sTo, sBodyCheck, "", sNodeName, bWritePst);
+                objClsMain.FillDataToEsobleZoTableOST(sAttachments, sImportance, sReadStatus, sSize, nMsgPtr.ToString(), "", sType, "", sFrom, sDispName, sSubject, vdtsent, vdtcre, vdtmodified, nMsgPtr.ToString(), sTo, sBodyCheck, "", sNodeName, bWritePst);
 
                 if (!bWritePst)
                 {
@@ -1477,20 +1474,20 @@ namespace ObleZo
                         if(Util.AvoidEmailWithMoreThan5MBBodyContent(dr2))
                             continue;
 
-                        string drSend = dr2["DTRECVD"].ToString();
-                        string drRecv = dr2["DTSENT"].ToString();
+                        string drDateRecvd = dr2["DTRECVD"].ToString();
+                        string drDateSent = dr2["DTSENT"].ToString();
                         string drModi = dr2["DTUNKNOWN"].ToString();
                         string drType = dr2["TYPE"].ToString().ToLower();
 
                         // When both the sent and received dates are empty, the modified date
                         // stands in for both. Rows still left without any date are not exported.
-                        if (string.IsNullOrEmpty(drSend) && string.IsNullOrEmpty(drRecv))
+                        if (string.IsNullOrEmpty(drDateRecvd) && string.IsNullOrEmpty(drDateSent))
                         {
-                            drSend = drModi;
-                            drRecv = drModi;
+                            drDateRecvd = drModi;
+                            drDateSent = drModi;
                         }
 
-                        if (!string.IsNullOrEmpty(drSend) || !string.IsNullOrEmpty(drRecv))
+                        if (!string.IsNullOrEmpty(drDateRecvd) || !string.IsNullOrEmpty(drDateSent))
                         {
                             string drSubj = "";
                             if (string.IsNullOrEmpty(drSubj))
@@ -1502,23 +1499,23 @@ namespace ObleZo
                                 drSubj = drSubj + " " + dr2["SUBJECT"].ToString();
                             }
 
-                            string sym = dr2["DOMAINMAIL"].ToString();
+                            string sDomainMail = dr2["DOMAINMAIL"].ToString();
 
                             // A missing message id gets a new GUID in angle brackets. An id with
                             // an opening '<' but no closing '>' is closed.
-                            if (string.IsNullOrEmpty(sym))
+                            if (string.IsNullOrEmpty(sDomainMail))
                             {
-                                sym = "<" + System.Guid.NewGuid().ToString() + ">";
+                                sDomainMail = "<" + System.Guid.NewGuid().ToString() + ">";
                             }
-                            else if (sym.StartsWith("<") && (!sym.EndsWith(">")))
+                            else if (sDomainMail.StartsWith("<") && (!sDomainMail.EndsWith(">")))
                             {
-                                sym = sym + ">";
+                                sDomainMail = sDomainMail + ">";
                             }
                             
 
                             bool bExclu = false;
 
-                            ClsData.IncludeExcludeMails(drRecv, drSubj, ref bExclu);
+                            ClsData.IncludeExcludeMails(drDateSent, drSubj, ref bExclu);
 
                             if (bExclu)
                             {
@@ -1536,7 +1533,7 @@ namespace ObleZo
                                 sFlPath = sFlPath.Trim(new char[] { '\\' });
 
 
-                                Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "DOMAINMAIL", sym);
+                                Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "DOMAINMAIL", sDomainMail);
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "FOLDPATH", sFlPath);
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "COMPLETEPATH", sFolderPath);
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "FOLDTYPE", sFldType);
@@ -1581,7 +1578,7 @@ namespace ObleZo
                                 drSubj = string.Empty;
 
                                 Util.AddItemsReadItemsfromHashTable(true, ref ClsData.REDEMPTION_OBJPARAM, true, "SPLITSIZE", ClsData.nPstSplitSize.ToString());
-                                ClsData.AssignMailContactCalPropertiesNoRedmp(dr2,ref drSend,ref drRecv,sFlPath,out sFlPath,out drSubj,out drType);
+                                ClsData.AssignMailContactCalPropertiesNoRedmp(dr2,ref drDateRecvd,ref drDateSent,sFlPath,out sFlPath,out drSubj,out drType);
 
 
                                 // Once the trial counter reaches MAX_DEMO_MAIL_CNT, the export
@@ -1616,7 +1613,7 @@ namespace ObleZo
                                     break;
                                 }
 
-                                string sStatus1 = GetWriteDataNoRedmpOST(nMsgPtr, ref ClsData.REDEMPTION_OBJPARAM, sType, drSubj, drRecv, drSend, ref HSH_CONTACT_OST);
+                                string sStatus1 = GetWriteDataNoRedmpOST(nMsgPtr, ref ClsData.REDEMPTION_OBJPARAM, sType, drSubj, drDateSent, drDateRecvd, ref HSH_CONTACT_OST);
 
                                 // Only items that were not excluded by the attachment filter count
                                 // toward the exported total and the trial counter.
@@ -1867,16 +1864,16 @@ namespace ObleZo
                         GetNumberOfSubfolders(subFoldersPtr, out subsubFolderCount, out ErrorMessage1);
                         uint ecnt1 = 0;
                         GetItemType(subFoldersPtr, out ecnt1, out ErrorMessage1);
-                        string Folluname1 = GetMapiStringValueOST(subFoldersPtr, Mapi.EntryTypes.ContainerClass);
+                        string sContainerClass = GetMapiStringValueOST(subFoldersPtr, Mapi.EntryTypes.ContainerClass);
 
                         if (subsubFolderCount > 0)
                         {
                             GetSubfoldersValuesOST(subFoldersPtr, sguid);
                         }
 
-                        if (Folluname1 == null)
+                        if (sContainerClass == null)
                         {
-                            Folluname1 = "IPF.Note";
+                            sContainerClass = "IPF.Note";
                         }
 
                         string[] sValues = new string[7];
@@ -1886,7 +1883,7 @@ namespace ObleZo
                         sValues[3] = PID;
                         sValues[4] = subFoldersPtr.ToString();
                         sValues[5] = subFolder;
-                        sValues[6] = Folluname1;
+                        sValues[6] = sContainerClass;
 
                         objClsMain.AddFoldersToTreeTable(ref sValues, "", "", "");
                     }
@@ -1912,7 +1909,7 @@ namespace ObleZo
         {
 
             ClsMain objClsMain = new ClsMain();
-            bool Status1 = false;
+            bool bRootNodeAdded = false;
             bool bSubFolderAdded = false;
             string strRootPID = Guid.NewGuid().ToString();
             string strRootPIDKey = "0000000000000000000000000000000000000000000000000000";
@@ -1920,8 +1917,7 @@ namespace ObleZo
             int Status = 0;
             try
             {
-                IntPtr unused1 = new IntPtr();
-                String FilePath = filename;
+                IntPtr ErrorMessage = new IntPtr();
                 string WorkFileName = Util.GetFileNameFolderPath(filename);
                 // The extension is removed from the file name for the root label. A leading dot at
                 // position 0 is kept.
@@ -1930,46 +1926,46 @@ namespace ObleZo
                 {
                     WorkFileName = WorkFileName.Substring(0, pos);
                 }
-                CheckFileSignature(FilePath, out unused1);
+                CheckFileSignature(filename, out ErrorMessage);
 
-                Initialize(out _PFFHandler, out unused1);
+                Initialize(out _PFFHandler, out ErrorMessage);
 
-                OpenFile(_PFFHandler, FilePath, 1, out unused1);
-                if (unused1.ToString() != "0")
+                OpenFile(_PFFHandler, filename, 1, out ErrorMessage);
+                if (ErrorMessage.ToString() != "0")
                     Status = 1;
-                IsCorrupted(_PFFHandler, out unused1);
+                IsCorrupted(_PFFHandler, out ErrorMessage);
 
                 IntPtr RootFolder = new IntPtr();
-                GetRootFolder(_PFFHandler, out RootFolder, out unused1);
+                GetRootFolder(_PFFHandler, out RootFolder, out ErrorMessage);
 
                 int ccnt = 0;
-                GetNumberOfSubfolders(RootFolder, out ccnt, out unused1);
+                GetNumberOfSubfolders(RootFolder, out ccnt, out ErrorMessage);
                 for (int i = 0; i < ccnt; i++)
                 {
                     String sGuid = System.Guid.NewGuid().ToString();
 
                     IntPtr sFolder = new IntPtr();
-                    GetSubfolder(RootFolder, i, out sFolder, out unused1);
+                    GetSubfolder(RootFolder, i, out sFolder, out ErrorMessage);
                     int ncount = 0;
-                    GetNumberOfSubfolders(sFolder, out ncount, out unused1);
+                    GetNumberOfSubfolders(sFolder, out ncount, out ErrorMessage);
                     _ItemHandler = sFolder;
-                    string sReadStatus1 = GetMapiStringValueOST(sFolder, Mapi.EntryTypes.DisplayName);
+                    string sDisplayName = GetMapiStringValueOST(sFolder, Mapi.EntryTypes.DisplayName);
                     if (ncount > 0)
                     {
                         GetSubfoldersValuesOST(sFolder, sGuid);
                     }
 
-                    string FolderName1 = GetMapiStringValueOST(sFolder, Mapi.EntryTypes.ContainerClass);
+                    string sContainerClass = GetMapiStringValueOST(sFolder, Mapi.EntryTypes.ContainerClass);
 
-                    if (FolderName1 == null)
+                    if (sContainerClass == null)
                     {
-                        FolderName1 = "IPF.Note";
+                        sContainerClass = "IPF.Note";
                     }
 
                     // The first top-level subfolder also adds the root node keyed by strRootPIDKey
                     // and named after the file. Every top-level subfolder is attached under
                     // strRootPID.
-                    if (!Status1)
+                    if (!bRootNodeAdded)
                     {
                         string[] sValues = new string[7];
                         sValues[0] = "";
@@ -1980,7 +1976,7 @@ namespace ObleZo
                         sValues[5] = "";
                         sValues[6] = "";
                         objClsMain.AddFoldersToTreeTable(ref sValues, "", "", WorkFileName);
-                        Status1 = true;
+                        bRootNodeAdded = true;
                     }
                     {
                         string[] sValues = new string[7];
@@ -1988,10 +1984,9 @@ namespace ObleZo
                         sValues[1] = "";
                         sValues[2] = sGuid;
                         sValues[3] = strRootPID;
-                        string sDeepValues = sFolder.ToString();
-                        sValues[4] = sDeepValues;
-                        sValues[5] = sReadStatus1;
-                        sValues[6] = FolderName1;
+                        sValues[4] = sFolder.ToString();
+                        sValues[5] = sDisplayName;
+                        sValues[6] = sContainerClass;
                         objClsMain.AddFoldersToTreeTable(ref sValues, "", "", "");
                         bSubFolderAdded = true;
                     }
