@@ -133,7 +133,7 @@ namespace ObleZo
             this.btnOSTFile.Text = "Browse";
             this.toolTips.SetToolTip(this.btnOSTFile, "Browse for OST file");
             this.btnOSTFile.UseVisualStyleBackColor = false;
-            this.btnOSTFile.Click += new System.EventHandler(this.btnEDBFile_Click);
+            this.btnOSTFile.Click += new System.EventHandler(this.btnOSTFile_Click);
             // 
             // txtOSTPath
             // 

@@ -468,7 +468,7 @@ namespace ObleZo
         /// This handler is wired to btnOSTFile, and it fills txtOSTPath. The extension test is
         /// case-insensitive and accepts .ost or .nst. A rejected file leaves the box unchanged.
         /// </summary>
-        private void btnEDBFile_Click(object sender, EventArgs e)
+        private void btnOSTFile_Click(object sender, EventArgs e)
         {
             try
             {
