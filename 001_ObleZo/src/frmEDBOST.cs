@@ -480,7 +480,6 @@ namespace ObleZo
                     if ((opf.FileName.ToLower().EndsWith(".ost")) || (opf.FileName.ToLower().EndsWith(".nst")))
                     {
                         txtOSTPath.Text = opf.FileName.ToString();
-                        string str = txtOSTPath.Text;
                     }
                     else
                     {
@@ -508,7 +507,6 @@ namespace ObleZo
                     if ((opf.FileName.ToLower().EndsWith(".pst")))
                     {
                         txtPSTPath.Text = opf.FileName.ToString();
-                        string str = txtPSTPath.Text;
                     }
                     else
                     {
