@@ -168,12 +168,12 @@ namespace ObleZo
         private void frmChooseDB_Paint(object sender, PaintEventArgs e)
         {
             Rectangle clientRec = new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height);
-            SolidBrush redbrush;
+            SolidBrush backBrush;
             if (clientRec.Width > 0 && clientRec.Height > 0)
             {
-                redbrush = new SolidBrush(System.Drawing.Color.AliceBlue);
-                e.Graphics.FillRectangle(redbrush, clientRec);
-                redbrush.Dispose();
+                backBrush = new SolidBrush(System.Drawing.Color.AliceBlue);
+                e.Graphics.FillRectangle(backBrush, clientRec);
+                backBrush.Dispose();
             }
 
             Rectangle fileBottom = new Rectangle(0, this.Height - 1, this.Width, 4);
