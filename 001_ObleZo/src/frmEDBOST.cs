@@ -468,7 +468,7 @@ namespace ObleZo
         /// This handler is wired to btnOSTFile, and it fills txtOSTPath. The extension test is
         /// case-insensitive and accepts .ost or .nst. A rejected file leaves the box unchanged.
         /// </summary>
-        private void btnEDBFile_Click(object sender, EventArgs e)
+        private void btnOSTFile_Click(object sender, EventArgs e)
         {
             try
             {
@@ -480,7 +480,6 @@ namespace ObleZo
                     if ((opf.FileName.ToLower().EndsWith(".ost")) || (opf.FileName.ToLower().EndsWith(".nst")))
                     {
                         txtOSTPath.Text = opf.FileName.ToString();
-                        string str = txtOSTPath.Text;
                     }
                     else
                     {
@@ -508,7 +507,6 @@ namespace ObleZo
                     if ((opf.FileName.ToLower().EndsWith(".pst")))
                     {
                         txtPSTPath.Text = opf.FileName.ToString();
-                        string str = txtPSTPath.Text;
                     }
                     else
                     {
