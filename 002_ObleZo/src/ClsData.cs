@@ -663,7 +663,7 @@ namespace ObleZo
 
                                 bEnterToNew = true;
 
-                                nLiveOffice365 = 0;
+                                nLiveOffice365 = (int)enumLiveOffice365.SERVERLESS;
                                 sMailboxLiveOffice365 = "";
                                 PrvMailboxFolderPath = "";
                                 PrvMailboxname = "";
@@ -706,12 +706,12 @@ namespace ObleZo
                                     Util.WriteTxtFile(Util.FormatFolderPath(sAppDataVar) + @"success",
                                         "");
 
-                                    // A connect error drops back to mode 0, so the later write
+                                    // A connect error drops back to SERVERLESS, so the later write
                                     // step does not try to upload.
                                     if (!string.IsNullOrEmpty(sOffice365ErrorDesc))
                                     {
                                         Util.WriteTrace("Error while connecting Mailbox :" + sMailboxLiveOffice365 + ". Description: " + sOffice365ErrorDesc);
-                                        nLiveOffice365 = 0;
+                                        nLiveOffice365 = (int)enumLiveOffice365.SERVERLESS;
                                     }
                                     else if (DATPath[DATPath.Length - 2].Contains("365FROMCLIENT"))
                                     {
@@ -746,7 +746,7 @@ namespace ObleZo
                                 TOTAL_MAILS_EXPORTED = 0;
                                 bEnterToNew = false;
 
-                                nLiveOffice365 = 0;
+                                nLiveOffice365 = (int)enumLiveOffice365.SERVERLESS;
                                 sMailboxLiveOffice365 = "";
                                 sCloseClientFile = "";
 
