@@ -1593,7 +1593,7 @@ namespace ObleZo
                                                 rootfoldername,
                                                 nLiveOffice365);
 
-                                        string sbook = string.Empty;
+                                        string sSubject = string.Empty;
                                         string sAttStat = "";
 
                                         AssignMailContactCalProperties(
@@ -1607,7 +1607,7 @@ namespace ObleZo
                                                     ref objTasks,
                                                     rootfoldername,
                                                     ref objFldItems,
-                                                    ref sbook,
+                                                    ref sSubject,
                                                     ref sAttStat,
                                                     ref obj365Mail,
                                                     ref obj365Contact,
@@ -1619,7 +1619,7 @@ namespace ObleZo
                                             );
 
                                         //write data to the corresponding PST folder
-                                        GetWriteData(ref objMail, ref objContact, ref objContactgrp, ref objCalendar, ref objTasks, ref HashWriteDetails, sType, sbook, sDateSent, sDateRecvd, rootfoldername, sMailboxLiveOffice365, nLiveOffice365,
+                                        GetWriteData(ref objMail, ref objContact, ref objContactgrp, ref objCalendar, ref objTasks, ref HashWriteDetails, sType, sSubject, sDateSent, sDateRecvd, rootfoldername, sMailboxLiveOffice365, nLiveOffice365,
                                                         sFoldPath, sFldType, sType, ref obj365Mail, ref obj365Contact, ref obj365Contactgrp, ref obj365Calendar, ref obj365Tasks);
                                         #endregion
 
