@@ -1349,9 +1349,7 @@ namespace ObleZo
 
                                     #region Caliculate PST file size
 
-                                    string sPRC = string.Empty;
-
-                                    sPRC = Util.AddItemsReadItemsfromHashTable(
+                                    string sPRC = Util.AddItemsReadItemsfromHashTable(
                                                 false,
                                                 ref REDEMPTION_OBJPARAM,
                                                 true,
