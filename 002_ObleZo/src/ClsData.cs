@@ -629,7 +629,7 @@ namespace ObleZo
                         // The message is split on "::" with empty entries removed. For example,
                         // "PST_MB_FOLDER_TYPE::loc::box::path::..." gives
                         // ["PST_MB_FOLDER_TYPE","loc","box","path",...].
-                        string[] DATPath = sMsgFromClient.Split(new string[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] MsgParts = sMsgFromClient.Split(new string[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
 
                         FileData[] dirs = null;
                         if (!string.IsNullOrEmpty(MailFolderPath) && Directory.Exists(MailFolderPath))
@@ -640,12 +640,12 @@ namespace ObleZo
                         // Control messages have the form "DATPATH::...::NEW" or
                         // "DATPATH::...::END" and need at least three parts. The second-to-last
                         // part names the target (365FROMCLIENT, LIVEFROMCLIENT or another).
-                        if (DATPath.Length >= 3 && DATPath[0].Contains("DATPATH") && (DATPath[DATPath.Length - 1].Contains("NEW") || DATPath[DATPath.Length - 1].Contains("END")))
+                        if (MsgParts.Length >= 3 && MsgParts[0].Contains("DATPATH") && (MsgParts[MsgParts.Length - 1].Contains("NEW") || MsgParts[MsgParts.Length - 1].Contains("END")))
                         {
                             #region Delete & Start New Export
                             // bEnterToNew makes a repeated NEW message reset state only once per
                             // mailbox. It is cleared again by END or by start.opr.
-                            if (DATPath[DATPath.Length - 1] == "NEW" && !bEnterToNew)
+                            if (MsgParts[MsgParts.Length - 1] == "NEW" && !bEnterToNew)
                             {
                                 #region New MailBox chosen to export mails
                                 // It indicates that a new Mailbox is chosen
@@ -683,12 +683,12 @@ namespace ObleZo
                                 #endregion
 
                                 // OFFICE365 or LIVEXCHANGE
-                                if (DATPath[DATPath.Length - 2].Contains("365FROMCLIENT")
-                                    || DATPath[DATPath.Length - 2].Contains("LIVEFROMCLIENT")
+                                if (MsgParts[MsgParts.Length - 2].Contains("365FROMCLIENT")
+                                    || MsgParts[MsgParts.Length - 2].Contains("LIVEFROMCLIENT")
                                     )
                                 {
                                     sOffice365ErrorDesc = "";
-                                    OFFICE365_LIVEEXCHANGE = DATPath[DATPath.Length - 2];
+                                    OFFICE365_LIVEEXCHANGE = MsgParts[MsgParts.Length - 2];
 
                                     if (DEBUG_APPLICATION)
                                     {
@@ -713,18 +713,18 @@ namespace ObleZo
                                         Util.WriteTrace("Error while connecting Mailbox :" + sMailboxLiveOffice365 + ". Description: " + sOffice365ErrorDesc);
                                         nLiveOffice365 = (int)enumLiveOffice365.SERVERLESS;
                                     }
-                                    else if (DATPath[DATPath.Length - 2].Contains("365FROMCLIENT"))
+                                    else if (MsgParts[MsgParts.Length - 2].Contains("365FROMCLIENT"))
                                     {
                                         nLiveOffice365 = (int)enumLiveOffice365.OFFICE365;
                                     }
-                                    else if (DATPath[DATPath.Length - 2].Contains("LIVEFROMCLIENT"))
+                                    else if (MsgParts[MsgParts.Length - 2].Contains("LIVEFROMCLIENT"))
                                     {
                                         nLiveOffice365 = (int)enumLiveOffice365.LIVEEXCHANGE;
                                     }
                                 }
                                 #endregion
                             }
-                            else if (DATPath[DATPath.Length - 1] == "END")
+                            else if (MsgParts[MsgParts.Length - 1] == "END")
                             {
                                 #region Close All files and delete .PST file
                                 NewMailboxExport = false;
@@ -764,13 +764,13 @@ namespace ObleZo
                         else
                         {
                             #region Set string variables from records
-                            if (DATPath.Length >= 2 && DATPath[0].Contains("PST_MB_FOLDER_TYPE") && !string.IsNullOrEmpty(MailFolderPath))
+                            if (MsgParts.Length >= 2 && MsgParts[0].Contains("PST_MB_FOLDER_TYPE") && !string.IsNullOrEmpty(MailFolderPath))
                             {
                                 ReadAndSetFolderDetails(ref sMailboxName, ref sMailboxFolderPath, ref sPSTLocation, ref sType, ref bExportToPst,
                                         ref sMailboxLiveOffice365, ref nLiveOffice365, ref sCloseClientFile,
-                                        DATPath);
+                                        MsgParts);
                             }
-                            else if (dirs != null && DATPath.Length <= 2 && dirs.Length > 0
+                            else if (dirs != null && MsgParts.Length <= 2 && dirs.Length > 0
                                 && !string.IsNullOrEmpty(MailFolderPath))
                             {
                                 bExportToPst = true;
