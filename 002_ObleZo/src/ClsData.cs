@@ -493,7 +493,7 @@ namespace ObleZo
                 string sVersion = string.Empty;
                 string DomainName = string.Empty;
 
-                string[] ArrPassXmlVar;
+                string[] ArrProfileParts;
 
                 if (sOffExch.Contains("365FROMCLIENT"))
                 {
@@ -510,24 +510,24 @@ namespace ObleZo
                         // The profile field may hold "name##@@##version##@@##domain". Missing
                         // parts become empty strings. For example, "a##@@##2010" gives name "a",
                         // version "2010" and domain "".
-                        ArrPassXmlVar = sProfileName.Split(new string[] { "##@@##" }, StringSplitOptions.RemoveEmptyEntries);
+                        ArrProfileParts = sProfileName.Split(new string[] { "##@@##" }, StringSplitOptions.RemoveEmptyEntries);
 
-                        if (ArrPassXmlVar.Length >= 2)
+                        if (ArrProfileParts.Length >= 2)
                         {
-                            sProfileName = ArrPassXmlVar[0];
-                            sVersion = ArrPassXmlVar[1];
-                            if (ArrPassXmlVar.Length >= 3)
+                            sProfileName = ArrProfileParts[0];
+                            sVersion = ArrProfileParts[1];
+                            if (ArrProfileParts.Length >= 3)
                             {
-                                DomainName = ArrPassXmlVar[2];
+                                DomainName = ArrProfileParts[2];
                             }
                             else
                             {
                                 DomainName = "";
                             }
                         }
-                        else if (ArrPassXmlVar.Length == 1)
+                        else if (ArrProfileParts.Length == 1)
                         {
-                            sProfileName = ArrPassXmlVar[0];
+                            sProfileName = ArrProfileParts[0];
                             sVersion = "";
                             DomainName = "";
                         }
