@@ -493,7 +493,7 @@ namespace ObleZo
                 string sVersion = string.Empty;
                 string DomainName = string.Empty;
 
-                string[] ArrPassXmlVar;
+                string[] ArrProfileParts;
 
                 if (sOffExch.Contains("365FROMCLIENT"))
                 {
@@ -510,24 +510,24 @@ namespace ObleZo
                         // The profile field may hold "name##@@##version##@@##domain". Missing
                         // parts become empty strings. For example, "a##@@##2010" gives name "a",
                         // version "2010" and domain "".
-                        ArrPassXmlVar = sProfileName.Split(new string[] { "##@@##" }, StringSplitOptions.RemoveEmptyEntries);
+                        ArrProfileParts = sProfileName.Split(new string[] { "##@@##" }, StringSplitOptions.RemoveEmptyEntries);
 
-                        if (ArrPassXmlVar.Length >= 2)
+                        if (ArrProfileParts.Length >= 2)
                         {
-                            sProfileName = ArrPassXmlVar[0];
-                            sVersion = ArrPassXmlVar[1];
-                            if (ArrPassXmlVar.Length >= 3)
+                            sProfileName = ArrProfileParts[0];
+                            sVersion = ArrProfileParts[1];
+                            if (ArrProfileParts.Length >= 3)
                             {
-                                DomainName = ArrPassXmlVar[2];
+                                DomainName = ArrProfileParts[2];
                             }
                             else
                             {
                                 DomainName = "";
                             }
                         }
-                        else if (ArrPassXmlVar.Length == 1)
+                        else if (ArrProfileParts.Length == 1)
                         {
-                            sProfileName = ArrPassXmlVar[0];
+                            sProfileName = ArrProfileParts[0];
                             sVersion = "";
                             DomainName = "";
                         }
@@ -629,7 +629,7 @@ namespace ObleZo
                         // The message is split on "::" with empty entries removed. For example,
                         // "PST_MB_FOLDER_TYPE::loc::box::path::..." gives
                         // ["PST_MB_FOLDER_TYPE","loc","box","path",...].
-                        string[] DATPath = sMsgFromClient.Split(new string[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] MsgParts = sMsgFromClient.Split(new string[] { "::" }, StringSplitOptions.RemoveEmptyEntries);
 
                         FileData[] dirs = null;
                         if (!string.IsNullOrEmpty(MailFolderPath) && Directory.Exists(MailFolderPath))
@@ -640,12 +640,12 @@ namespace ObleZo
                         // Control messages have the form "DATPATH::...::NEW" or
                         // "DATPATH::...::END" and need at least three parts. The second-to-last
                         // part names the target (365FROMCLIENT, LIVEFROMCLIENT or another).
-                        if (DATPath.Length >= 3 && DATPath[0].Contains("DATPATH") && (DATPath[DATPath.Length - 1].Contains("NEW") || DATPath[DATPath.Length - 1].Contains("END")))
+                        if (MsgParts.Length >= 3 && MsgParts[0].Contains("DATPATH") && (MsgParts[MsgParts.Length - 1].Contains("NEW") || MsgParts[MsgParts.Length - 1].Contains("END")))
                         {
                             #region Delete & Start New Export
                             // bEnterToNew makes a repeated NEW message reset state only once per
                             // mailbox. It is cleared again by END or by start.opr.
-                            if (DATPath[DATPath.Length - 1] == "NEW" && !bEnterToNew)
+                            if (MsgParts[MsgParts.Length - 1] == "NEW" && !bEnterToNew)
                             {
                                 #region New MailBox chosen to export mails
                                 // It indicates that a new Mailbox is chosen
@@ -663,7 +663,7 @@ namespace ObleZo
 
                                 bEnterToNew = true;
 
-                                nLiveOffice365 = 0;
+                                nLiveOffice365 = (int)enumLiveOffice365.SERVERLESS;
                                 sMailboxLiveOffice365 = "";
                                 PrvMailboxFolderPath = "";
                                 PrvMailboxname = "";
@@ -683,12 +683,12 @@ namespace ObleZo
                                 #endregion
 
                                 // OFFICE365 or LIVEXCHANGE
-                                if (DATPath[DATPath.Length - 2].Contains("365FROMCLIENT")
-                                    || DATPath[DATPath.Length - 2].Contains("LIVEFROMCLIENT")
+                                if (MsgParts[MsgParts.Length - 2].Contains("365FROMCLIENT")
+                                    || MsgParts[MsgParts.Length - 2].Contains("LIVEFROMCLIENT")
                                     )
                                 {
                                     sOffice365ErrorDesc = "";
-                                    OFFICE365_LIVEEXCHANGE = DATPath[DATPath.Length - 2];
+                                    OFFICE365_LIVEEXCHANGE = MsgParts[MsgParts.Length - 2];
 
                                     if (DEBUG_APPLICATION)
                                     {
@@ -706,25 +706,25 @@ namespace ObleZo
                                     Util.WriteTxtFile(Util.FormatFolderPath(sAppDataVar) + @"success",
                                         "");
 
-                                    // A connect error drops back to mode 0, so the later write
+                                    // A connect error drops back to SERVERLESS, so the later write
                                     // step does not try to upload.
                                     if (!string.IsNullOrEmpty(sOffice365ErrorDesc))
                                     {
                                         Util.WriteTrace("Error while connecting Mailbox :" + sMailboxLiveOffice365 + ". Description: " + sOffice365ErrorDesc);
-                                        nLiveOffice365 = 0;
+                                        nLiveOffice365 = (int)enumLiveOffice365.SERVERLESS;
                                     }
-                                    else if (DATPath[DATPath.Length - 2].Contains("365FROMCLIENT"))
+                                    else if (MsgParts[MsgParts.Length - 2].Contains("365FROMCLIENT"))
                                     {
                                         nLiveOffice365 = (int)enumLiveOffice365.OFFICE365;
                                     }
-                                    else if (DATPath[DATPath.Length - 2].Contains("LIVEFROMCLIENT"))
+                                    else if (MsgParts[MsgParts.Length - 2].Contains("LIVEFROMCLIENT"))
                                     {
                                         nLiveOffice365 = (int)enumLiveOffice365.LIVEEXCHANGE;
                                     }
                                 }
                                 #endregion
                             }
-                            else if (DATPath[DATPath.Length - 1] == "END")
+                            else if (MsgParts[MsgParts.Length - 1] == "END")
                             {
                                 #region Close All files and delete .PST file
                                 NewMailboxExport = false;
@@ -746,7 +746,7 @@ namespace ObleZo
                                 TOTAL_MAILS_EXPORTED = 0;
                                 bEnterToNew = false;
 
-                                nLiveOffice365 = 0;
+                                nLiveOffice365 = (int)enumLiveOffice365.SERVERLESS;
                                 sMailboxLiveOffice365 = "";
                                 sCloseClientFile = "";
 
@@ -764,13 +764,13 @@ namespace ObleZo
                         else
                         {
                             #region Set string variables from records
-                            if (DATPath.Length >= 2 && DATPath[0].Contains("PST_MB_FOLDER_TYPE") && !string.IsNullOrEmpty(MailFolderPath))
+                            if (MsgParts.Length >= 2 && MsgParts[0].Contains("PST_MB_FOLDER_TYPE") && !string.IsNullOrEmpty(MailFolderPath))
                             {
                                 ReadAndSetFolderDetails(ref sMailboxName, ref sMailboxFolderPath, ref sPSTLocation, ref sType, ref bExportToPst,
                                         ref sMailboxLiveOffice365, ref nLiveOffice365, ref sCloseClientFile,
-                                        DATPath);
+                                        MsgParts);
                             }
-                            else if (dirs != null && DATPath.Length <= 2 && dirs.Length > 0
+                            else if (dirs != null && MsgParts.Length <= 2 && dirs.Length > 0
                                 && !string.IsNullOrEmpty(MailFolderPath))
                             {
                                 bExportToPst = true;
@@ -1349,9 +1349,7 @@ namespace ObleZo
 
                                     #region Caliculate PST file size
 
-                                    string sPRC = string.Empty;
-
-                                    sPRC = Util.AddItemsReadItemsfromHashTable(
+                                    string sPRC = Util.AddItemsReadItemsfromHashTable(
                                                 false,
                                                 ref REDEMPTION_OBJPARAM,
                                                 true,
@@ -1593,7 +1591,7 @@ namespace ObleZo
                                                 rootfoldername,
                                                 nLiveOffice365);
 
-                                        string sbook = string.Empty;
+                                        string sSubject = string.Empty;
                                         string sAttStat = "";
 
                                         AssignMailContactCalProperties(
@@ -1607,7 +1605,7 @@ namespace ObleZo
                                                     ref objTasks,
                                                     rootfoldername,
                                                     ref objFldItems,
-                                                    ref sbook,
+                                                    ref sSubject,
                                                     ref sAttStat,
                                                     ref obj365Mail,
                                                     ref obj365Contact,
@@ -1619,7 +1617,7 @@ namespace ObleZo
                                             );
 
                                         //write data to the corresponding PST folder
-                                        GetWriteData(ref objMail, ref objContact, ref objContactgrp, ref objCalendar, ref objTasks, ref HashWriteDetails, sType, sbook, sDateSent, sDateRecvd, rootfoldername, sMailboxLiveOffice365, nLiveOffice365,
+                                        GetWriteData(ref objMail, ref objContact, ref objContactgrp, ref objCalendar, ref objTasks, ref HashWriteDetails, sType, sSubject, sDateSent, sDateRecvd, rootfoldername, sMailboxLiveOffice365, nLiveOffice365,
                                                         sFoldPath, sFldType, sType, ref obj365Mail, ref obj365Contact, ref obj365Contactgrp, ref obj365Calendar, ref obj365Tasks);
                                         #endregion
 
