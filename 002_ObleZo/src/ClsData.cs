@@ -3350,8 +3350,7 @@ namespace ObleZo
 
                     if (!string.IsNullOrEmpty(AttachmentPath))
                     {
-                        List<string> LstOfAttach = new List<string>();
-                        LstOfAttach = Util.LowMemSplit(AttachmentPath, ";", true);
+                        List<string> LstOfAttach = Util.LowMemSplit(AttachmentPath, ";", true);
                         int nCount = 0;
 
                         foreach (string sPath in LstOfAttach)
@@ -3460,8 +3459,7 @@ namespace ObleZo
 
                     if (!string.IsNullOrEmpty(AttachmentPath))
                     {
-                        List<string> LstOfAttach = new List<string>();
-                        LstOfAttach = Util.LowMemSplit(AttachmentPath, ";", true);
+                        List<string> LstOfAttach = Util.LowMemSplit(AttachmentPath, ";", true);
                         int nCount = 0;
 
                         foreach (string sPath in LstOfAttach)
@@ -3653,8 +3651,7 @@ namespace ObleZo
 
                     if (!string.IsNullOrEmpty(AttachmentPath))
                     {
-                        List<string> LstOfAttach = new List<string>();
-                        LstOfAttach = Util.LowMemSplit(AttachmentPath, ";", true);
+                        List<string> LstOfAttach = Util.LowMemSplit(AttachmentPath, ";", true);
 
                         foreach (string sPath in LstOfAttach)
                         {
@@ -3858,8 +3855,7 @@ namespace ObleZo
 
                     if (!string.IsNullOrEmpty(AttachmentPath))
                     {
-                        List<string> LstOfAttach = new List<string>();
-                        LstOfAttach = Util.LowMemSplit(AttachmentPath, ";", true);
+                        List<string> LstOfAttach = Util.LowMemSplit(AttachmentPath, ";", true);
 
                         foreach (string sPath in LstOfAttach)
                         {
@@ -4262,8 +4258,7 @@ namespace ObleZo
 
                         Util.edbtoolexecute(sexecPath, argsval);
 
-                        string sCurHtml = string.Empty;
-                        sCurHtml = Util.binary_reader(sFinaleml);
+                        string sCurHtml = Util.binary_reader(sFinaleml);
 
                         // If the converter produced nothing, the RTF text itself is used further
                         // on.
