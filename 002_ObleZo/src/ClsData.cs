@@ -3219,33 +3219,33 @@ namespace ObleZo
                         // one as a recipient of its own; the cleaned list replaces TO in the table.
                         string[] recCol = recList.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
-                        string tsString = string.Empty;
+                        string sCleanTo = string.Empty;
                         foreach (string ss in recCol)
                         {
                             if (!string.IsNullOrEmpty(ss))
                             {
                                 recList = Util.RemoveUnwantedChars(ss);
                                 Util.ReplaceString(ref recList, LstSpecialCharaters, @"", @"@");
-                                tsString = tsString + recList + ";";
+                                sCleanTo = sCleanTo + recList + ";";
                             }
                         }
 
-                        if (!string.IsNullOrEmpty(tsString))
+                        if (!string.IsNullOrEmpty(sCleanTo))
                         {
-                            tsString = tsString.TrimEnd(new char[] { ';' });
+                            sCleanTo = sCleanTo.TrimEnd(new char[] { ';' });
                             if (obj365Mail != null)
                             {
-                                obj365Mail.ToRecipients.AddRange(tsString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+                                obj365Mail.ToRecipients.AddRange(sCleanTo.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
                             }
 
                             if (HASHMAIL.ContainsKey("TO"))
                             {
-                                HASHMAIL["TO"] = tsString;
+                                HASHMAIL["TO"] = sCleanTo;
                             }
 
                             if (DEBUG_APPLICATION)
                             {
-                                Util.WriteTrace("TO = " + Util.RemoveUnwantedChars(tsString));
+                                Util.WriteTrace("TO = " + Util.RemoveUnwantedChars(sCleanTo));
                             }
                         }
 
@@ -3384,13 +3384,13 @@ namespace ObleZo
                                     // 19922944 bytes is 19 * 1024 * 1024, that is 19 MB. The first
                                     // file above this size stops the loop, so it and every later
                                     // attachment are left out.
-                                    long sizeNew = 19922944;
+                                    long nMaxAttachSize = 19922944;
 
                                     long FileSizebytes = 0;
 
                                     Util.GetFileSize(@"\\?\" + sPath, out FileSizebytes);
 
-                                    if (FileSizebytes > sizeNew)
+                                    if (FileSizebytes > nMaxAttachSize)
                                     {
                                         break;
                                     }
@@ -3517,8 +3517,8 @@ namespace ObleZo
                                             }
                                             if (!string.IsNullOrEmpty(sContentID))
                                             {
-                                                string sdsss = sContentID.TrimEnd(new char[] { '"' });
-                                                sContentID = sdsss.TrimEnd(new char[] { '\'' });
+                                                string sTrimmed = sContentID.TrimEnd(new char[] { '"' });
+                                                sContentID = sTrimmed.TrimEnd(new char[] { '\'' });
                                             }
                                         }
                                     }
@@ -4708,19 +4708,19 @@ namespace ObleZo
                     // "Box\Inbox\Sub" with mailbox "Box" checks "\\Box" (skipped), then
                     // "\\Box\Inbox", then "\\Box\Inbox\Sub".
                     string[] sFtree = sFolderPath.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries);
-                    bool bMBoxname = false;
-                    string ssaps = @"\\";
+                    bool bFound = false;
+                    string sPSTFolderPath = @"\\";
                     foreach (string s in sFtree)
                     {
-                        ssaps = ssaps + s;
+                        sPSTFolderPath = sPSTFolderPath + s;
                         if (s.ToLower() != sMailboxName.ToLower())
                         {
-                            bMBoxname = false;
+                            bFound = false;
                             //First Search the folders that are available in the PST folders
-                            EnumeratePSTFolders(objCDoPstRoot, false, ssaps, ref objFldPST, ref bMBoxname);
+                            EnumeratePSTFolders(objCDoPstRoot, false, sPSTFolderPath, ref objFldPST, ref bFound);
 
                             // Reassign folder properly inside the PST later
-                            if (!bMBoxname)
+                            if (!bFound)
                             {
                                 if (objFldPST == null)
                                 {
@@ -4735,23 +4735,23 @@ namespace ObleZo
                                 {
                                     // PSTFLDLIST_HASH records paths already created in this store,
                                     // so a second pass does not add duplicate folders.
-                                    if (!PSTFLDLIST_HASH.ContainsKey(ssaps))
+                                    if (!PSTFLDLIST_HASH.ContainsKey(sPSTFolderPath))
                                     {
-                                        PSTFLDLIST_HASH.Add(ssaps, ssaps);
+                                        PSTFLDLIST_HASH.Add(sPSTFolderPath, sPSTFolderPath);
 
                                         CreateFoldersInPSTFile(objInFld, s, Util.GetPSTMailType(sType, "IPF"), ref objFldPST);
                                     }
                                 }
                                 else
                                 {
-                                    PSTFLDLIST_HASH.Add(ssaps, ssaps);
+                                    PSTFLDLIST_HASH.Add(sPSTFolderPath, sPSTFolderPath);
 
                                     CreateFoldersInPSTFile(objInFld, s, Util.GetPSTMailType(sType, "IPF"), ref objFldPST);
                                 }
                             }
                         }
 
-                        ssaps = ssaps + @"\";
+                        sPSTFolderPath = sPSTFolderPath + @"\";
                     }
                 }
             }
