@@ -139,8 +139,7 @@ namespace ObleZo
         {
             try
             {
-                string _path = path;
-                using (System.IO.FileStream _fileStream = new System.IO.FileStream(_path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (System.IO.FileStream _fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     byte[] array = new byte[_fileStream.Length];
                     int len = ((int)_fileStream.Length);
@@ -180,9 +179,8 @@ namespace ObleZo
         {
             try
             {
-                string _path = path;
                 EmailMessage e_message = new EmailMessage(service);
-                using (System.IO.FileStream _fileStream = new System.IO.FileStream(_path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                using (System.IO.FileStream _fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     byte[] array = new byte[_fileStream.Length];
                     int len = ((int)_fileStream.Length);
@@ -622,7 +620,7 @@ namespace ObleZo
                 }
                 else
                 {
-                    folder = (Folder)objFolder365;
+                    folder = objFolder365;
                 }
             }
             catch (Exception ex)
@@ -657,7 +655,7 @@ namespace ObleZo
                 }
                 else
                 {
-                    folder = (Folder)objFolder365;
+                    folder = objFolder365;
                 }
             }
             catch (Exception ex)
@@ -1076,31 +1074,30 @@ namespace ObleZo
         /// </summary>
         private static ExchangeVersion GetExchangeVersion(string sExchangeVersion)
         {
-            ExchangeVersion exchangeService = new ExchangeVersion();
-            exchangeService = ExchangeVersion.Exchange2010_SP1;
+            ExchangeVersion exchangeVersion = ExchangeVersion.Exchange2010_SP1;
             switch (sExchangeVersion)
             {
                 case "Exchange2007_SP1":
-                    exchangeService = ExchangeVersion.Exchange2007_SP1;
+                    exchangeVersion = ExchangeVersion.Exchange2007_SP1;
                     break;
                 case "Exchange2010":
-                    exchangeService = ExchangeVersion.Exchange2010;
+                    exchangeVersion = ExchangeVersion.Exchange2010;
                     break;
                 case "Exchange2010_SP1":
-                    exchangeService = ExchangeVersion.Exchange2010_SP1;
+                    exchangeVersion = ExchangeVersion.Exchange2010_SP1;
                     break;
                 case "Exchange2010_SP2":
-                    exchangeService = ExchangeVersion.Exchange2010_SP2;
+                    exchangeVersion = ExchangeVersion.Exchange2010_SP2;
                     break;
                 case "Exchange2013":
-                    exchangeService = ExchangeVersion.Exchange2013;
+                    exchangeVersion = ExchangeVersion.Exchange2013;
                     break;
                 default:
                     {
                     }
                     break;
             }
-            return exchangeService;
+            return exchangeVersion;
         }
 
         public static void ConnectExchangeServer(string adminimpersonation, string password, string uploadmailbox,
@@ -1108,9 +1105,6 @@ namespace ObleZo
         {
             try
             {
-                string sadminimpersonation = adminimpersonation;
-                string suploadmailbox = uploadmailbox;
-
                 Security();
 
                 // Only these two mode strings are handled. Any other value leaves service_local
@@ -1119,10 +1113,10 @@ namespace ObleZo
                 {
                     service_local = new ExchangeService();
 
-                    service_local.Credentials = new WebCredentials(sadminimpersonation, password);
+                    service_local.Credentials = new WebCredentials(adminimpersonation, password);
                     service_local.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
 
-                    gpmailbox_local = new Mailbox(suploadmailbox);
+                    gpmailbox_local = new Mailbox(uploadmailbox);
 
                     try
                     {
@@ -1137,20 +1131,18 @@ namespace ObleZo
                 }
                 else if (ClsData.OFFICE365_LIVEEXCHANGE == "LIVEFROMCLIENT")
                 {
-                    ExchangeVersion exchangeVersion = ExchangeVersion.Exchange2013;
-                    // The Exchange2013 default above is always overwritten; an unrecognised
-                    // version string ends up as Exchange2010_SP1.
-                    exchangeVersion = GetExchangeVersion(ClsData.OFFICE365_EXCH_VER);
+                    // An unrecognised version string ends up as Exchange2010_SP1.
+                    ExchangeVersion exchangeVersion = GetExchangeVersion(ClsData.OFFICE365_EXCH_VER);
 
                     service_local = new ExchangeService(exchangeVersion);
 
                     service_local.UseDefaultCredentials = false;
-                    service_local.Credentials = new WebCredentials(sadminimpersonation, password);
+                    service_local.Credentials = new WebCredentials(adminimpersonation, password);
 
                     // sDomain must be the EWS host reachable over https.
                     service_local.Url = new Uri("https://" + sDomain + "/EWS/Exchange.asmx");
 
-                    gpmailbox_local = new Mailbox(suploadmailbox);
+                    gpmailbox_local = new Mailbox(uploadmailbox);
 
                     try
                     {
