@@ -358,7 +358,7 @@ namespace ObleZo
             }
         }
 
-        private static Folder GetTopLevelFolder_NEW(string folderName, string folderType, ref ExchangeService m_exchangeService, ref string bErrorDesc)
+        private static Folder GetTopLevelFolder_NEW(string folderName, string folderType, ref ExchangeService m_exchangeService, ref string sErrorDesc)
         {
             try
             {
@@ -427,21 +427,21 @@ namespace ObleZo
                 }
                 catch (Exception ex)
                 {
-                    bErrorDesc = ex.ToString();
+                    sErrorDesc = ex.ToString();
                 }
             }
             catch
             {
                 return null;
             }
-            // A null return with an empty bErrorDesc means the search itself failed. A Save
-            // failure fills bErrorDesc.
+            // A null return with an empty sErrorDesc means the search itself failed. A Save
+            // failure fills sErrorDesc.
             return null;
         }
 
-        private static Folder GetTopLevelFolder(string folderName, string folderType, ref ExchangeService m_exchangeService, ref string bErrorDesc)
+        private static Folder GetTopLevelFolder(string folderName, string folderType, ref ExchangeService m_exchangeService, ref string sErrorDesc)
         {
-            bErrorDesc = "";
+            sErrorDesc = "";
             try
             {
                 FindFoldersResults findFolderResults = null;
@@ -505,7 +505,7 @@ namespace ObleZo
                     Util.WriteTrace("Error in GetTopLevelFolder Create: " + e.ToString());
                 }
                 // If building newFolder threw above, newFolder is still null, so Save throws here
-                // and the message lands in bErrorDesc.
+                // and the message lands in sErrorDesc.
                 try
                 {
                     newFolder.Save(WellKnownFolderName.MsgFolderRoot);
@@ -516,12 +516,12 @@ namespace ObleZo
                 catch (Exception ex)
                 {
                     Util.WriteTrace("Error in GetTopLevelFolder Save: " + ex.ToString());
-                    bErrorDesc = ex.ToString();
+                    sErrorDesc = ex.ToString();
                 }
             }
             catch (Exception e)
             {
-                bErrorDesc = e.ToString();
+                sErrorDesc = e.ToString();
                 Util.WriteTrace("Error in GetTopLevelFolder : " + e.ToString());
             }
             return null;
@@ -580,9 +580,9 @@ namespace ObleZo
                 // Retrieve the top-level folders.
                 if (i == 0)
                 {
-                    string bErrorDesc = "";
+                    string sErrorDesc = "";
 
-                    folderToFind = GetTopLevelFolder(FolderArray[i], folderType, ref m_service, ref bErrorDesc);
+                    folderToFind = GetTopLevelFolder(FolderArray[i], folderType, ref m_service, ref sErrorDesc);
                 }
                 else
                 {
