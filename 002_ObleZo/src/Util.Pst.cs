@@ -30,46 +30,45 @@ namespace ObleZo
         {
             try
             {
-                Hashtable h = HashConCalTask;
-                string sName = HashValue(h, "NAME") != "" ? HashValue(h, "NAME") : sSubject;
+                string sName = HashValue(HashConCalTask, "NAME") != "" ? HashValue(HashConCalTask, "NAME") : sSubject;
                 int nSensitivity;
                 if (objContact != null)
                 {
                     objContact.FullName = sName;
-                    objContact.FirstName = HashValue(h, "FNAME");
-                    objContact.MiddleName = HashValue(h, "MIDNAME");
-                    objContact.LastName = HashValue(h, "LNAME");
-                    objContact.Title = HashValue(h, "TITLE");
-                    objContact.Suffix = HashValue(h, "SUFFIX");
-                    objContact.Initials = HashValue(h, "INITIALS");
-                    objContact.FileAs = HashValue(h, "FILEAS") != "" ? HashValue(h, "FILEAS") : sName;
-                    objContact.CompanyName = HashValue(h, "COMPANY");
-                    objContact.JobTitle = HashValue(h, "JOBTITLE");
-                    objContact.Email1Address = HashValue(h, "EMAIL");
-                    objContact.Email2Address = HashValue(h, "EMAIL2");
-                    objContact.HomeTelephoneNumber = HashValue(h, "HOMEPHONE");
-                    objContact.MobileTelephoneNumber = HashValue(h, "MOBILEPHONE");
-                    objContact.BusinessTelephoneNumber = HashValue(h, "BUSINESSPHONE");
-                    objContact.BusinessFaxNumber = HashValue(h, "FAX");
-                    objContact.PagerNumber = HashValue(h, "PAGER");
-                    objContact.BusinessAddress = HashValue(h, "ADDRESS");
-                    objContact.BusinessAddressStreet = HashValue(h, "BSTREET");
-                    objContact.BusinessAddressCity = HashValue(h, "BCITY");
-                    objContact.BusinessAddressState = HashValue(h, "BSTATE");
-                    objContact.BusinessAddressPostalCode = HashValue(h, "BPOSTCODE");
-                    objContact.BusinessAddressCountry = HashValue(h, "BCOUNTRY");
-                    objContact.HomeAddress = HashValue(h, "ADDRESSH");
-                    objContact.HomeAddressStreet = HashValue(h, "HSTREET");
-                    objContact.HomeAddressCity = HashValue(h, "HCITY");
-                    objContact.HomeAddressState = HashValue(h, "HSTATE");
-                    objContact.HomeAddressPostalCode = HashValue(h, "HPOSTCODE");
-                    objContact.HomeAddressCountry = HashValue(h, "HCOUNTRY");
-                    objContact.User1 = HashValue(h, "USER1");
-                    if (HashDate(h, "BIRTHDAY") != null)
-                        objContact.Birthday = HashDate(h, "BIRTHDAY").Value;
-                    if (HashDate(h, "ANNIVERSARY") != null)
-                        objContact.Anniversary = HashDate(h, "ANNIVERSARY").Value;
-                    if (int.TryParse(HashValue(h, "SENSITIVITY"), out nSensitivity) && nSensitivity >= 0 && nSensitivity <= 3)
+                    objContact.FirstName = HashValue(HashConCalTask, "FNAME");
+                    objContact.MiddleName = HashValue(HashConCalTask, "MIDNAME");
+                    objContact.LastName = HashValue(HashConCalTask, "LNAME");
+                    objContact.Title = HashValue(HashConCalTask, "TITLE");
+                    objContact.Suffix = HashValue(HashConCalTask, "SUFFIX");
+                    objContact.Initials = HashValue(HashConCalTask, "INITIALS");
+                    objContact.FileAs = HashValue(HashConCalTask, "FILEAS") != "" ? HashValue(HashConCalTask, "FILEAS") : sName;
+                    objContact.CompanyName = HashValue(HashConCalTask, "COMPANY");
+                    objContact.JobTitle = HashValue(HashConCalTask, "JOBTITLE");
+                    objContact.Email1Address = HashValue(HashConCalTask, "EMAIL");
+                    objContact.Email2Address = HashValue(HashConCalTask, "EMAIL2");
+                    objContact.HomeTelephoneNumber = HashValue(HashConCalTask, "HOMEPHONE");
+                    objContact.MobileTelephoneNumber = HashValue(HashConCalTask, "MOBILEPHONE");
+                    objContact.BusinessTelephoneNumber = HashValue(HashConCalTask, "BUSINESSPHONE");
+                    objContact.BusinessFaxNumber = HashValue(HashConCalTask, "FAX");
+                    objContact.PagerNumber = HashValue(HashConCalTask, "PAGER");
+                    objContact.BusinessAddress = HashValue(HashConCalTask, "ADDRESS");
+                    objContact.BusinessAddressStreet = HashValue(HashConCalTask, "BSTREET");
+                    objContact.BusinessAddressCity = HashValue(HashConCalTask, "BCITY");
+                    objContact.BusinessAddressState = HashValue(HashConCalTask, "BSTATE");
+                    objContact.BusinessAddressPostalCode = HashValue(HashConCalTask, "BPOSTCODE");
+                    objContact.BusinessAddressCountry = HashValue(HashConCalTask, "BCOUNTRY");
+                    objContact.HomeAddress = HashValue(HashConCalTask, "ADDRESSH");
+                    objContact.HomeAddressStreet = HashValue(HashConCalTask, "HSTREET");
+                    objContact.HomeAddressCity = HashValue(HashConCalTask, "HCITY");
+                    objContact.HomeAddressState = HashValue(HashConCalTask, "HSTATE");
+                    objContact.HomeAddressPostalCode = HashValue(HashConCalTask, "HPOSTCODE");
+                    objContact.HomeAddressCountry = HashValue(HashConCalTask, "HCOUNTRY");
+                    objContact.User1 = HashValue(HashConCalTask, "USER1");
+                    if (HashDate(HashConCalTask, "BIRTHDAY") != null)
+                        objContact.Birthday = HashDate(HashConCalTask, "BIRTHDAY").Value;
+                    if (HashDate(HashConCalTask, "ANNIVERSARY") != null)
+                        objContact.Anniversary = HashDate(HashConCalTask, "ANNIVERSARY").Value;
+                    if (int.TryParse(HashValue(HashConCalTask, "SENSITIVITY"), out nSensitivity) && nSensitivity >= 0 && nSensitivity <= 3)
                         objContact.Sensitivity = nSensitivity;
                     if (!string.IsNullOrEmpty(sContactPic) && File.Exists(sContactPic))
                         objContact.Attachments.Add(sContactPic, 1, -1, "ContactPicture.jpg");
@@ -78,7 +77,7 @@ namespace ObleZo
                 if (objContactgrp != null)
                 {
                     objContactgrp.DLName = sName;
-                    foreach (string sMember in HashValue(h, "EMAILMEMBERGRP").Split(';'))
+                    foreach (string sMember in HashValue(HashConCalTask, "EMAILMEMBERGRP").Split(';'))
                     {
                         if (sMember.Trim() != "")
                             objContactgrp.AddMember(sMember.Trim());
@@ -87,19 +86,19 @@ namespace ObleZo
 
                 if (obj365Contact != null)
                 {
-                    obj365Contact.GivenName = HashValue(h, "FNAME");
-                    obj365Contact.MiddleName = HashValue(h, "MIDNAME");
-                    obj365Contact.Surname = HashValue(h, "LNAME");
-                    obj365Contact.CompanyName = HashValue(h, "COMPANY");
-                    obj365Contact.JobTitle = HashValue(h, "JOBTITLE");
-                    obj365Contact.FileAs = HashValue(h, "FILEAS") != "" ? HashValue(h, "FILEAS") : sName;
-                    obj365Contact.EmailAddresses[EmailAddressKey.EmailAddress1] = HashValue(h, "EMAIL");
-                    obj365Contact.EmailAddresses[EmailAddressKey.EmailAddress2] = HashValue(h, "EMAIL2");
-                    obj365Contact.PhoneNumbers[PhoneNumberKey.HomePhone] = HashValue(h, "HOMEPHONE");
-                    obj365Contact.PhoneNumbers[PhoneNumberKey.MobilePhone] = HashValue(h, "MOBILEPHONE");
-                    obj365Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone] = HashValue(h, "BUSINESSPHONE");
-                    obj365Contact.PhoneNumbers[PhoneNumberKey.BusinessFax] = HashValue(h, "FAX");
-                    obj365Contact.PhoneNumbers[PhoneNumberKey.Pager] = HashValue(h, "PAGER");
+                    obj365Contact.GivenName = HashValue(HashConCalTask, "FNAME");
+                    obj365Contact.MiddleName = HashValue(HashConCalTask, "MIDNAME");
+                    obj365Contact.Surname = HashValue(HashConCalTask, "LNAME");
+                    obj365Contact.CompanyName = HashValue(HashConCalTask, "COMPANY");
+                    obj365Contact.JobTitle = HashValue(HashConCalTask, "JOBTITLE");
+                    obj365Contact.FileAs = HashValue(HashConCalTask, "FILEAS") != "" ? HashValue(HashConCalTask, "FILEAS") : sName;
+                    obj365Contact.EmailAddresses[EmailAddressKey.EmailAddress1] = HashValue(HashConCalTask, "EMAIL");
+                    obj365Contact.EmailAddresses[EmailAddressKey.EmailAddress2] = HashValue(HashConCalTask, "EMAIL2");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.HomePhone] = HashValue(HashConCalTask, "HOMEPHONE");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.MobilePhone] = HashValue(HashConCalTask, "MOBILEPHONE");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.BusinessPhone] = HashValue(HashConCalTask, "BUSINESSPHONE");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.BusinessFax] = HashValue(HashConCalTask, "FAX");
+                    obj365Contact.PhoneNumbers[PhoneNumberKey.Pager] = HashValue(HashConCalTask, "PAGER");
                 }
 
                 if (obj365Contactgrp != null && sName != "")
