@@ -2058,14 +2058,14 @@ namespace ObleZo
             try
             {
                 #region Verison Specific Index Assignment
-                int ICharsetPosition = Util.GetColumnIndex("Be1b", ref HashColumnIndex);
-                int IAttachStatus = Util.GetColumnIndex("L17", ref HashColumnIndex);
-                int IPriority = Util.GetColumnIndex("Le07", ref HashColumnIndex);
-                int IUnread = Util.GetColumnIndex("Le08", ref HashColumnIndex);
+                int IAttachStatus = Util.GetColumnIndex("Be1b", ref HashColumnIndex);
+                int IPriority = Util.GetColumnIndex("L17", ref HashColumnIndex);
+                int IUnread = Util.GetColumnIndex("Le07", ref HashColumnIndex);
+                int IMessageSize = Util.GetColumnIndex("Le08", ref HashColumnIndex);
                 int ISeekKey = Util.GetColumnIndex("N67b0", ref HashColumnIndex);
-                int IMboxname = Util.GetColumnIndex("S1035", ref HashColumnIndex);
+                int IMessageId = Util.GetColumnIndex("S1035", ref HashColumnIndex);
                 int IMessageClass = Util.GetColumnIndex("S1a", ref HashColumnIndex);
-                int IDispNAme2 = Util.GetColumnIndex("S3d", ref HashColumnIndex);
+                int IReply = Util.GetColumnIndex("S3d", ref HashColumnIndex);
                 int IDispName = Util.GetColumnIndex("S4031", ref HashColumnIndex);
                 if (IDispName == -1)
                 {
@@ -2074,29 +2074,29 @@ namespace ObleZo
                 int IOutLook2K3FromEmail = Util.GetColumnIndex("S42", ref HashColumnIndex);
                 int ISubject = Util.GetColumnIndex("Se1d", ref HashColumnIndex);
                 int ISentDate = Util.GetColumnIndex("T39", ref HashColumnIndex);
-                int IRecDate = Util.GetColumnIndex("T6709", ref HashColumnIndex);
-                int ICreationTime = Util.GetColumnIndex("Te06", ref HashColumnIndex);
-                int IMessagesubject = Util.GetColumnIndex("Q6748", ref HashColumnIndex);
+                int ICommitTime = Util.GetColumnIndex("T6709", ref HashColumnIndex);
+                int IRecDate = Util.GetColumnIndex("Te06", ref HashColumnIndex);
+                int IFolderId = Util.GetColumnIndex("Q6748", ref HashColumnIndex);
 
                 // For 2013 the record array is positional rather than looked up by column name.
                 // The slots must match the layout FromToSubjectFormatting2013 writes: 4 is the
                 // message class, 6 the sender and 8 the subject.
                 if (bVersion == "2013")
                 {
-                    ICharsetPosition = 0;
-                    IUnread = 1;
+                    IAttachStatus = 0;
+                    IMessageSize = 1;
                     ISeekKey = 2;
-                    IMboxname = 3;
+                    IMessageId = 3;
                     IMessageClass = 4;
-                    IDispNAme2 = 5;
+                    IReply = 5;
                     IDispName = 6;
                     IOutLook2K3FromEmail = 7;
                     ISubject = 8;
                     ISentDate = 9;
-                    IRecDate = 10;
-                    ICreationTime = 11;
-                    IAttachStatus = 12;
-                    IPriority = 13;
+                    ICommitTime = 10;
+                    IRecDate = 11;
+                    IPriority = 12;
+                    IUnread = 13;
                 }
 
                 #endregion
@@ -2113,22 +2113,22 @@ namespace ObleZo
                 {
                     return;
                 }
-                if (bVersion == "2003" && !string.IsNullOrEmpty(sDataArray[IMboxname].ToString()))
+                if (bVersion == "2003" && !string.IsNullOrEmpty(sDataArray[IMessageId].ToString()))
                 {
                     string convertTmpData = string.Empty;
-                    Util.ConvertUnicodeSubject(sDataArray[IMboxname], ref convertTmpData, false);
-                    sDataArray[IMboxname] = convertTmpData;
+                    Util.ConvertUnicodeSubject(sDataArray[IMessageId], ref convertTmpData, false);
+                    sDataArray[IMessageId] = convertTmpData;
                 }
 
 
 
                 int iMailSize = 0;
 
-                if (!string.IsNullOrEmpty(sDataArray[IUnread].ToString()))
+                if (!string.IsNullOrEmpty(sDataArray[IMessageSize].ToString()))
                 {
-                    iMailSize = Convert.ToInt32(sDataArray[IUnread].ToString());
+                    iMailSize = Convert.ToInt32(sDataArray[IMessageSize].ToString());
 
-                    // The value from the IUnread slot ends up in the MAILSIZE column. Anything
+                    // The value from the IMessageSize slot ends up in the MAILSIZE column. Anything
                     // from 1 to 1023 becomes 1, otherwise it is integer-divided by 1024. For
                     // example, 0 stays 0, 500 becomes 1 and 5000 becomes 4.
                     if (iMailSize < 1024 && iMailSize != 0)
@@ -2310,9 +2310,9 @@ namespace ObleZo
                     {
                       
                         // If there is no sent date, the creation time is used in its place.
-                        if (string.IsNullOrEmpty(sDataArray[ISentDate]) && !string.IsNullOrEmpty(sDataArray[ICreationTime]))
+                        if (string.IsNullOrEmpty(sDataArray[ISentDate]) && !string.IsNullOrEmpty(sDataArray[IRecDate]))
                         {
-                            sDataArray[ISentDate] = sDataArray[ICreationTime];
+                            sDataArray[ISentDate] = sDataArray[IRecDate];
                         }
                         string sConvert1 = "";
                         if (!string.IsNullOrEmpty(sDataArray[IDispName]))
@@ -2366,14 +2366,14 @@ namespace ObleZo
                         // for both tables.
                         if (!bWritePst)
                         {
-                            ClsData.dtEsobleZo.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iMailSize.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]), Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
-                                                        Util.ConvertToTime(sDataArray[ISentDate], bHexDateTime), Util.ConvertToTime(sDataArray[IRecDate], bHexDateTime), Util.ConvertToTime(sDataArray[ICreationTime], bHexDateTime), Util.RemoveUnwantedChars(sToAddFromFrmData), ClsData.sCharSet, sMBNum, sSelFldID, sNodeName, sDataArray[IAttachStatus], sDataArray[IPriority]);
+                            ClsData.dtEsobleZo.Rows.Add(ClsData.MAILSAUTONO, sDataArray[IAttachStatus], iMailSize.ToString(), sDataArray[ISeekKey], sDataArray[IMessageId], sDataArray[IMessageClass], sDataArray[IReply], Util.RemoveUnwantedChars(sDataArray[IDispName]), Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
+                                                        Util.ConvertToTime(sDataArray[ISentDate], bHexDateTime), Util.ConvertToTime(sDataArray[ICommitTime], bHexDateTime), Util.ConvertToTime(sDataArray[IRecDate], bHexDateTime), Util.RemoveUnwantedChars(sToAddFromFrmData), ClsData.sCharSet, sMBNum, sSelFldID, sNodeName, sDataArray[IPriority], sDataArray[IUnread]);
                             ClsData.MAILSAUTONO++;
                         }
                         else
                         {
-                            ClsData.dtEsobleZoPST.Rows.Add(ClsData.MAILSAUTONO, sDataArray[ICharsetPosition], iMailSize.ToString(), sDataArray[ISeekKey], sDataArray[IMboxname], sDataArray[IMessageClass], sDataArray[IDispNAme2], Util.RemoveUnwantedChars(sDataArray[IDispName]),Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
-                                                       Util.ConvertToTime(sDataArray[ISentDate], bHexDateTime), Util.ConvertToTime(sDataArray[IRecDate], bHexDateTime),Util.ConvertToTime(sDataArray[ICreationTime], bHexDateTime), Util.RemoveUnwantedChars(sToAddFromFrmData), ClsData.sCharSet, sMBNum, sSelFldID, sNodeName, sDataArray[IAttachStatus], sDataArray[IPriority]);
+                            ClsData.dtEsobleZoPST.Rows.Add(ClsData.MAILSAUTONO, sDataArray[IAttachStatus], iMailSize.ToString(), sDataArray[ISeekKey], sDataArray[IMessageId], sDataArray[IMessageClass], sDataArray[IReply], Util.RemoveUnwantedChars(sDataArray[IDispName]),Util.RemoveUnwantedChars(sDataArray[IOutLook2K3FromEmail]), sDataArray[ISubject],
+                                                       Util.ConvertToTime(sDataArray[ISentDate], bHexDateTime), Util.ConvertToTime(sDataArray[ICommitTime], bHexDateTime),Util.ConvertToTime(sDataArray[IRecDate], bHexDateTime), Util.RemoveUnwantedChars(sToAddFromFrmData), ClsData.sCharSet, sMBNum, sSelFldID, sNodeName, sDataArray[IPriority], sDataArray[IUnread]);
                             ClsData.MAILSPSTAUTONO++;
                         }
                     }
