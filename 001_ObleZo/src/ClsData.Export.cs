@@ -440,34 +440,34 @@ namespace ObleZo
                                 if (nLen == nIndexVal)
                                 {
                                     bool bZeroSized = false;
-                                    int nSubIndex = 0;
-                                    int nDtRecdIndex = 0;
                                     int nDtSentIndex = 0;
+                                    int nSubIndex = 0;
+                                    int nFromIndex = 0;
                                     if (bVersion != "2013")
                                     {
-                                        // For older versions the subject and date positions are
-                                        // looked up by column name; S4031 falls back to Se04 for
-                                        // the sent date. For 2013 they are fixed positions in the
-                                        // rebuilt array.
-                                        nSubIndex    = Util.GetColumnIndex("T39", ref HashColumnIndex);
-                                        nDtRecdIndex = Util.GetColumnIndex("Se1d", ref HashColumnIndex);
-                                        nDtSentIndex = Util.GetColumnIndex("S4031", ref HashColumnIndex);
-                                        if (nDtSentIndex == -1)
+                                        // For older versions the sent date, subject and sender
+                                        // positions are looked up by column name; S4031 falls back
+                                        // to Se04 for the sender. For 2013 they are fixed positions
+                                        // in the rebuilt array.
+                                        nDtSentIndex    = Util.GetColumnIndex("T39", ref HashColumnIndex);
+                                        nSubIndex = Util.GetColumnIndex("Se1d", ref HashColumnIndex);
+                                        nFromIndex = Util.GetColumnIndex("S4031", ref HashColumnIndex);
+                                        if (nFromIndex == -1)
                                         {
-                                            nDtSentIndex = Util.GetColumnIndex("Se04", ref HashColumnIndex);
+                                            nFromIndex = Util.GetColumnIndex("Se04", ref HashColumnIndex);
                                         }
                                     }
                                     else
                                     {
-                                        nSubIndex = 9;
-                                        nDtRecdIndex = 8;
-                                        nDtSentIndex = 7;
+                                        nDtSentIndex = 9;
+                                        nSubIndex = 8;
+                                        nFromIndex = 7;
                                     }
                                     
-                                    // A record with no sent date, no received date and no subject
+                                    // A record with no sender, no subject and no sent date
                                     // is treated as empty and is neither listed nor exported.
-                                    if (string.IsNullOrEmpty(arrData[nDtSentIndex]) && string.IsNullOrEmpty(arrData[nDtRecdIndex]) &&
-                                        string.IsNullOrEmpty(arrData[nSubIndex]))
+                                    if (string.IsNullOrEmpty(arrData[nFromIndex]) && string.IsNullOrEmpty(arrData[nSubIndex]) &&
+                                        string.IsNullOrEmpty(arrData[nDtSentIndex]))
                                     {
                                         bZeroSized = true;
                                     }
