@@ -83,7 +83,7 @@ namespace ObleZo
                                         // bytes, not decoded.
                                         if (colInfo.Name == "S1000")
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else
                                             columnFormatters.Add((s, t) => string.Format("{0}", Api.RetrieveColumnAsString(s, t, columnid, encoding)));
@@ -94,7 +94,7 @@ namespace ObleZo
                                         Encoding encodinglngtext = colInfo.Cp == JET_CP.Unicode ? Encoding.Unicode : Encoding.GetEncoding(1252);
                                         if (colInfo.Name == "S1000")
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else
                                             columnFormatters.Add((s, t) => string.Format("{0}", Api.RetrieveColumnAsString(s, t, columnid, encodinglngtext)));
@@ -117,7 +117,7 @@ namespace ObleZo
                                 // bytes instead of being converted by RetrieveColumnAsDateTime.
                                 case JET_coltyp.DateTime:
                                     if (ClsData.nexchangeversion == 2013)
-                                        columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                        columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                     else
                                         columnFormatters.Add((s, t) => string.Format("{0}", Api.RetrieveColumnAsDateTime(s, t, columnid)));
                                     continue;
@@ -131,7 +131,7 @@ namespace ObleZo
                                     // N676c is a GUID column but is rendered from raw bytes, like
                                     // other N676c handling below.
                                     if (colInfo.Name == "N676c")
-                                        columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                        columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                     else
                                         columnFormatters.Add((s, t) => string.Format("{0}", Api.RetrieveColumnAsGuid(s, t, columnid)));
 
@@ -139,14 +139,14 @@ namespace ObleZo
 
                             }
 
-                            // These names always get FormatBytes1, whatever the table or version.
+                            // These names always get FormatBytesHex, whatever the table or version.
                             if (colInfo.Name == "SubobjectsBlob" || colInfo.Name == "Inid" || colInfo.Name == "NativeBody" || colInfo.Name == "N1013" || colInfo.Name == "N1009" || colInfo.Name == "F6659" || colInfo.Name == "N67b3" || colInfo.Name == "F3701" || colInfo.Name == "N3701")
                             {
-                                columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                             }
                             else if (colInfo.Name == "AttachmentId" || colInfo.Name == "ContentId" || colInfo.Name == "ContentType" || colInfo.Name == "CreationTime")
                             {
-                                columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                             }
                             else
                             {
@@ -181,12 +181,12 @@ namespace ObleZo
                                 {
                                     if (colInfo.Name == "N67b0")
                                     {
-                                        // N67b0 depends on the version: 2010 uses FormatBytes1,
+                                        // N67b0 depends on the version: 2010 uses FormatBytesHex,
                                         // 2007 uses FormatBytetoint64, and any other value uses
-                                        // FormatBytes9.
+                                        // FormatBytesUnicode.
                                         if (nexchangeversion == 2010)
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else if (nexchangeversion == 2007)
                                         {
@@ -196,7 +196,7 @@ namespace ObleZo
                                         else
                                         {
 
-                                            columnFormatters.Add((s, t) => Util.FormatBytes9(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesUnicode(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                     }
                                     else if (colInfo.Name == "N6766" || colInfo.Name == "Q6748" || colInfo.Name == "Q6749" || colInfo.Name == "Q6764" || colInfo.Name == "Q3f88" || colInfo.Name == "N3701" || colInfo.Name == "N67b3" || colInfo.Name == "F6659"
@@ -206,7 +206,7 @@ namespace ObleZo
                                         || (colInfo.Name == "PropertyBlob" && bHexVal != false)
                                         )
                                     {
-                                        columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                        columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                     }
                                     else
                                         columnFormatters.Add((s, t) => Util.FormatBytes(Api.RetrieveColumn(s, t, columnid)));
@@ -225,20 +225,20 @@ namespace ObleZo
                                             || colInfo.Name == "N3701" || colInfo.Name == "N1009"
                                              )
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else
                                             columnFormatters.Add((s, t) => Util.FormatBytes(Api.RetrieveColumn(s, t, columnid)));
                                     }
                                     else if (colInfo.Name == "Q6764" || colInfo.Name == "N676c")
                                     {
-                                        columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                        columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                     }
                                     else if (colInfo.Name == "Q6748" || colInfo.Name == "Q674a" || colInfo.Name == "Q67a4" || colInfo.Name == "Se04"
                                         || colInfo.Name == "S8027" || colInfo.Name == "N673e" || colInfo.Name == "Q6791"
                                         )
                                     {
-                                        columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                        columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                     }
                                 }
 

@@ -68,11 +68,11 @@ namespace ObleZo
                                         // page is decoded as Windows-1252.
                                         Encoding encoding = columnInfo.Cp == JET_CP.Unicode ? Encoding.Unicode : Encoding.GetEncoding(1252);
                                         // In tables whose name holds msg or body, text columns are
-                                        // passed on as raw bytes through FormatBytes9 and the
+                                        // passed on as raw bytes through FormatBytesUnicode and the
                                         // encoding chosen above is not used.
                                         if ((tableName.ToLower().Contains("msg") || tableName.ToLower().Contains("body")))
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes9(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesUnicode(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else
                                         {
@@ -90,7 +90,7 @@ namespace ObleZo
                                         // than converted to a DateTime.
                                         if (nexchangeversion == 2013)
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else
                                         {
@@ -108,7 +108,7 @@ namespace ObleZo
                                         // bytes instead of as a Guid.
                                         if (columnInfo.Name == "N676c")
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else
                                         {
@@ -120,11 +120,11 @@ namespace ObleZo
                                 // formatted as raw bytes whatever the table.
                                 if (columnInfo.Name == "UserConfigurationXmlStream" || columnInfo.Name == "VersionHistory")
                                 {
-                                    columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                    columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                 }
                                 else if (columnInfo.Name == "AttachmentId" || columnInfo.Name == "ContentId" || columnInfo.Name == "ContentType" || columnInfo.Name == "CreationTime")
                                 {
-                                    columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                    columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                 }
                                 else if ((tableName.ToLower().Contains("msgheader") == false) && (tableName.ToLower().Contains("msg") || tableName.ToLower().Contains("body")) && (tableName.ToLower().Contains("msg") || columnInfo.Name == "N1013"))
                                 {
@@ -140,13 +140,13 @@ namespace ObleZo
                                 else if (tableName.Contains("Body-") == false)
                                 {
                                     // How N67b0 is read depends on the version: 2010 uses
-                                    // FormatBytes1, 2007 reads it as a 64-bit integer, and all
-                                    // other versions use FormatBytes9.
+                                    // FormatBytesHex, 2007 reads it as a 64-bit integer, and all
+                                    // other versions use FormatBytesUnicode.
                                     if (columnInfo.Name == "N67b0")
                                     {
                                         if (nexchangeversion == 2010)
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else if (nexchangeversion == 2007)
                                         {
@@ -154,12 +154,12 @@ namespace ObleZo
                                         }
                                         else
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes9(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesUnicode(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                     }
                                     else if (columnInfo.Name == "N6766" || columnInfo.Name == "Q6748" || columnInfo.Name == "Q6749" || columnInfo.Name == "Q6764" || columnInfo.Name == "Q3f88" || columnInfo.Name == "N3701" || columnInfo.Name == "N67b3" || columnInfo.Name == "F6659" || columnInfo.Name == "Q674a" || columnInfo.Name == "N67b3" || columnInfo.Name == "N676c" || columnInfo.Name == "FolderId" || columnInfo.Name == "ParentFolderId" || columnInfo.Name == "N36d0" || columnInfo.Name == "N673e" || columnInfo.Name == "Q6791" || columnInfo.Name == "S1a" || columnInfo.Name == "S3707" || columnInfo.Name == "S7d" || columnInfo.Name == "S80c6" || columnInfo.Name == "Q67a4" || columnInfo.Name == "Se04" || columnInfo.Name == "S8027" || columnInfo.Name == "DateReceived" || columnInfo.Name == "FolderId" || columnInfo.Name == "ParentFolderId")
                                     {
-                                        columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                        columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                     }
                                     else
                                     {
@@ -177,7 +177,7 @@ namespace ObleZo
                                         {
                                             if (columnInfo.Name == "Q6748" || columnInfo.Name == "N36d0" || columnInfo.Name == "Q6749" || columnInfo.Name == "N673e" || columnInfo.Name == "Q6791" || columnInfo.Name == "Q674a" || columnInfo.Name == "S1a" || columnInfo.Name == "S3707" || columnInfo.Name == "N67b3" || columnInfo.Name == "S7d" || columnInfo.Name == "S80c6" || columnInfo.Name == "N67b0" || columnInfo.Name == "N3701" || columnInfo.Name == "N1009")
                                             {
-                                                columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                                columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                             }
                                             else
                                             {
@@ -186,11 +186,11 @@ namespace ObleZo
                                         }
                                         else if (columnInfo.Name == "Q6764" || columnInfo.Name == "N676c")
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                         else if (columnInfo.Name == "Q6748" || columnInfo.Name == "Q674a" || columnInfo.Name == "Q67a4" || columnInfo.Name == "Se04" || columnInfo.Name == "S8027" || columnInfo.Name == "N673e" || columnInfo.Name == "Q6791")
                                         {
-                                            columnFormatters.Add((s, t) => Util.FormatBytes1(Api.RetrieveColumn(s, t, columnid)));
+                                            columnFormatters.Add((s, t) => Util.FormatBytesHex(Api.RetrieveColumn(s, t, columnid)));
                                         }
                                     }
                                 }

@@ -184,13 +184,13 @@ namespace ObleZo
         }
 
         // Hex digits; StringToByteArray turns them back.
-        public static string FormatBytes1(byte[] bValue)
+        public static string FormatBytesHex(byte[] bValue)
         {
             return bValue == null ? "" : BitConverter.ToString(bValue).Replace("-", "");
         }
 
         // As UTF-16 text: 2003 seek keys, which Encoding.Unicode.GetBytes gives back.
-        public static string FormatBytes9(byte[] bValue)
+        public static string FormatBytesUnicode(byte[] bValue)
         {
             return bValue == null ? "" : Encoding.Unicode.GetString(bValue);
         }

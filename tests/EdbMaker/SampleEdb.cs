@@ -156,7 +156,7 @@ namespace ObleZo.Tests.EdbMaker
             }
 
             // An 8-byte id: replica 0001 and a 6-byte counter. No odd byte falls in D8-DF, so the id also
-            // reads back from UTF-16 text (FormatBytes9).
+            // reads back from UTF-16 text (FormatBytesUnicode).
             byte[] Id(ref long n)
             {
                 while (((n & 0xff) >= 0xd8 && (n & 0xff) <= 0xdf) || ((n >> 16 & 0xff) >= 0xd8 && (n >> 16 & 0xff) <= 0xdf)) n++;

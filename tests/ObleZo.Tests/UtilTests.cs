@@ -65,8 +65,8 @@ namespace ObleZo.Tests
             Assert.Equal(@"{\rtf1\ansi\ansicpg1252\pard hello world}", Util.GetLzfuData(bLzfu, "", ""));
             DateTime dt = new DateTime(2024, 3, 4, 10, 30, 0);
             Assert.Equal(dt.ToString(), Util.ConvertToTime(dt.ToFileTime().ToString(), false));
-            Assert.Equal(dt.ToString(), Util.ConvertToTime(Util.FormatBytes1(BitConverter.GetBytes(dt.ToFileTime())), true));
-            Assert.Equal(dt.ToString(), Util.ConvertToTime(Util.FormatBytes1(BitConverter.GetBytes(dt.ToOADate())), true));
+            Assert.Equal(dt.ToString(), Util.ConvertToTime(Util.FormatBytesHex(BitConverter.GetBytes(dt.ToFileTime())), true));
+            Assert.Equal(dt.ToString(), Util.ConvertToTime(Util.FormatBytesHex(BitConverter.GetBytes(dt.ToOADate())), true));
             Assert.Equal("", Util.ConvertToTime("not a date", false));
         }
     }
