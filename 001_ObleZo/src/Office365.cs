@@ -226,15 +226,15 @@ namespace ObleZo
         /// </summary>
         /// <param name="folderName">Name of the folder.</param>
         /// <returns></returns>
-        static Folder GetTopLevelFolder(string folderName, string folderType, ref ExchangeService m_exchangeService, ref string bErrorDesc)
+        static Folder GetTopLevelFolder(string folderName, string folderType, ref ExchangeService m_exchangeService, ref string sErrorDesc)
         {
-            // bErrorDesc is empty when a folder is returned. When lookup or creation fails, it
+            // sErrorDesc is empty when a folder is returned. When lookup or creation fails, it
             // holds the exception text and null is returned.
-            bErrorDesc = "";
+            sErrorDesc = "";
             try
             {
                 // A null service is only traced. The FindFolders call below then throws, and the
-                // outer catch fills bErrorDesc.
+                // outer catch fills sErrorDesc.
                 if (m_exchangeService == null)
                 {
                     Util.WriteTrace("m_exchangeService null");
@@ -262,12 +262,12 @@ namespace ObleZo
                 }
                 catch (Exception ex)
                 {
-                    bErrorDesc = ex.ToString();
+                    sErrorDesc = ex.ToString();
                 }
             }
             catch (Exception ex)
             {
-                bErrorDesc = ex.ToString();
+                sErrorDesc = ex.ToString();
             }
             return null;
         }
@@ -324,8 +324,8 @@ namespace ObleZo
             {
                 if (i == 0)
                 {
-                    string bErrorDesc = "";
-                    curfolder = GetTopLevelFolder(dirs[i], folderType, ref m_service, ref bErrorDesc);
+                    string sErrorDesc = "";
+                    curfolder = GetTopLevelFolder(dirs[i], folderType, ref m_service, ref sErrorDesc);
                     prevfolder = curfolder;
                 }
                 else
