@@ -335,7 +335,7 @@ namespace ObleZo
 
         #region Send Message to mailboxname
         public static bool bThreadPSTWriteStart = false;
-        public static string TCSServerdMsg = string.Empty;
+        public static string TcpServerMsg = string.Empty;
         public static string sMsgFromClient = string.Empty;
         public static long TOTAL_MAILS_EXPORTED = 0;
         // to notify datagridview to display count
@@ -564,7 +564,7 @@ namespace ObleZo
         }
         #endregion
 
-        #region Enumerate Mail Details and Camdo library method calling
+        #region Enumerate Mail Details and Redemption library method calling
         public static void EnumerateAndWriteToPST(string sData)
         {
             try
@@ -836,7 +836,7 @@ namespace ObleZo
                             // the corresponding file count
                             if (string.IsNullOrEmpty(OutPSTPrvFileName) || OutPSTPrvFileName != OutPSTFileName)
                             {
-                                TCSServerdMsg = "::" + "PSTNAME" + "::" + OutPSTFileName;
+                                TcpServerMsg = "::" + "PSTNAME" + "::" + OutPSTFileName;
                                 ClsTcpServer.SendMsgToClient();
                                 OutPSTPrvFileName = OutPSTFileName;
                             }
@@ -1714,7 +1714,7 @@ namespace ObleZo
 
                                                         // The client is told the new PST name so it can show
                                                         // counts for the file now being written.
-                                                        TCSServerdMsg = "::" + "PSTNAME" + "::" + OutPSTFileName;
+                                                        TcpServerMsg = "::" + "PSTNAME" + "::" + OutPSTFileName;
                                                         ClsTcpServer.SendMsgToClient();
                                                         OutPSTPrvFileName = OutPSTFileName;
 
@@ -1741,7 +1741,7 @@ namespace ObleZo
                                         // at 2, 4, 6 and so on.
                                         if (TOTAL_MAILS_EXPORTED % TCP_MAIL_VERIFY_FRAME == 0)
                                         {
-                                            TCSServerdMsg = "::" + "TOTAL_MAILS_EXPORTED" + "::" + TOTAL_MAILS_EXPORTED.ToString();
+                                            TcpServerMsg = "::" + "TOTAL_MAILS_EXPORTED" + "::" + TOTAL_MAILS_EXPORTED.ToString();
                                             ClsTcpServer.SendMsgToClient();
                                         }
 

@@ -5,11 +5,11 @@ namespace ObleZo
     // The backend's answers to ObleZo.exe, whose ClsTcpClient polls INFO\tcpsrvpst and INFO\tcpsrvcount.
     public static class ClsTcpServer
     {
-        /// <summary>Writes ClsData.TCSServerdMsg: "::PSTNAME::file" to tcpsrvpst, "::TOTAL_MAILS_EXPORTED::n" to tcpsrvcount.</summary>
+        /// <summary>Writes ClsData.TcpServerMsg: "::PSTNAME::file" to tcpsrvpst, "::TOTAL_MAILS_EXPORTED::n" to tcpsrvcount.</summary>
         public static void SendMsgToClient()
         {
-            string sFileName = ClsData.TCSServerdMsg.StartsWith("::PSTNAME") ? "tcpsrvpst" : "tcpsrvcount";
-            Util.binary_writer_encode(Util.FormatFolderPath(ClsData.MailFolderInfoPath) + sFileName, ClsData.TCSServerdMsg, Encoding.UTF8);
+            string sFileName = ClsData.TcpServerMsg.StartsWith("::PSTNAME") ? "tcpsrvpst" : "tcpsrvcount";
+            Util.binary_writer_encode(Util.FormatFolderPath(ClsData.MailFolderInfoPath) + sFileName, ClsData.TcpServerMsg, Encoding.UTF8);
         }
     }
 }
