@@ -12,7 +12,7 @@ namespace ObleZo
     {
         // Library file names. The suffix is "64" or "32", depending on process architecture.
         // For the assembly resolve event, they will be appended with `.dll` and that file will be attempted to load from the installation folder.
-        private const string ChilkatRootFileName = "comkat";
+        private const string ChilkatRootFileName = "chilkat";
         private const string AutomationRootFileName = "System.Management.Automation";
 
         public static System.Threading.Mutex exemutex;
