@@ -1,4 +1,4 @@
-// Part of the EWS stand-in: the item properties that ObleZoPST's Util setters (002 Util.Pst.cs) set, as plain
+// Part of the EWS stand-in: the item properties that ObleZoPST's Util setters (ObleZoPST/src/Util.Pst.cs) set, as plain
 // values that Item.Save writes with the item's other properties.
 using System;
 using System.Collections.Generic;

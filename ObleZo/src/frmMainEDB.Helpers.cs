@@ -393,7 +393,7 @@ namespace ObleZo
 
         /// <summary>
         /// Save As MSG, HTML, TXT or RTF of a mail: ObleZoPST.exe makes sSaveAsFile from the EML copied to
-        /// sEmlFile (002 ClsData.CreateMSGStore / CreateMhtEmlFromRedemption, which delete the EML) on the one
+        /// sEmlFile (ObleZoPST ClsData.CreateMSGStore / CreateMhtEmlFromRedemption, which delete the EML) on the one
         /// command of its run, "::SAVEAS::[file]::mail::[message class]::[EML]::[type]", then writes
         /// INFO\[sequence name].server and ends. In debug mode an externally started backend takes it, as for an export.
         /// </summary>
