@@ -122,9 +122,22 @@ namespace ObleZo
             return binary_reader_encode(sFilePath, Encoding.UTF8);
         }
 
+        // The other program may read or write the file at the same moment: both sides share it for reading and
+        // writing, else one of them fails (under Mono a write then leaves the file empty, and its command is lost).
         public static string binary_reader_encode(string sFilePath, Encoding enc)
         {
-            try { return File.Exists(sFilePath) ? enc.GetString(File.ReadAllBytes(sFilePath)) : ""; } catch { return ""; }
+            try
+            {
+                if (!File.Exists(sFilePath))
+                    return "";
+                using (FileStream fs = new FileStream(sFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    fs.CopyTo(ms);
+                    return enc.GetString(ms.ToArray());
+                }
+            }
+            catch { return ""; }
         }
 
         public static void binary_writer(string sFilePath, string sText)
@@ -134,7 +147,13 @@ namespace ObleZo
 
         public static void binary_writer_encode(string sFilePath, string sText, Encoding enc)
         {
-            try { File.WriteAllBytes(sFilePath, enc.GetBytes(sText ?? "")); } catch (Exception ex) { WriteTrace("binary_writer : " + ex.Message); }
+            try
+            {
+                byte[] bText = enc.GetBytes(sText ?? "");
+                using (FileStream fs = new FileStream(sFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                    fs.Write(bText, 0, bText.Length);
+            }
+            catch (Exception ex) { WriteTrace("binary_writer : " + ex.Message); }
         }
 
         /// <summary>

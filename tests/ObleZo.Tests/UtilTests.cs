@@ -28,6 +28,28 @@ namespace ObleZo.Tests
         }
 
         [Fact]
+        public void CommandWrittenWhileTheBackendPollsTheFileIsKept()
+        {
+            // The backend reads tcpseqname every few milliseconds while the window writes the next name into it.
+            bool bStop = false;
+            System.Threading.Thread objPoll = new System.Threading.Thread(() => { while (!bStop) pst::ObleZo.Util.binary_reader_encode(sDir + "tcpseqname", System.Text.Encoding.UTF8); });
+            objPoll.Start();
+            try
+            {
+                for (int i = 0; i < 2000; i++)
+                {
+                    Util.binary_writer_encode(sDir + "tcpseqname", "name" + i, System.Text.Encoding.UTF8);
+                    Assert.Equal("name" + i, Util.binary_reader_encode(sDir + "tcpseqname", System.Text.Encoding.UTF8));
+                }
+            }
+            finally
+            {
+                bStop = true;
+                objPoll.Join();
+            }
+        }
+
+        [Fact]
         public void LoginDataGivesTheSecretLastAndTheRestAsName()
         {
             Util.WriteLoginData(sDir, "LiveExch.dat", "pw", "user##@@##2013##@@##ex.local");
