@@ -2,6 +2,8 @@ extern alias pst;
 using System;
 using System.Collections;
 using System.IO;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace ObleZo.Tests
@@ -32,14 +34,14 @@ namespace ObleZo.Tests
         {
             // The backend reads tcpseqname every few milliseconds while the window writes the next name into it.
             bool bStop = false;
-            System.Threading.Thread objPoll = new System.Threading.Thread(() => { while (!bStop) pst::ObleZo.Util.binary_reader_encode(sDir + "tcpseqname", System.Text.Encoding.UTF8); });
+            Thread objPoll = new Thread(() => { while (!bStop) pst::ObleZo.Util.binary_reader_encode(sDir + "tcpseqname", Encoding.UTF8); });
             objPoll.Start();
             try
             {
                 for (int i = 0; i < 2000; i++)
                 {
-                    Util.binary_writer_encode(sDir + "tcpseqname", "name" + i, System.Text.Encoding.UTF8);
-                    Assert.Equal("name" + i, Util.binary_reader_encode(sDir + "tcpseqname", System.Text.Encoding.UTF8));
+                    Util.binary_writer_encode(sDir + "tcpseqname", "name" + i, Encoding.UTF8);
+                    Assert.Equal("name" + i, Util.binary_reader_encode(sDir + "tcpseqname", Encoding.UTF8));
                 }
             }
             finally
